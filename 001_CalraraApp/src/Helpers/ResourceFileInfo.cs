@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Microsoft.Extensions.FileProviders;
+using Microsoft.Extensions.Primitives;
+
+namespace Calrara.App.Helpers
+{
+    public class ResourceFileInfo : IFileInfo
+    {
+        public ResourceFileInfo(string path)
+        {
+            PhysicalPath = path;
+            Name = Path.GetFileName(path);
+        }
+
+        public Stream CreateReadStream()
+        {
+            // The manifest resource is looked up by the full path given, not by Name.
+            return typeof(ResourceFileInfo).GetTypeInfo().Assembly.GetManifestResourceStream(PhysicalPath);
+        }
+
+        /// <summary>
+        /// This tests only the file name against the manifest resource names.
+        /// </summary>
+        public bool Exists => typeof(ResourceFileInfo).GetTypeInfo().Assembly
+            .GetManifestResourceNames().Contains(Name);
+
+        public long Length => CreateReadStream().Length;
+        public string PhysicalPath { get; }
+        public string Name { get; }
+        /// <summary>
+        /// This is the current time on every read, so the value changes from one call to the next.
+        /// </summary>
+        public DateTimeOffset LastModified => DateTimeOffset.Now;
+        public bool IsDirectory => false;
+    }
+
+    public class ResourceFileProvider : IFileProvider
+    {
+        public IFileInfo GetFileInfo(string subpath)
+        {
+            return new ResourceFileInfo(subpath);
+        }
+
+        public IDirectoryContents GetDirectoryContents(string subpath)
+        {
+            return new ResourceDirectoryContents();
+        }
+
+        public IChangeToken Watch(string filter)
+        {
+            return new ResourceChangeToken();
+        }
+    }
+}

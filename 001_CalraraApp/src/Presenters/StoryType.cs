@@ -1,0 +1,11 @@
+namespace Calrara.App.Presenters
+{
+    /// <summary>
+    /// Kind of story being created.
+    /// </summary>
+    public enum StoryType
+    {
+        Physical,
+        Electronic
+    }
+}

@@ -1,0 +1,10 @@
+namespace Calrara.Sdk.Models.IdMe
+{
+    /// <summary>
+    /// Base for employee models
+    /// </summary>
+    public class IdMeEmployeeAttributesModel : IdMeCommonAttributesModel
+    {
+
+    }
+}
