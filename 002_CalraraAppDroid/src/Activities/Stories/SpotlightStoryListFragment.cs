@@ -4,7 +4,6 @@ using Android.Views;
 using Android.Widget;
 using Google.Android.Material.Snackbar;
 using Microsoft.Extensions.DependencyInjection;
-using Calrara.App.Droid.Utils;
 using Calrara.App.Models;
 using Calrara.App.Presenters;
 using Calrara.App.Services;

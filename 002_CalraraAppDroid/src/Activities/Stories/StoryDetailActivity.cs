@@ -1,11 +1,11 @@
 using System;
+using System.Collections.Generic;
 using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AndroidX.Fragment.App;
 using AndroidX.ViewPager.Widget;
 using Microsoft.Extensions.DependencyInjection;
-using Calrara.App.Droid.Activities.Library;
 using Calrara.App.Models.View;
 using Calrara.App.Presenters;
 using Calrara.App.Services;
