@@ -2,7 +2,6 @@ namespace Calrara.App
 {
 	using Microsoft.EntityFrameworkCore;
 	using Microsoft.Extensions.DependencyInjection;
-	using Serialization;
 	using Services;
 	using System;
 

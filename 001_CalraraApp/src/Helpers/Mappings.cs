@@ -39,6 +39,21 @@ namespace Calrara.App.Helpers
         }
     }
 
+    public class ContactMappingsV1 : Profile
+    {
+        public ContactMappingsV1()
+        {
+            // A contact from the server is stored with no local state or loaded accounts.
+            CreateMap<ContactModel, Contact>()
+                .ForMember((d) => d.client_status, (o) => o.Ignore())
+                .ForMember((d) => d.ready_to_upload, (o) => o.Ignore())
+                .ForMember((d) => d.isSelected, (o) => o.Ignore())
+                .ForMember((d) => d.account, (o) => o.Ignore())
+                .ForMember((d) => d.contact_account, (o) => o.Ignore());
+            CreateMap<Contact, ContactModel>();
+        }
+    }
+
     public class StoryMappingsV1 : Profile
     {
         public StoryMappingsV1()

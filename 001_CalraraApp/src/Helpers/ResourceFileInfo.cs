@@ -9,16 +9,18 @@ namespace Calrara.App.Helpers
 {
     public class ResourceFileInfo : IFileInfo
     {
+        private readonly string _resourcePath;
+
         public ResourceFileInfo(string path)
         {
-            PhysicalPath = path;
+            _resourcePath = path;
             Name = Path.GetFileName(path);
         }
 
         public Stream CreateReadStream()
         {
             // The manifest resource is looked up by the full path given, not by Name.
-            return typeof(ResourceFileInfo).GetTypeInfo().Assembly.GetManifestResourceStream(PhysicalPath);
+            return typeof(ResourceFileInfo).GetTypeInfo().Assembly.GetManifestResourceStream(_resourcePath);
         }
 
         /// <summary>
@@ -28,7 +30,11 @@ namespace Calrara.App.Helpers
             .GetManifestResourceNames().Contains(Name);
 
         public long Length => CreateReadStream().Length;
-        public string PhysicalPath { get; }
+        /// <summary>
+        /// Always null: the file lives only in the assembly, and a path here would make the
+        /// configuration providers open it from disk instead of calling CreateReadStream.
+        /// </summary>
+        public string PhysicalPath => null;
         public string Name { get; }
         /// <summary>
         /// This is the current time on every read, so the value changes from one call to the next.

@@ -10,6 +10,6 @@ namespace Calrara.App.Presenters
         /// <summary>
         /// Delivers app-side contacts, not SDK models.
         /// </summary>
-        void OnDataLoaded(List<App.Models.Contact> contacts);
+        void OnDataLoaded(List<Models.Contact> contacts);
     }
 }

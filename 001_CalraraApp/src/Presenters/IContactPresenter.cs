@@ -8,6 +8,6 @@ namespace Calrara.App.Presenters
         /// <summary>
         /// Saves a single app-side contact.
         /// </summary>
-        Task SaveAsync(App.Models.Contact contact);
+        Task SaveAsync(Models.Contact contact);
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
 using Calrara.App.Helpers;
 using Calrara.App.Models;
 using Calrara.App.Models.View;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
 using Calrara.App.Helpers;
 using Calrara.App.Models;
 using Calrara.App.Services;

@@ -1,6 +1,7 @@
 using System;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
 using AutoMapper;
 using Calrara.App.Helpers;
 using Calrara.App.Models;

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
 using Calrara.App.Models;
 using Calrara.App.Models.View;
 using Calrara.App.Services;

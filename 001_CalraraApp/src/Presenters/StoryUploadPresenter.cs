@@ -389,7 +389,7 @@ namespace Calrara.App.Presenters
 
                 // Book stories and all other types open different screens, and guest mode picks
                 // the guest variant of each. The result is one of four transitions.
-                if (type == StoryType.Book)
+                if (type == StoryType.Physical)
                 {
                     if (!App.isGuestMode)
                     {

@@ -2,7 +2,6 @@ using System;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using Calrara.Sdk.HandyTools;
 using Calrara.Sdk.Models.V1;
 
 namespace Calrara.App.Services

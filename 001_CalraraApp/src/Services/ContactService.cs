@@ -8,7 +8,6 @@ using Calrara.App.Data;
 using Calrara.App.Helpers;
 using Calrara.App.Models;
 using Calrara.Sdk;
-using Calrara.Sdk.HandyTools;
 
 namespace Calrara.App.Services
 {

@@ -87,33 +87,33 @@ namespace Calrara.App.Services
             }
 
             // The empty key makes the fallback checks below run when no cover name is found.
-            var image = new KeyValuePair<string, EpubByteContentFile>(string.Empty, null);
+            EpubLocalByteContentFile image = null;
 
-            var coverName = _book.Content.Cover?.FileName;
+            var coverName = _book.Content.Cover?.Key;
             if (!string.IsNullOrWhiteSpace(coverName))
             {
                 // Fallback order: key containing the cover file name, then any key containing
                 // "cover", then the first image. A book with no images gives null.
-                image = _book.Content.Images.Where(i => i.Key.ToLowerInvariant().Contains(coverName)).FirstOrDefault();
+                image = _book.Content.Images.Local.Where(i => i.Key.ToLowerInvariant().Contains(coverName)).FirstOrDefault();
             }
 
-            if (string.IsNullOrWhiteSpace(image.Key))
+            if (string.IsNullOrWhiteSpace(image?.Key))
             {
-                image = _book.Content.Images.Where(i => i.Key.ToLowerInvariant().Contains("cover")).FirstOrDefault();
+                image = _book.Content.Images.Local.Where(i => i.Key.ToLowerInvariant().Contains("cover")).FirstOrDefault();
             }
-            if (string.IsNullOrWhiteSpace(image.Key))
+            if (string.IsNullOrWhiteSpace(image?.Key))
             {
-                image = _book.Content.Images.FirstOrDefault();
+                image = _book.Content.Images.Local.FirstOrDefault();
             }
 
-            return (image.Value)?.Content;
+            return image?.Content;
         }
 
         private void LoadAssets()
         {
             void LoadImages(string directory)
             {
-                foreach (var image in _book.Content.Images)
+                foreach (var image in _book.Content.Images.Local)
                 {
                     var path = GetPathInsideDirectory(directory, image.Key);
                     if (path == null)
@@ -129,7 +129,7 @@ namespace Calrara.App.Services
                     // extracted assets.
                     if (!File.Exists(path))
                     {
-                        File.WriteAllBytes(path, image.Value.Content);
+                        File.WriteAllBytes(path, image.Content);
                     }
                 }
             }
@@ -137,7 +137,7 @@ namespace Calrara.App.Services
             void LoadCSS(string directory)
             {
 
-                foreach (var css in _book.Content.Css)
+                foreach (var css in _book.Content.Css.Local)
                 {
                     var path = GetPathInsideDirectory(directory, css.Key);
                     if (path == null)
@@ -151,7 +151,7 @@ namespace Calrara.App.Services
                     }
                     if (!File.Exists(path))
                     {
-                        var text = InjectFonts(css.Value.Content);
+                        var text = InjectFonts(css.Content);
                         File.WriteAllText(path, text);
                     }
                 }
@@ -159,7 +159,7 @@ namespace Calrara.App.Services
 
             void LoadFonts(string directory)
             {
-                foreach (var item in _book.Content.AllFiles)
+                foreach (var item in _book.Content.AllFiles.Local)
                 {
                     // Any file whose key contains "font" in any case counts as a font. Only byte
                     // files written in this call are added to _fontList.
@@ -177,7 +177,7 @@ namespace Calrara.App.Services
                         }
                         if (!File.Exists(path))
                         {
-                            if (item.Value is EpubByteContentFile byteContentFile)
+                            if (item is EpubLocalByteContentFile byteContentFile)
                             {
                                 File.WriteAllBytes(path, byteContentFile.Content);
                                 _fontList.Add(item.Key);
@@ -226,14 +226,14 @@ namespace Calrara.App.Services
         private string InjectLocalAssets(string data)
         {
             var uri = $"file://{GetAssetPath()}";
-            foreach (var image in _book.Content.Images)
+            foreach (var image in _book.Content.Images.Local)
             {
                 var path = Path.Combine(uri, image.Key);
                 // Plain text replace: every occurrence of the key in the page is rewritten,
                 // including where it appears inside longer text.
                 data = data.Replace(image.Key, path);
             }
-            foreach (var css in _book.Content.Css)
+            foreach (var css in _book.Content.Css.Local)
             {
                 var path = Path.Combine(uri, css.Key);
                 data = data.Replace(css.Key, path);
@@ -252,7 +252,7 @@ namespace Calrara.App.Services
         private string InjectFonts(string data)
         {
             var uri = $"file://{GetAssetPath()}";
-            foreach (var item in _book.Content.AllFiles)
+            foreach (var item in _book.Content.AllFiles.Local)
             {
                 if (item.Key.ToLowerInvariant().Contains("font"))
                 {

@@ -102,6 +102,7 @@ namespace Calrara.App.Services
         add_contacts,
         back_button_back,
         back_button_done,
+        upload_uploading_message,
     }
 
     /// <summary>

@@ -7,7 +7,6 @@ namespace Calrara.App.Services
     using Microsoft.IdentityModel.Tokens;
     using Calrara.Sdk.Models.IdMe;
     using Calrara.Sdk.Models.V1;
-    using Calrara.Sdk.Models.CalraraApi;
 
     /// <summary>
     /// Exchanges sign-in codes for tokens, keeps them in the "CalraraPrefs" group, and reads roles

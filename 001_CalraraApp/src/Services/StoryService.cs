@@ -59,7 +59,7 @@ namespace Calrara.App.Services
             {
                 // Offline, only the local database is read, so the result is whatever the last
                 // online call stored.
-                var storiesList = await _db.Stories.ReadAllDetailsAsync(@public: false);
+                var storiesList = await _db.Stories.ReadAllDetailsAsync(includeDeleted: false);
                 detailsModels = Mapper.Map<StoryDetailsModel[]>(storiesList);
             }
 
@@ -91,7 +91,7 @@ namespace Calrara.App.Services
                 {
                     return
                         Mapper.Map<StoryDetailsModel>(
-                            await _db.Stories.ReadDetailsAsync(Guid.Parse(storyId), @public: false));
+                            await _db.Stories.ReadDetailsAsync(Guid.Parse(storyId), includeDeleted: false));
                 }
             }
             // user is offline
@@ -99,7 +99,7 @@ namespace Calrara.App.Services
             {
                 return
                     Mapper.Map<StoryDetailsModel>(
-                        await _db.Stories.ReadDetailsAsync(Guid.Parse(storyId), @public: false));
+                        await _db.Stories.ReadDetailsAsync(Guid.Parse(storyId), includeDeleted: false));
             }
         }
 
@@ -198,8 +198,8 @@ namespace Calrara.App.Services
                 // Guest mode picks the guest variant of each query; the account id must parse as a
                 // GUID or Guid.Parse throws.
                 var guestMode = App.isGuestMode;
-                return Mapper.Map<StoryModel[]>(guestMode? await _db.Stories.ReadGuestNotUploadAsync(Guid.Parse(accountId), @public: false) 
-                    : await _db.Stories.ReadNotUploadAsync(Guid.Parse(accountId), @public: false));
+                return Mapper.Map<StoryModel[]>(guestMode? await _db.Stories.ReadGuestNotUploadAsync(Guid.Parse(accountId), includeDeleted: false) 
+                    : await _db.Stories.ReadNotUploadAsync(Guid.Parse(accountId), includeDeleted: false));
             });
         }
 
@@ -229,8 +229,8 @@ namespace Calrara.App.Services
             return ReadAllAsync(async () =>
             {
                 var guestMode = App.isGuestMode;
-                return Mapper.Map<StoryUploadModel[]>(guestMode? await _db.Stories.ReadGuestUploadAsync(Guid.Parse(accountId), @public: false) 
-                    : await _db.Stories.ReadUploadAsync(Guid.Parse(accountId), @public: false));
+                return Mapper.Map<StoryUploadModel[]>(guestMode? await _db.Stories.ReadGuestUploadAsync(Guid.Parse(accountId), includeDeleted: false) 
+                    : await _db.Stories.ReadUploadAsync(Guid.Parse(accountId), includeDeleted: false));
             });
         }
 

@@ -10,7 +10,6 @@ using System.IO;
 using Calrara.Sdk.Models.V1;
 using Calrara.Sdk;
 using Calrara.App.Data;
-using App.Settings;
 using Calrara.App.Models.View;
 
 namespace Calrara.App.Services

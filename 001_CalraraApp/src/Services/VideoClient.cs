@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Net.Http;
-using App.Settings;
 using System.Net.Http.Headers;
 using System.Web;
 using Calrara.Sdk.Models.V1;
@@ -24,7 +23,7 @@ namespace Calrara.App.Services
         /// </summary>
         public Task<ReadResult<VideoModel[]>> ReadVideoAsync(string authToken, DateTime? since = null)
         {
-            string endpoint = Api.VideoEndpoint;
+            string endpoint = App.Settings.Api.VideoEndpoint;
             if (since != null)
             {
                 endpoint = endpoint + "?since=" + since.Value.ToString("o");
@@ -34,12 +33,12 @@ namespace Calrara.App.Services
 
         public Task<VideoModel> ReadVideoAsync(string storyId, CancellationToken cancellationToken, string authToken)
         {
-            return _client.GetJsonAsync<VideoModel>(Api.VideoEndpoint + "/" + storyId, cancellationToken, authToken);
+            return _client.GetJsonAsync<VideoModel>(App.Settings.Api.VideoEndpoint + "/" + storyId, cancellationToken, authToken);
         }
 
         public Task<VideoModel> CreateVideoAsync(VideoModel model, string authToken)
         {
-            return _client.PostJsonAsync<VideoModel, VideoModel>(Api.VideoEndpoint, model, authToken);
+            return _client.PostJsonAsync<VideoModel, VideoModel>(App.Settings.Api.VideoEndpoint, model, authToken);
         }
 
         /// <summary>
@@ -47,7 +46,7 @@ namespace Calrara.App.Services
         /// </summary>
         public Task<VideoModel> UpdateVideoAsync(VideoModel model, string authToken)
         {
-            return _client.PutJsonAsync<VideoModel, VideoModel>(Api.VideoEndpoint + "/" + model.id.ToString(), model, authToken);
+            return _client.PutJsonAsync<VideoModel, VideoModel>(App.Settings.Api.VideoEndpoint + "/" + model.id.ToString(), model, authToken);
         }
 
         public Task DeleteVideoAsync(Guid id, string authToken)
@@ -61,7 +60,7 @@ namespace Calrara.App.Services
         /// </summary>
         public Task DeleteVideoAsync(string id, string authToken)
         {
-            return _client.DeleteAsync(Api.VideoEndpoint + "/" + id);
+            return _client.DeleteAsync(App.Settings.Api.VideoEndpoint + "/" + id);
         }
     }
 }

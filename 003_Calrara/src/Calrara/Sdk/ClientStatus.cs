@@ -11,6 +11,20 @@ namespace Calrara.Sdk
         updated,
         deleted,
         failed,
-        downloaded
+        downloaded,
+
+        // The app's names. Those that mean a state above share its value, so stored rows keep
+        // their meaning; the others take the values after downloaded.
+        Unchanged = unchanged,
+        CreatedOffline = created,
+        UpdatedOffline = updated,
+        DeletedOffline = deleted,
+        Failed = failed,
+        None = 6,
+        New = 7,
+        Pending = 8,
+        Uploading = 9,
+        Error = 10,
+        Synchronized = 11
     }
 }

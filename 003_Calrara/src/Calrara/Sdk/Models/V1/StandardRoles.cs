@@ -17,9 +17,9 @@ namespace Calrara.Sdk.Models.V1
         [Display(Name = "Civilian")]
         civilian = 40,
         [Display(Name = "Facilitator")]
-        facilitator = 50,
+        Facilitator = 50,
         [Display(Name = "Administrator")]
-        admin = 110,
+        Administrator = 110,
         [Display(Name = "Operations")]
         ops = 120,
         [Display(Name = "Support")]

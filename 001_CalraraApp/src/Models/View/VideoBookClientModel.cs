@@ -1,0 +1,10 @@
+namespace Calrara.App.Models.View
+{
+    /// <summary>
+    /// A video with content_file, the local path of the book read in it.
+    /// </summary>
+    public class VideoBookClientModel : VideoClientModel
+    {
+        public string content_file { get; set; }
+    }
+}

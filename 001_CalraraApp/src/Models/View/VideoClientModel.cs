@@ -1,0 +1,9 @@
+using Calrara.Sdk.Models.V1;
+
+namespace Calrara.App.Models.View
+{
+    public class VideoClientModel : VideoDetailsModel
+    {
+        public string client_path { get; set; }
+    }
+}

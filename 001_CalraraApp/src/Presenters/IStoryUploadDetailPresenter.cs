@@ -1,0 +1,6 @@
+namespace Calrara.App.Presenters
+{
+    public interface IStoryUploadDetailPresenter : IPresenter<IStoryUploadDetailView>
+    {
+    }
+}
