@@ -22,7 +22,7 @@ namespace Calrara.App.Data.Migrations
         {
             #pragma warning disable 612, 618
             // Records the EF Core tooling version that last wrote the snapshot.
-            modelBuilder.HasAnnotation("ProductVersion", "3.1.3");
+            modelBuilder.HasAnnotation("ProductVersion", "10.0.15");
 
             // SQLite has no native Guid or DateTime, so both are stored as TEXT and bools and
             // enums as INTEGER throughout this model.
@@ -361,6 +361,23 @@ namespace Calrara.App.Data.Migrations
                     b.ToTable("video");
                 });
 
+            modelBuilder.Entity("Calrara.App.Models.VideoFrame", b =>
+                {
+                    b.Property<Guid>("id")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("frame_watermark")
+                        .HasColumnType("TEXT");
+
+                    b.Property<string>("name")
+                        .HasColumnType("TEXT");
+
+                    b.HasKey("id");
+
+                    b.ToTable("video_frame");
+                });
+
             // This entity has no foreign key to video, so nothing ties video_id to an existing
             // row.
             modelBuilder.Entity("Calrara.App.Models.VideoSource", b =>
@@ -437,6 +454,8 @@ namespace Calrara.App.Data.Migrations
                     b.HasOne("Calrara.App.Models.Image", "profile_image")
                         .WithMany()
                         .HasForeignKey("profile_image_id");
+
+                    b.Navigation("profile_image");
                 });
 
             modelBuilder.Entity("Calrara.App.Models.Contact", b =>
@@ -453,6 +472,10 @@ namespace Calrara.App.Data.Migrations
                     b.HasOne("Calrara.App.Models.Account", "contact_account")
                         .WithMany()
                         .HasForeignKey("contact_account_id");
+
+                    b.Navigation("account");
+
+                    b.Navigation("contact_account");
                 });
 
             modelBuilder.Entity("Calrara.App.Models.Image", b =>
@@ -462,6 +485,8 @@ namespace Calrara.App.Data.Migrations
                         .HasForeignKey("account_id")
                         .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
+
+                    b.Navigation("account");
                 });
 
             modelBuilder.Entity("Calrara.App.Models.Share", b =>
@@ -479,6 +504,10 @@ namespace Calrara.App.Data.Migrations
                         .HasForeignKey("story_id")
                         .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
+
+                    b.Navigation("contact");
+
+                    b.Navigation("story");
                 });
 
             modelBuilder.Entity("Calrara.App.Models.Story", b =>
@@ -498,6 +527,12 @@ namespace Calrara.App.Data.Migrations
                     b.HasOne("Calrara.App.Models.Video", "video_image")
                         .WithMany()
                         .HasForeignKey("video_image_id");
+
+                    b.Navigation("account");
+
+                    b.Navigation("book_image");
+
+                    b.Navigation("video_image");
                 });
 
             modelBuilder.Entity("Calrara.App.Models.Video", b =>
@@ -507,6 +542,8 @@ namespace Calrara.App.Data.Migrations
                         .HasForeignKey("account_id")
                         .OnDelete(DeleteBehavior.Cascade)
                         .IsRequired();
+
+                    b.Navigation("account");
                 });
 
             modelBuilder.Entity("Calrara.Sdk.Models.V1.VideoSourceModel", b =>
@@ -516,6 +553,21 @@ namespace Calrara.App.Data.Migrations
                     b.HasOne("Calrara.App.Models.Video", null)
                         .WithMany("sources")
                         .HasForeignKey("Videoid");
+                });
+
+            modelBuilder.Entity("Calrara.App.Models.Account", b =>
+                {
+                    b.Navigation("stories");
+                });
+
+            modelBuilder.Entity("Calrara.App.Models.Story", b =>
+                {
+                    b.Navigation("shares");
+                });
+
+            modelBuilder.Entity("Calrara.App.Models.Video", b =>
+                {
+                    b.Navigation("sources");
                 });
             #pragma warning restore 612, 618
         }
