@@ -9,8 +9,12 @@ using Xunit;
 
 namespace Calrara.Tests
 {
-    public class MappingTests
+    public class MappingTests : IDisposable
     {
+        // The static mapper takes one Initialize per process, so each test leaves it unset.
+        public MappingTests() => Mapper.Reset();
+        public void Dispose() => Mapper.Reset();
+
         [Fact]
         public void ProfilesAreValidAndMapAStoryWithShares()
         {
