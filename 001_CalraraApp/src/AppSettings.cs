@@ -28,5 +28,7 @@ namespace Calrara.App
     {
         public string ClientId { get; set; }
         public string RedirectUri { get; set; }
+        public string AuthorizeEndpoint { get; set; }
+        public string Scope { get; set; }
     }
 }

@@ -589,76 +589,79 @@ namespace Calrara.App.Droid
 			public const int activity_auth = 2130903040;
 			
 			// aapt resource value: 0x7F030001
-			public const int activity_camera = 2130903041;
+			public const int activity_book_list = 2130903041;
 			
 			// aapt resource value: 0x7F030002
-			public const int activity_camera_portrait = 2130903042;
+			public const int activity_camera = 2130903042;
 			
 			// aapt resource value: 0x7F030003
-			public const int activity_contact = 2130903043;
+			public const int activity_camera_portrait = 2130903043;
 			
 			// aapt resource value: 0x7F030004
-			public const int activity_detail = 2130903044;
+			public const int activity_contact = 2130903044;
 			
 			// aapt resource value: 0x7F030005
-			public const int activity_main = 2130903045;
+			public const int activity_detail = 2130903045;
 			
 			// aapt resource value: 0x7F030006
-			public const int activity_signin = 2130903046;
+			public const int activity_main = 2130903046;
 			
 			// aapt resource value: 0x7F030007
-			public const int activity_story_edit = 2130903047;
+			public const int activity_signin = 2130903047;
 			
 			// aapt resource value: 0x7F030008
-			public const int activity_story_guest_contact = 2130903048;
+			public const int activity_story_edit = 2130903048;
 			
 			// aapt resource value: 0x7F030009
-			public const int activity_story_upload_detail = 2130903049;
+			public const int activity_story_guest_contact = 2130903049;
 			
 			// aapt resource value: 0x7F03000A
-			public const int camera_help_layout = 2130903050;
+			public const int activity_story_upload_detail = 2130903050;
 			
 			// aapt resource value: 0x7F03000B
-			public const int contact_item_layout = 2130903051;
+			public const int camera_help_layout = 2130903051;
 			
 			// aapt resource value: 0x7F03000C
-			public const int contact_list_layout = 2130903052;
+			public const int contact_item_layout = 2130903052;
 			
 			// aapt resource value: 0x7F03000D
-			public const int contact_selector_dialog = 2130903053;
+			public const int contact_list_layout = 2130903053;
 			
 			// aapt resource value: 0x7F03000E
-			public const int fragment_story_detail = 2130903054;
+			public const int contact_selector_dialog = 2130903054;
 			
 			// aapt resource value: 0x7F03000F
-			public const int fragment_story_upload_detail = 2130903055;
+			public const int fragment_story_detail = 2130903055;
 			
 			// aapt resource value: 0x7F030010
-			public const int fragment_story_upload_list = 2130903056;
+			public const int fragment_story_upload_detail = 2130903056;
 			
 			// aapt resource value: 0x7F030011
-			public const int fragment_things = 2130903057;
+			public const int fragment_story_upload_list = 2130903057;
 			
 			// aapt resource value: 0x7F030012
-			public const int guest_contact_item = 2130903058;
+			public const int fragment_things = 2130903058;
 			
 			// aapt resource value: 0x7F030013
-			public const int story_draft_list_content = 2130903059;
+			public const int guest_contact_item = 2130903059;
 			
 			// aapt resource value: 0x7F030014
-			public const int story_upload_progress_dialog = 2130903060;
+			public const int story_draft_list_content = 2130903060;
 			
 			// aapt resource value: 0x7F030015
-			public const int upload_list_item = 2130903061;
+			public const int story_upload_progress_dialog = 2130903061;
 			
 			// aapt resource value: 0x7F030016
-			public const int video_edit_layout = 2130903062;
+			public const int upload_list_item = 2130903062;
 			
 			// aapt resource value: 0x7F030017
-			public const int video_playback_fullscreen_layout = 2130903063;
+			public const int video_edit_layout = 2130903063;
 			
 			// aapt resource value: 0x7F030018
-			public const int video_playback_layout = 2130903064;
+			public const int video_playback_fullscreen_layout = 2130903064;
+			
+			// aapt resource value: 0x7F030019
+			public const int video_playback_layout = 2130903065;
 			
 			private Layout()
 			{
@@ -668,11 +671,11 @@ namespace Calrara.App.Droid
 		public partial class String
 		{
 			
-			// aapt resource value: 0x7F07005B
-			public const int account_upload_error = 2131165275;
+			// aapt resource value: 0x7F07005C
+			public const int account_upload_error = 2131165276;
 			
-			// aapt resource value: 0x7F07005E
-			public const int add_contacts = 2131165278;
+			// aapt resource value: 0x7F07005F
+			public const int add_contacts = 2131165279;
 			
 			// aapt resource value: 0x7F070000
 			public const int app_name = 2131165184;
@@ -689,11 +692,11 @@ namespace Calrara.App.Droid
 			// aapt resource value: 0x7F070005
 			public const int auth_ok_button = 2131165189;
 			
-			// aapt resource value: 0x7F07005D
-			public const int book_detail_load_error = 2131165277;
+			// aapt resource value: 0x7F07005E
+			public const int book_detail_load_error = 2131165278;
 			
-			// aapt resource value: 0x7F07005C
-			public const int book_list_load_error = 2131165276;
+			// aapt resource value: 0x7F07005D
+			public const int book_list_load_error = 2131165277;
 			
 			// aapt resource value: 0x7F070006
 			public const int cancel_button = 2131165190;
@@ -716,8 +719,8 @@ namespace Calrara.App.Droid
 			// aapt resource value: 0x7F07000F
 			public const int contact_story_title = 2131165199;
 			
-			// aapt resource value: 0x7F07004C
-			public const int contact_upload_error = 2131165260;
+			// aapt resource value: 0x7F07004D
+			public const int contact_upload_error = 2131165261;
 			
 			// aapt resource value: 0x7F070009
 			public const int dialog_btn_ok = 2131165193;
@@ -746,11 +749,11 @@ namespace Calrara.App.Droid
 			// aapt resource value: 0x7F070018
 			public const int email_exists_prompt = 2131165208;
 			
-			// aapt resource value: 0x7F07004E
-			public const int error_camera_attach = 2131165262;
-			
 			// aapt resource value: 0x7F07004F
-			public const int error_camera_start_recording = 2131165263;
+			public const int error_camera_attach = 2131165263;
+			
+			// aapt resource value: 0x7F070050
+			public const int error_camera_start_recording = 2131165264;
 			
 			// aapt resource value: 0x7F070041
 			public const int error_cant_create_account = 2131165249;
@@ -758,8 +761,8 @@ namespace Calrara.App.Droid
 			// aapt resource value: 0x7F070047
 			public const int error_cant_create_contact = 2131165255;
 			
-			// aapt resource value: 0x7F07005A
-			public const int error_cant_create_guest_contact = 2131165274;
+			// aapt resource value: 0x7F07005B
+			public const int error_cant_create_guest_contact = 2131165275;
 			
 			// aapt resource value: 0x7F07003F
 			public const int error_cant_create_story = 2131165247;
@@ -773,8 +776,8 @@ namespace Calrara.App.Droid
 			// aapt resource value: 0x7F07001A
 			public const int error_first_name = 2131165210;
 			
-			// aapt resource value: 0x7F070059
-			public const int error_guest_contact_attach = 2131165273;
+			// aapt resource value: 0x7F07005A
+			public const int error_guest_contact_attach = 2131165274;
 			
 			// aapt resource value: 0x7F07001B
 			public const int error_last_name = 2131165211;
@@ -806,29 +809,29 @@ namespace Calrara.App.Droid
 			// aapt resource value: 0x7F07000A
 			public const int popup_message_info_ok_button = 2131165194;
 			
-			// aapt resource value: 0x7F070057
-			public const int save_picture_failed = 2131165271;
-			
-			// aapt resource value: 0x7F070051
-			public const int signin_no_wifi_dialog_message = 2131165265;
+			// aapt resource value: 0x7F070058
+			public const int save_picture_failed = 2131165272;
 			
 			// aapt resource value: 0x7F070052
-			public const int signin_no_wifi_dialog_ok_text = 2131165266;
-			
-			// aapt resource value: 0x7F070050
-			public const int signin_no_wifi_dialog_title = 2131165264;
-			
-			// aapt resource value: 0x7F070056
-			public const int signout_cancel_text = 2131165270;
-			
-			// aapt resource value: 0x7F070054
-			public const int signout_dialog_message = 2131165268;
+			public const int signin_no_wifi_dialog_message = 2131165266;
 			
 			// aapt resource value: 0x7F070053
-			public const int signout_dialog_title = 2131165267;
+			public const int signin_no_wifi_dialog_ok_text = 2131165267;
+			
+			// aapt resource value: 0x7F070051
+			public const int signin_no_wifi_dialog_title = 2131165265;
+			
+			// aapt resource value: 0x7F070057
+			public const int signout_cancel_text = 2131165271;
 			
 			// aapt resource value: 0x7F070055
-			public const int signout_ok_text = 2131165269;
+			public const int signout_dialog_message = 2131165269;
+			
+			// aapt resource value: 0x7F070054
+			public const int signout_dialog_title = 2131165268;
+			
+			// aapt resource value: 0x7F070056
+			public const int signout_ok_text = 2131165270;
 			
 			// aapt resource value: 0x7F070022
 			public const int story_delete_areyousure = 2131165218;
@@ -890,8 +893,8 @@ namespace Calrara.App.Droid
 			// aapt resource value: 0x7F07002D
 			public const int story_upload_commit_warning = 2131165229;
 			
-			// aapt resource value: 0x7F07004D
-			public const int story_upload_error = 2131165261;
+			// aapt resource value: 0x7F07004E
+			public const int story_upload_error = 2131165262;
 			
 			// aapt resource value: 0x7F070043
 			public const int story_video_load_error = 2131165251;
@@ -899,8 +902,8 @@ namespace Calrara.App.Droid
 			// aapt resource value: 0x7F070001
 			public const int title_story_edit = 2131165185;
 			
-			// aapt resource value: 0x7F070058
-			public const int title_story_new = 2131165272;
+			// aapt resource value: 0x7F070059
+			public const int title_story_new = 2131165273;
 			
 			// aapt resource value: 0x7F070049
 			public const int upload_complete_message = 2131165257;
@@ -910,6 +913,9 @@ namespace Calrara.App.Droid
 			
 			// aapt resource value: 0x7F07004B
 			public const int upload_pending_message = 2131165259;
+			
+			// aapt resource value: 0x7F07004C
+			public const int upload_uploading_message = 2131165260;
 			
 			// aapt resource value: 0x7F070030
 			public const int validation_confirm_over_eighteen = 2131165232;
