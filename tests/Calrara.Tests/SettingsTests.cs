@@ -19,6 +19,7 @@ namespace Calrara.Tests
                 Assert.True(Uri.IsWellFormedUriString((string)property.GetValue(settings.Api), UriKind.Absolute), property.Name);
             }
             Assert.Equal("calrara-reader", settings.IdMe.ClientId);
+            // The platform file, read after appsettings.json, sets the app's own redirect scheme.
             Assert.Equal("org.calrara.reader://oauth", settings.IdMe.RedirectUri);
         }
     }

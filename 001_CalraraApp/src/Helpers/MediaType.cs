@@ -9,8 +9,8 @@ namespace Calrara.App.Helpers
         public const int TypeVideo = MediaTypes.MEDIA_TYPE_VIDEO;
         public const int Video = MediaTypes.MEDIA_TYPE_VIDEO;
         /// <summary>
-        /// The second video a download keeps beside the story's video (StoryService.DownloadStoryVideo
-        /// writes it under the e-book code).
+        /// The other file a download writes beside the story's video: its e-book
+        /// (StoryService.DownloadStoryVideo).
         /// </summary>
         public const int VideoTmp = MediaTypes.MEDIA_TYPE_E_BOOK;
     }
