@@ -85,7 +85,7 @@ namespace Calrara.Server
                 return Api.BadBody();
             }
             var caller = http.Caller();
-            if (caller.roles?.Any(r => r == StandardRoles.facilitator || r == StandardRoles.admin) != true)
+            if (caller.roles?.Any(r => r == StandardRoles.Facilitator || r == StandardRoles.Administrator) != true)
             {
                 return Api.Error(StatusCodes.Status403Forbidden, "Only a facilitator can set up guests.");
             }

@@ -93,9 +93,9 @@ namespace Calrara.Server
             var subgroups = profile.subgroups ?? "";
             StandardRoles role;
             if (group == "facilitator")
-                role = StandardRoles.facilitator;
+                role = StandardRoles.Facilitator;
             else if (group == "admin" || group == "administrator")
-                role = StandardRoles.admin;
+                role = StandardRoles.Administrator;
             else if (group != "military")
                 role = StandardRoles.civilian;
             else if (subgroups.Contains(IdMeSubgroup.Military.MilitarySpouse, StringComparison.OrdinalIgnoreCase))

@@ -23,15 +23,15 @@ namespace Calrara.Server
         }
 
         /// <summary>
-        /// The role claims have the full type ClaimTypes.Role, which the app reads; admin is named
-        /// "administrator" there.
+        /// The role claims have the full type ClaimTypes.Role, which the app reads, and the role's
+        /// name in lower case.
         /// </summary>
         public string Issue(AccountModel account)
         {
             var claims = new List<Claim> { new Claim(JwtRegisteredClaimNames.Sub, account.id.ToString()) };
             foreach (var role in account.roles ?? new StandardRoles[0])
             {
-                claims.Add(new Claim(ClaimTypes.Role, role == StandardRoles.admin ? "administrator" : role.ToString()));
+                claims.Add(new Claim(ClaimTypes.Role, role.ToString().ToLowerInvariant()));
             }
             var now = DateTime.UtcNow;
             var token = new JwtSecurityToken(Issuer, Issuer, claims, now, now.AddSeconds(ExpiresIn),
