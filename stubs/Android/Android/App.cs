@@ -55,6 +55,7 @@ namespace Android.App
         internal Intent ResultData { get; private set; }
 
         public virtual Intent Intent { get; internal set; }
+        public virtual LayoutInflater LayoutInflater => LayoutInflater.From(this);
         public virtual Window Window { get; } = new PhoneWindow();
         public virtual IWindowManager WindowManager { get; } = new PhoneWindowManager();
         public virtual ScreenOrientation RequestedOrientation { get; set; }

@@ -23,6 +23,8 @@ namespace Android.Content
         public abstract Java.IO.File GetExternalFilesDir(string type);
         public abstract ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode);
 
+        public abstract string PackageName { get; }
+
         public string GetString(int resId) => Resources.GetString(resId);
     }
 
@@ -31,6 +33,7 @@ namespace Android.Content
     {
         public override Resources Resources => Phone.Current.AppResources;
         public override Java.IO.File FilesDir => Phone.Current.DataFolder("files");
+        public override string PackageName => Phone.Current.Resources.App.GetName().Name;
 
         public override Permission CheckSelfPermission(string permission) => Permission.Granted;
         public override Java.Lang.Object GetSystemService(string name) => Phone.Current.SystemService(name);
@@ -68,6 +71,7 @@ namespace Android.Content
 
     public class Intent : Java.Lang.Object
     {
+        public const string ActionMain = "android.intent.action.MAIN";
         public const string ActionView = "android.intent.action.VIEW";
         public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
         public const string CategoryDefault = "android.intent.category.DEFAULT";
@@ -76,12 +80,14 @@ namespace Android.Content
 
         public Intent(Context packageContext, Type type) { Component = type; }
 
+        internal Intent(string action, Type type) : this(action) { Component = type; }
+
         public Intent(string action) { Action = action; }
 
         public Intent(string action, Android.Net.Uri uri) { Action = action; Data = uri; }
 
         internal Type Component { get; }
-        internal string Action { get; }
+        public virtual string Action { get; }
         internal ActivityFlags Flags { get; private set; }
 
         public virtual Android.Net.Uri Data { get; }
@@ -173,6 +179,9 @@ namespace Android.Content.Res
         public virtual Configuration Configuration { get; } = new Configuration();
 
         public virtual string GetString(int id) => _table.GetString(id);
+
+        /// <summary>The id of Resource.DefType.Name (defType "string", "id", "drawable"...), or 0.</summary>
+        public virtual int GetIdentifier(string name, string defType, string defPackage) => _table.Id(defType, name);
 
         public virtual string[] GetStringArray(int id) => _table.GetStringArray(id);
     }

@@ -9,17 +9,6 @@ using Android.Widget;
 
 namespace Android.Graphics
 {
-    public struct Color
-    {
-        readonly int _argb;
-
-        public Color(int argb) { _argb = argb; }
-
-        public int ToArgb() => _argb;
-
-        public override string ToString() => "#" + _argb.ToString("X8");
-    }
-
     public enum ImageFormatType { Rgb565 = 4, Jpeg = 256 }
 
     public class Matrix : Java.Lang.Object

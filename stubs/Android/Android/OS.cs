@@ -143,6 +143,7 @@ namespace Android.Util
     public sealed class Log
     {
         public static int Debug(string tag, string msg) => Write("D", tag, msg);
+        public static int Info(string tag, string msg) => Write("I", tag, msg);
         public static int Error(string tag, string msg) => Write("E", tag, msg);
 
         static int Write(string level, string tag, string msg)

@@ -35,8 +35,7 @@ namespace Android.Views
         internal ViewGroup Parent { get; set; }
         internal string ElementName { get; set; }
         internal View FocusedView { get; set; }
-        internal Android.Graphics.Color? BackgroundColor { get; private set; }
-        internal Drawable BackgroundDrawable { get; private set; }
+        internal string BackgroundName { get; private set; }
 
         public virtual int Id { get; set; }
         public virtual Context Context { get; }
@@ -44,7 +43,7 @@ namespace Android.Views
         public virtual bool Enabled { get; set; } = true;
         public virtual Java.Lang.Object Tag { get; set; }
         public virtual ViewGroup.LayoutParams LayoutParameters { get; set; }
-        public virtual Drawable Background { set { BackgroundDrawable = value; } }
+        public virtual Drawable Background { set { BackgroundName = value?.Name; } }
         public virtual bool Clickable { get => _clickable ?? IsClickableByDefault; set => _clickable = value; }
         public virtual bool LongClickable { get; set; }
         public virtual bool Focusable { get; set; } = true;
@@ -87,7 +86,8 @@ namespace Android.Views
 
         public virtual void ScrollTo(int x, int y) { }
 
-        public void SetBackgroundColor(Android.Graphics.Color color) => BackgroundColor = color;
+        public virtual void SetBackgroundResource(int resid) =>
+            BackgroundName = Phone.Current.Resources.Name("color", resid) is { } color ? "@color/" + color : "@drawable/" + Phone.Current.Resources.Name("drawable", resid);
 
         internal virtual bool IsClickableByDefault => false;
 

@@ -117,6 +117,11 @@ namespace Android.Widget
         public CheckBox(Context context, IAttributeSet attrs = null) : base(context, attrs) { }
     }
 
+    public class Switch : CompoundButton
+    {
+        public Switch(Context context, IAttributeSet attrs = null) : base(context, attrs) { }
+    }
+
     public class ImageView : View
     {
         public ImageView(Context context, IAttributeSet attrs = null) : base(context, attrs) { }
@@ -193,6 +198,13 @@ namespace Android.Widget
         public abstract View GetView(int position, View convertView, ViewGroup parent);
 
         public virtual void NotifyDataSetChanged() => Changed?.Invoke();
+    }
+
+    public abstract class BaseAdapter<T> : BaseAdapter
+    {
+        public abstract T this[int position] { get; }
+
+        public override Java.Lang.Object GetItem(int position) => this[position] as Java.Lang.Object ?? this[position]?.ToString();
     }
 
     public class ArrayAdapter<T> : BaseAdapter

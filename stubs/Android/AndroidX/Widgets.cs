@@ -17,7 +17,7 @@ namespace AndroidX.AppCompat.App
     {
         internal ActionBar() { }
 
-        internal bool HomeAsUp { get; private set; }
+        internal bool HomeAsUp { get; private protected set; }
 
         public abstract void SetDisplayHomeAsUpEnabled(bool showHomeAsUp);
 
@@ -28,10 +28,11 @@ namespace AndroidX.AppCompat.App
         {
             readonly AndroidX.AppCompat.Widget.Toolbar _toolbar;
 
-            public Bar(AndroidX.AppCompat.Widget.Toolbar toolbar, string title)
+            public Bar(AndroidX.AppCompat.Widget.Toolbar toolbar, string title, bool homeAsUp)
             {
                 _toolbar = toolbar;
                 Title = title;
+                HomeAsUp = homeAsUp;
             }
 
             public override string Title
@@ -49,14 +50,17 @@ namespace AndroidX.AppCompat.App
         }
     }
 
+    /// <summary>The action bar shows the activity's label, and an up arrow when it has a parent activity.</summary>
     public class AppCompatActivity : AndroidX.Fragment.App.FragmentActivity
     {
         ActionBar _actionBar;
 
-        public virtual ActionBar SupportActionBar => _actionBar ??= new ActionBar.Bar(null, Phone.Current.Label(this));
+        public virtual ActionBar SupportActionBar => _actionBar ??= NewBar(null);
 
-        public virtual void SetSupportActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar) =>
-            _actionBar = new ActionBar.Bar(toolbar, Phone.Current.Label(this));
+        public virtual void SetSupportActionBar(AndroidX.AppCompat.Widget.Toolbar toolbar) => _actionBar = NewBar(toolbar);
+
+        ActionBar NewBar(AndroidX.AppCompat.Widget.Toolbar toolbar) =>
+            new ActionBar.Bar(toolbar, Phone.Current.Label(this), Screens.Attribute(this)?.ParentActivity != null);
     }
 }
 
@@ -116,8 +120,6 @@ namespace AndroidX.Core.Content
     public class ContextCompat : Java.Lang.Object
     {
         public static Drawable GetDrawable(Context context, int id) => new Drawable("@drawable/" + Phone.Current.Resources.Name("drawable", id));
-
-        public static int GetColor(Context context, int id) => Phone.Current.Resources.GetColor(id);
     }
 }
 
@@ -312,6 +314,8 @@ namespace AndroidX.ViewPager.Widget
 
         public virtual void NotifyDataSetChanged() => Changed?.Invoke();
 
+        public virtual Java.Lang.ICharSequence GetPageTitleFormatted(int position) => null;
+
         internal abstract Java.Lang.Object InstantiatePage(ViewGroup pager, int position);
         internal abstract void DestroyPage(ViewGroup pager, Java.Lang.Object page);
     }
@@ -354,6 +358,7 @@ namespace AndroidX.ViewPager.Widget
 
         internal int Count => _adapter?.Count ?? 0;
         internal int Current => _current;
+        internal string PageTitle(int position) => _adapter?.GetPageTitleFormatted(position)?.ToString();
 
         public virtual void SetCurrentItem(int item, bool smoothScroll)
         {

@@ -2,6 +2,7 @@
 // Xamarin.Essentials (the media picker) and Plugin.CurrentActivity.
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Android.Content;
 using Android.Host;
@@ -72,6 +73,22 @@ namespace Google.Android.Material.TextField
     }
 }
 
+namespace Google.Android.Material.Tabs
+{
+    /// <summary>The tabs of a pager, titled by its adapter; a tap on row n by the host selects tab n.</summary>
+    public class TabLayout : FrameLayout
+    {
+        public TabLayout(Context context, IAttributeSet attrs = null) : base(context, attrs) { }
+
+        internal AndroidX.ViewPager.Widget.ViewPager Pager { get; private set; }
+
+        public void SetupWithViewPager(AndroidX.ViewPager.Widget.ViewPager viewPager) => Pager = viewPager;
+
+        internal override string Describe() => Pager == null ? "" : string.Join(" ", Enumerable.Range(0, Pager.Count)
+            .Select(i => i == Pager.Current ? $"[{Pager.PageTitle(i)}]" : Pager.PageTitle(i)));
+    }
+}
+
 namespace Google.Android.Material.TabLayout
 {
     // 002 imports this namespace and uses none of its types.
@@ -95,19 +112,19 @@ namespace Xamarin.Essentials
         public string FullPath { get; }
     }
 
-    /// <summary>The user picks a blank placeholder photo or video, copied to the app's cache.</summary>
+    /// <summary>The picker's screen comes and goes; the user picks a blank placeholder photo or video, copied to the app's cache.</summary>
     public static class MediaPicker
     {
         public static Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) => Pick("placeholder.jpg");
 
         public static Task<FileResult> PickVideoAsync(MediaPickerOptions options = null) => Pick("placeholder.mp4");
 
-        static Task<FileResult> Pick(string placeholder)
+        static Task<FileResult> Pick(string placeholder) => Phone.Current.Screens.Visit(() =>
         {
             var folder = Phone.Current.DataFolder("cache").AbsolutePath;
             var path = Path.Combine(folder, "picked_" + Guid.NewGuid().ToString("N") + Path.GetExtension(placeholder));
             File.WriteAllBytes(path, Placeholders.Bytes(placeholder));
-            return Task.FromResult(new FileResult(path));
-        }
+            return new FileResult(path);
+        });
     }
 }

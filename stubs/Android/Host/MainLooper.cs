@@ -20,6 +20,8 @@ namespace Android.Host
         bool _stopped;
         int _asyncOperations;
         long _lastActivity = Stopwatch.GetTimestamp();
+        long _timers = Timer.ActiveCount;
+        long _timersRose;
         Exception _crash;
 
         internal MainLooper()
@@ -99,9 +101,11 @@ namespace Android.Host
         /// <summary>
         /// Waits until the app is idle, or throws after the timeout. Idle means: nothing queued or
         /// running on the main thread, no async void method (lifecycle override, event handler)
-        /// still awaiting, no HTTP request in flight, and nothing posted, completed or answered
-        /// for the quiet period (this covers fire-and-forget tasks between two of their steps).
-        /// An exception that escaped to the main thread (an app crash) is thrown here.
+        /// still awaiting, no HTTP request in flight, no new timer pending (a Task.Delay; a timer
+        /// that stays over a second, such as HttpClient's pool timer, is then taken as background),
+        /// and nothing posted, completed or answered for the quiet period (this covers
+        /// fire-and-forget tasks between two of their steps). An exception that escaped to the
+        /// main thread (an app crash) is thrown here.
         /// </summary>
         public void RunUntilIdle(TimeSpan quietPeriod, TimeSpan timeout)
         {
@@ -121,7 +125,7 @@ namespace Android.Host
                     }
                     var now = Stopwatch.GetTimestamp();
                     var last = Math.Max(_lastActivity, HttpRequests.LastActivity);
-                    var busy = _queue.Count > 0 || _running || _asyncOperations > 0 || HttpRequests.InFlight > 0;
+                    var busy = _queue.Count > 0 || _running || _asyncOperations > 0 || HttpRequests.InFlight > 0 || TimerPending(now);
                     if (!busy && now - last >= quiet)
                         return;
                     if (now > deadline)
@@ -129,6 +133,20 @@ namespace Android.Host
                     Monitor.Wait(_lock, 5);
                 }
             }
+        }
+
+        bool TimerPending(long now)
+        {
+            var timers = Timer.ActiveCount;
+            if (timers <= _timers || _timersRose != 0 && now - _timersRose > Stopwatch.Frequency)
+            {
+                _timers = timers;
+                _timersRose = 0;
+                return false;
+            }
+            if (_timersRose == 0)
+                _timersRose = now;
+            return true;
         }
 
         internal void Stop()

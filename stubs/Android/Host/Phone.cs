@@ -67,19 +67,27 @@ namespace Android.Host
         {
             Current?.Dispose();
             var phone = Current = new Phone(app);
-            phone.Looper.Invoke(() =>
+            try
             {
-                var types = app.GetTypes();
-                var applicationType = types.FirstOrDefault(t => t.GetCustomAttribute<ApplicationAttribute>() != null) ?? typeof(Application);
-                phone.Application = (Application)(applicationType.GetConstructor(new[] { typeof(IntPtr), typeof(Android.Runtime.JniHandleOwnership) }) is { } ctor
-                    ? ctor.Invoke(new object[] { IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer })
-                    : Activator.CreateInstance(applicationType, true));
-                phone.Application.OnCreate();
-                var launcher = types.FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
-                    ?? throw new InvalidOperationException("No activity has MainLauncher = true.");
-                phone.Screens.Start(phone.Application, new Intent(phone.Application, launcher), -1);
-            });
-            phone.RunUntilIdle();
+                phone.Looper.Invoke(() =>
+                {
+                    var types = app.GetTypes();
+                    var applicationType = types.FirstOrDefault(t => t.GetCustomAttribute<ApplicationAttribute>() != null) ?? typeof(Application);
+                    phone.Application = (Application)(applicationType.GetConstructor(new[] { typeof(IntPtr), typeof(Android.Runtime.JniHandleOwnership) }) is { } ctor
+                        ? ctor.Invoke(new object[] { IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer })
+                        : Activator.CreateInstance(applicationType, true));
+                    phone.Application.OnCreate();
+                    var launcher = types.FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
+                        ?? throw new InvalidOperationException("No activity has MainLauncher = true.");
+                    phone.Screens.Start(phone.Application, new Intent(Intent.ActionMain, launcher), -1);
+                });
+                phone.RunUntilIdle();
+            }
+            catch
+            {
+                phone.Dispose();
+                throw;
+            }
             return phone;
         }
 
@@ -137,9 +145,9 @@ namespace Android.Host
         public string IdName(View view) => view.Id == 0 ? null : Resources.Name("id", view.Id);
 
         /// <summary>A view's class and state in one line, e.g. CheckBox [x] "Over 18" (disabled).</summary>
-        public static string Describe(View view) =>
+        public string Describe(View view) => Looper.Invoke(() =>
             string.Join(" ", new[] { view.ElementName?.Split('.').Last() ?? view.GetType().Name, view.Describe(),
-                view.Enabled ? "" : "(disabled)", view.BackgroundColor?.ToString() ?? "" }.Where(s => s.Length > 0));
+                view.Enabled ? "" : "(disabled)", view.BackgroundName ?? "" }.Where(s => s.Length > 0)));
 
         /// <summary>The first visible view with this id, in the dialog first, or null.</summary>
         public View Find(string id) => Looper.Invoke(() => FindShown(id));
@@ -147,15 +155,22 @@ namespace Android.Host
         /// <summary>Row n of a list (RecyclerView, ListView).</summary>
         public View Row(string listId, int row) => Looper.Invoke(() => RowOf(Require(listId), row));
 
-        /// <summary>Taps a view: the nearest clickable one from it upwards takes the click. A spinner opens for Pick, a swipe-refresh layout is pulled.</summary>
+        /// <summary>
+        /// Taps a view: the nearest clickable one from it upwards takes the click (a row of a
+        /// ListView without one raises ItemClick). A spinner opens for Pick, a swipe-refresh layout
+        /// is pulled. While a dialog shows, only its views can be touched.
+        /// </summary>
         public void Tap(string id) => Looper.Invoke(() => TapView(Require(id)));
 
-        /// <summary>Taps row n of a list, or selects page n of a pager.</summary>
+        /// <summary>Taps row n of a list, or selects page n of a pager or tab n of a tab layout.</summary>
         public void Tap(string id, int row) => Looper.Invoke(() =>
         {
             var view = Require(id);
+            Touchable(view);
             if (view is ViewPager pager)
                 pager.SetCurrentItem(row, true);
+            else if (view is Google.Android.Material.Tabs.TabLayout tabs && tabs.Pager != null)
+                tabs.Pager.SetCurrentItem(row, true);
             else
                 TapView(RowOf(view, row));
         });
@@ -168,6 +183,7 @@ namespace Android.Host
         public void Type(string id, string text) => Looper.Invoke(() =>
         {
             var field = Require(id) as EditText ?? throw new ArgumentException(id + " is not a text field.");
+            Touchable(field);
             if (!field.Enabled || !field.FocusableInTouchMode)
                 throw new InvalidOperationException(id + " does not take input.");
             field.RequestFocus();
@@ -296,12 +312,15 @@ namespace Android.Host
             return _dialogs.LastOrDefault(d => d.Context is not Activity || d.Context == Screens.Top);
         }
 
+        /// <summary>The views at the top of the dialog, then of the activity's content.</summary>
         IEnumerable<View> Roots()
         {
             if (TopDialog() is { } dialog)
-                yield return dialog.Frame;
+                foreach (var view in dialog.Frame.Children)
+                    yield return view;
             if (Screens.Top != null)
-                yield return Screens.Top.Decor;
+                foreach (var view in Screens.Top.Decor.Content.Children)
+                    yield return view;
         }
 
         View FindShown(string id)
@@ -328,10 +347,18 @@ namespace Android.Host
             return rows[row];
         }
 
-        void TapView(View view)
+        /// <summary>A view the user can touch: on the screen, and in the dialog when one shows.</summary>
+        void Touchable(View view)
         {
             if (!view.IsShown)
                 throw new InvalidOperationException("The view is not on the screen.");
+            if (TopDialog() is { } dialog && view.Root != dialog.Frame)
+                throw new InvalidOperationException("A dialog covers the screen.");
+        }
+
+        void TapView(View view)
+        {
+            Touchable(view);
             switch (view)
             {
                 case Spinner spinner when spinner.Enabled:

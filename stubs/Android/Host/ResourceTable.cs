@@ -63,19 +63,14 @@ namespace Android.Host
 
         public string GetString(int id) => Text(Value("string", Name("string", id), id));
 
+        public string GetString(string name) => Text(Value("string", name, 0));
+
         public string[] GetStringArray(int id) =>
             Value("string-array", Name("array", id), id).Elements("item").Select(Text).ToArray();
 
-        public int GetColor(int id)
-        {
-            var text = Value("color", Name("color", id), id).Value.Trim().TrimStart('#');
-            var argb = Convert.ToUInt32(text, 16);
-            return (int)(text.Length <= 6 ? argb | 0xFF000000 : argb);
-        }
-
         /// <summary>A literal text, or the string an "@string/x" reference names.</summary>
         public string Resolve(string text) =>
-            text != null && text.StartsWith("@string/") ? GetString(Reference(text)) : text;
+            text != null && text.StartsWith("@string/") ? GetString(text["@string/".Length..]) : text;
 
         public XDocument Layout(int id)
         {

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -44,6 +45,32 @@ namespace Android.Host
                 DoFinish(source);
             }
         });
+
+        /// <summary>
+        /// Another app's screen (the media picker) comes over the current activity, does its
+        /// work, and goes: the activity is stopped, then started and resumed again.
+        /// </summary>
+        public Task<T> Visit<T>(Func<T> work)
+        {
+            var done = new TaskCompletionSource<T>();
+            _phone.Looper.Post(() =>
+            {
+                var top = Top;
+                if (top != null)
+                    Stop(top);
+                try
+                {
+                    done.SetResult(work());
+                }
+                catch (Exception e)
+                {
+                    done.SetException(e);
+                }
+                if (top != null && top == Top)
+                    Resume(top);
+            });
+            return done.Task;
+        }
 
         /// <summary>
         /// The activity class of an intent: its component, or the app's activity whose

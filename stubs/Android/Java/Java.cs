@@ -22,6 +22,15 @@ namespace Java.Lang
         }
     }
 
+    public interface ICharSequence { }
+
+    public sealed class String : Object, ICharSequence
+    {
+        readonly string _value;
+        public String(string value) { _value = value; }
+        public override string ToString() => _value;
+    }
+
     public class Throwable : System.Exception
     {
         public Throwable() { }
