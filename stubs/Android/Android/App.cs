@@ -24,8 +24,6 @@ namespace Android.App
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ApplicationAttribute : Attribute { }
 
-    public enum Result { Canceled = 0, Ok = -1, FirstUser = 1 }
-
     /// <summary>The host creates the class marked [Application] first and runs its OnCreate.</summary>
     public class Application : ContextWrapper
     {
@@ -49,10 +47,6 @@ namespace Android.App
 
         internal ActivityState State { get; set; }
         internal bool IsFinishing { get; set; }
-        internal int RequestCode { get; set; } = -1;
-        internal Activity ResultTo { get; set; }
-        internal Result ResultCode { get; private set; } = Result.Canceled;
-        internal Intent ResultData { get; private set; }
 
         public virtual Intent Intent { get; internal set; }
         public virtual LayoutInflater LayoutInflater => LayoutInflater.From(this);
@@ -82,15 +76,6 @@ namespace Android.App
         // Permissions are granted: nothing is asked.
         public void RequestPermissions(string[] permissions, int requestCode) { }
 
-        public virtual void StartActivityForResult(Intent intent, int requestCode) =>
-            Phone.Current.Screens.Start(this, intent, requestCode);
-
-        public void SetResult(Result resultCode, Intent data = null)
-        {
-            ResultCode = resultCode;
-            ResultData = data;
-        }
-
         public virtual void OnBackPressed() => Finish();
 
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
@@ -107,7 +92,6 @@ namespace Android.App
         protected virtual void OnSaveInstanceState(Bundle outState) { }
         protected virtual void OnStop() { }
         protected virtual void OnDestroy() { }
-        protected virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
 
         // The host's entries to the lifecycle callbacks.
         internal void PerformCreate(Bundle state) => OnCreate(state);
@@ -118,8 +102,6 @@ namespace Android.App
         internal void PerformSaveInstanceState(Bundle state) => OnSaveInstanceState(state);
         internal void PerformStop() => OnStop();
         internal void PerformDestroy() => OnDestroy();
-        internal void PerformActivityResult(int requestCode, Result resultCode, Intent data) =>
-            OnActivityResult(requestCode, resultCode, data);
 
         internal virtual void FragmentsMoveTo(FragmentState state) { }
 

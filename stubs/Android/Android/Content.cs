@@ -37,7 +37,7 @@ namespace Android.Content
 
         public override Permission CheckSelfPermission(string permission) => Permission.Granted;
         public override Java.Lang.Object GetSystemService(string name) => Phone.Current.SystemService(name);
-        public override void StartActivity(Intent intent) => Phone.Current.Screens.Start(this, intent, -1);
+        public override void StartActivity(Intent intent) => Phone.Current.Screens.Start(intent);
 
         public override Java.IO.File GetExternalFilesDir(string type) =>
             Phone.Current.DataFolder(type == null ? "external/files" : "external/files/" + type);

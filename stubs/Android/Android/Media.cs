@@ -175,6 +175,7 @@ namespace Android.Media
         public void Release() { }
     }
 
+    /// <summary>A video is upright and lasts as long as its MP4 header says.</summary>
     public class MediaMetadataRetriever : Java.Lang.Object
     {
         string _path;

@@ -34,14 +34,12 @@ namespace Android.OS
 
     public interface IBinder { }
 
-    /// <summary>External storage is mounted, under the phone's data folder.</summary>
+    /// <summary>External storage is mounted (its app folder lies under the phone's data folder).</summary>
     public class Environment
     {
         public const string MediaMounted = "mounted";
 
         public static string ExternalStorageState => MediaMounted;
-
-        public static Java.IO.File ExternalStorageDirectory => Phone.Current.DataFolder("external");
     }
 }
 

@@ -1,5 +1,5 @@
 // A stand-in of the Android host: Android.Views. Views keep their state and raise their events
-// when the host taps them; there is no drawing and no layout pass.
+// when the host taps them; nothing is drawn or measured.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -63,7 +63,12 @@ namespace Android.Views
             remove { _click -= value; }
         }
 
-        public event EventHandler<LongClickEventArgs> LongClick;
+        // The host has no long press.
+        public event EventHandler<LongClickEventArgs> LongClick
+        {
+            add { LongClickable = true; }
+            remove { }
+        }
 
         /// <summary>Replaces the click listener: handlers added through Click are dropped too.</summary>
         public virtual void SetOnClickListener(IOnClickListener l)
@@ -117,8 +122,6 @@ namespace Android.Views
         }
 
         internal virtual void Layout() { }
-
-        internal void PerformLongClick() => LongClick?.Invoke(this, new LongClickEventArgs { Handled = true });
 
         /// <summary>Applies the layout XML attributes of this view's element.</summary>
         internal virtual void Inflated(LayoutAttributes attrs)

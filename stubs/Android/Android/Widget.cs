@@ -239,16 +239,6 @@ namespace Android.Widget
 
         protected AdapterView(Context context, IAttributeSet attrs = null) : base(context, attrs) { }
 
-        public event EventHandler<ItemClickEventArgs> ItemClick;
-
-        public class ItemClickEventArgs : EventArgs
-        {
-            internal ItemClickEventArgs(int position, View view) { Position = position; View = view; }
-
-            public int Position { get; }
-            public View View { get; }
-        }
-
         public class ItemSelectedEventArgs : EventArgs
         {
             internal ItemSelectedEventArgs(int position, View view) { Position = position; View = view; }
@@ -284,9 +274,6 @@ namespace Android.Widget
             for (var i = 0; i < positions.Count; i++)
                 AddView(_adapter.GetView(positions[i], i < old.Count ? old[i] : null, this));
         }
-
-        internal void PerformItemClick(int position) =>
-            ItemClick?.Invoke(this, new ItemClickEventArgs(position, Children.ElementAtOrDefault(position)));
     }
 
     public class ListView : AdapterView
@@ -345,7 +332,6 @@ namespace Android.Widget
         public VideoView(Context context, IAttributeSet attrs = null) : base(context, attrs) { }
 
         public event EventHandler Prepared;
-        public event EventHandler Completion;
 
         public virtual int Duration { get; private set; } = -1;
         internal int Position { get; private set; }
@@ -372,7 +358,7 @@ namespace Android.Widget
 
         public virtual void SetMediaController(MediaController controller) { }
 
-        /// <summary>The stand-in plays the whole video at once: Completion is raised on the looper.</summary>
+        /// <summary>The stand-in plays the whole video at once, on the looper.</summary>
         public virtual void Start()
         {
             if (Duration < 0)
@@ -384,7 +370,6 @@ namespace Android.Widget
                     return;
                 _playing = false;
                 Position = Duration;
-                Completion?.Invoke(this, EventArgs.Empty);
             });
         }
 

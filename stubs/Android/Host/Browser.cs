@@ -58,7 +58,7 @@ namespace Android.Host
                 if (scheme != "http" && scheme != "https")
                 {
                     Url = null;
-                    _phone.Screens.Start(_phone.Application, new Intent(Intent.ActionView, Android.Net.Uri.Parse(next)), -1);
+                    _phone.Screens.Start(new Intent(Intent.ActionView, Android.Net.Uri.Parse(next)));
                     return;
                 }
                 url = next;

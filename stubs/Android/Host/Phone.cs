@@ -79,7 +79,7 @@ namespace Android.Host
                     phone.Application.OnCreate();
                     var launcher = types.FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
                         ?? throw new InvalidOperationException("No activity has MainLauncher = true.");
-                    phone.Screens.Start(phone.Application, new Intent(Intent.ActionMain, launcher), -1);
+                    phone.Screens.Start(new Intent(Intent.ActionMain, launcher));
                 });
                 phone.RunUntilIdle();
             }
@@ -156,9 +156,9 @@ namespace Android.Host
         public View Row(string listId, int row) => Looper.Invoke(() => RowOf(Require(listId), row));
 
         /// <summary>
-        /// Taps a view: the nearest clickable one from it upwards takes the click (a row of a
-        /// ListView without one raises ItemClick). A spinner opens for Pick, a swipe-refresh layout
-        /// is pulled. While a dialog shows, only its views can be touched.
+        /// Taps a view: the nearest clickable one from it upwards takes the click. A spinner opens
+        /// for Pick, a swipe-refresh layout is pulled. While a dialog shows, only its views can be
+        /// touched.
         /// </summary>
         public void Tap(string id) => Looper.Invoke(() => TapView(Require(id)));
 
@@ -375,11 +375,6 @@ namespace Android.Host
                     if (!target.Enabled)
                         throw new InvalidOperationException("The view is disabled.");
                     target.PerformClick();
-                    return;
-                }
-                if (target.Parent is AdapterView list)
-                {
-                    list.PerformItemClick(list.Children.IndexOf(target));
                     return;
                 }
             }

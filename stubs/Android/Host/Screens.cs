@@ -25,8 +25,7 @@ namespace Android.Host
         public Activity Top => _stack.LastOrDefault();
         public IReadOnlyList<Activity> Stack => _stack.ToList();
 
-        public void Start(Context from, Intent intent, int requestCode) =>
-            _phone.Looper.Post(() => DoStart(from, intent, requestCode));
+        public void Start(Intent intent) => _phone.Looper.Post(() => DoStart(intent));
 
         public void Finish(Activity activity)
         {
@@ -38,10 +37,10 @@ namespace Android.Host
         public void NavigateUp(Activity source, Intent upIntent) => _phone.Looper.Post(() =>
         {
             if (_stack.Any(a => a.GetType() == upIntent.Component))
-                DoStart(source, upIntent.AddFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop), -1);
+                DoStart(upIntent.AddFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop));
             else
             {
-                DoStart(source, upIntent, -1);
+                DoStart(upIntent);
                 DoFinish(source);
             }
         });
@@ -91,7 +90,7 @@ namespace Android.Host
             return type;
         }
 
-        void DoStart(Context from, Intent intent, int requestCode)
+        void DoStart(Intent intent)
         {
             var type = Resolve(intent);
             if (type == null)
@@ -118,11 +117,6 @@ namespace Android.Host
                 Pause(top);
             var activity = (Activity)Activator.CreateInstance(type);
             activity.Intent = intent;
-            if (requestCode >= 0)
-            {
-                activity.RequestCode = requestCode;
-                activity.ResultTo = from as Activity;
-            }
             _stack.Add(activity);
             activity.PerformCreate(null);
             activity.State = ActivityState.Created;
@@ -154,10 +148,6 @@ namespace Android.Host
             var next = Top;
             if (wasTop && next != null)
             {
-                if (next.State == ActivityState.Stopped)
-                    Restart(next);
-                if (activity.ResultTo == next)
-                    next.PerformActivityResult(activity.RequestCode, activity.ResultCode, activity.ResultData);
                 Resume(next);
             }
             Destroy(activity);
