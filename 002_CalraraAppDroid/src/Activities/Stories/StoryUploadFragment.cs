@@ -233,7 +233,7 @@ namespace Calrara.App.Droid.Activities.Stories
         {
             ShowStoryTypeSelectorDialog(
                     result => _storyUploadPresenter.NewStoryInitiated(
-                        result.Equals(GetString(Resource.String.story_type_story)) ? StoryType.Story : StoryType.Book));
+                        result.Equals(GetString(Resource.String.story_type_story)) ? StoryType.Electronic : StoryType.Physical));
         }
 
         public void OnUploadAllButtonClick()
