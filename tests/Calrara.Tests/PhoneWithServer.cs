@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using Android.Host;
+using AutoMapper;
+using Calrara.App.Droid;
+using Calrara.App.Droid.Activities;
+using Calrara.Server;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Data.Sqlite;
+using Xunit;
+
+namespace Calrara.Tests
+{
+    /// <summary>
+    /// The app on a phone with no data yet, and the replacement server in this process with its
+    /// seed data only; both are thrown away after the test. Server arguments such as
+    /// "--IdMe:Group", "facilitator" change its one ID.me identity.
+    /// </summary>
+    public abstract class PhoneWithServer : IDisposable
+    {
+        protected readonly string PhoneDir = NewFolder("calrara-phone-");
+        protected readonly string ServerDir = NewFolder("calrara-server-");
+        protected Phone Phone { get; private set; }
+        protected WebApplication Server { get; private set; }
+
+        protected PhoneWithServer(params string[] serverArgs)
+        {
+            StartServer(serverArgs);
+            StartPhone();
+        }
+
+        private static string NewFolder(string prefix) => Path.Combine(Path.GetTempPath(), prefix + Guid.NewGuid().ToString("N"));
+
+        /// <summary>
+        /// (Re)starts the server on the same data, e.g. as another identity.
+        /// </summary>
+        protected void StartServer(params string[] serverArgs)
+        {
+            StopServer();
+            var args = new[] { "--urls", "http://127.0.0.1:5080", "--DataDir", ServerDir };
+            Server = ServerApp.Build([.. args, .. serverArgs]);
+            Server.StartAsync().GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// (Re)starts the app as a new process on the phone's data, which a clean start removes.
+        /// </summary>
+        protected void StartPhone(bool clean = false)
+        {
+            StopPhone();
+            if (clean && Directory.Exists(PhoneDir))
+            {
+                Directory.Delete(PhoneDir, true);
+            }
+            // Each process of the app initializes the static mapper once.
+            Mapper.Reset();
+            Environment.SetEnvironmentVariable("CALRARA_ANDROID_DATA", PhoneDir);
+            Phone = Phone.Start(typeof(MainApplication).Assembly);
+        }
+
+        /// <summary>
+        /// Signs in from the sign-in screen as the server's identity, filling the new-account form
+        /// when the server has no account for it yet.
+        /// </summary>
+        protected void SignIn()
+        {
+            Phone.Tap("signin_button");
+            Phone.RunUntilIdle();
+            if (Phone.CurrentActivity is SignInActivity)
+            {
+                Phone.Tap("fabSave");
+                Phone.RunUntilIdle();
+            }
+            Assert.IsType<MainActivity>(Phone.CurrentActivity);
+        }
+
+        private void StopPhone()
+        {
+            Phone?.Dispose();
+            Phone = null;
+            SqliteConnection.ClearAllPools();
+        }
+
+        private void StopServer()
+        {
+            Server?.StopAsync().GetAwaiter().GetResult();
+            (Server as IDisposable)?.Dispose();
+            Server = null;
+        }
+
+        public void Dispose()
+        {
+            StopPhone();
+            StopServer();
+            Mapper.Reset();
+            foreach (var dir in new[] { PhoneDir, ServerDir })
+            {
+                if (Directory.Exists(dir))
+                {
+                    Directory.Delete(dir, true);
+                }
+            }
+        }
+    }
+}
