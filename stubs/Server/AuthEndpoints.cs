@@ -40,10 +40,8 @@ namespace Calrara.Server
             {
                 return Results.StatusCode(StatusCodes.Status401Unauthorized);
             }
-            var response = Respond(new IdMeAccessTokenResponseModel { access_token = body.access_token }, attributes.ToAttributesModel(), store, tokens);
-            return response.bearer_token == null
-                ? Api.Error(StatusCodes.Status404NotFound, "No account exists for this ID.me user.")
-                : Api.Json(response);
+            // With no account yet, the answer carries no bearer token, as the token exchange's does.
+            return Api.Json(Respond(new IdMeAccessTokenResponseModel { access_token = body.access_token }, attributes.ToAttributesModel(), store, tokens));
         }
 
         /// <summary>

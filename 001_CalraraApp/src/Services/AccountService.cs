@@ -187,8 +187,11 @@ namespace Calrara.App.Services
             store.Delete("AccessCode");
             store.Delete("AccessToken");
             store.Delete("BearerToken");
-            // Drops the database file itself, not just its rows; nothing local remains afterwards.
+            // Drops the database file itself, not just its rows, and what the shared context still
+            // tracks of it, then migrates an empty one as the start does; nothing local remains.
             _db.Database.EnsureDeleted();
+            _db.ChangeTracker.Clear();
+            _db.Database.Migrate();
         }
     }
 }
