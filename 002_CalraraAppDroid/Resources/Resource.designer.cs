@@ -97,485 +97,500 @@ namespace Calrara.App.Droid
 		public partial class Id
 		{
 			
-			// aapt resource value: 0x7F06005A
-			public const int add_recipient_button = 2131099738;
-			
-			// aapt resource value: 0x7F06002C
-			public const int bodyTextInputLayout = 2131099692;
-			
-			// aapt resource value: 0x7F06008D
-			public const int btnDownload = 2131099789;
-			
-			// aapt resource value: 0x7F06008E
-			public const int btnEdit = 2131099790;
-			
-			// aapt resource value: 0x7F06001E
-			public const int button_cancel_button = 2131099678;
-			
-			// aapt resource value: 0x7F06001F
-			public const int button_save_button = 2131099679;
-			
-			// aapt resource value: 0x7F06000F
-			public const int camera_bottom_overlay = 2131099663;
-			
-			// aapt resource value: 0x7F06003E
-			public const int camera_button = 2131099710;
-			
-			// aapt resource value: 0x7F06000E
-			public const int camera_cancel = 2131099662;
-			
-			// aapt resource value: 0x7F060013
-			public const int camera_done = 2131099667;
-			
-			// aapt resource value: 0x7F060010
-			public const int camera_front_back_button = 2131099664;
-			
-			// aapt resource value: 0x7F06000C
-			public const int camera_orientation_debug = 2131099660;
-			
-			// aapt resource value: 0x7F060006
-			public const int camera_preview = 2131099654;
+			// aapt resource value: 0x7F060063
+			public const int add_recipient_button = 2131099747;
 			
 			// aapt resource value: 0x7F060005
-			public const int camera_preview_container = 2131099653;
-			
-			// aapt resource value: 0x7F060014
-			public const int camera_progress_bar = 2131099668;
-			
-			// aapt resource value: 0x7F060008
-			public const int camera_reader = 2131099656;
-			
-			// aapt resource value: 0x7F06000A
-			public const int camera_reader_next_page = 2131099658;
-			
-			// aapt resource value: 0x7F060009
-			public const int camera_reader_previous_page = 2131099657;
-			
-			// aapt resource value: 0x7F060012
-			public const int camera_retake = 2131099666;
-			
-			// aapt resource value: 0x7F06005F
-			public const int camera_rotate_help_overlay = 2131099743;
-			
-			// aapt resource value: 0x7F06000D
-			public const int camera_rotation_debug = 2131099661;
-			
-			// aapt resource value: 0x7F060060
-			public const int camera_rotation_help_continue_button = 2131099744;
-			
-			// aapt resource value: 0x7F06000B
-			public const int camera_top_overlay = 2131099659;
-			
-			// aapt resource value: 0x7F060011
-			public const int camera_video_shutter_release = 2131099665;
-			
-			// aapt resource value: 0x7F06005B
-			public const int cancel_button = 2131099739;
-			
-			// aapt resource value: 0x7F06003D
-			public const int capture_book_text = 2131099709;
-			
-			// aapt resource value: 0x7F060037
-			public const int card_view = 2131099703;
-			
-			// aapt resource value: 0x7F060097
-			public const int clip_button = 2131099799;
-			
-			// aapt resource value: 0x7F06001C
-			public const int confirm_age = 2131099676;
-			
-			// aapt resource value: 0x7F06001B
-			public const int confirm_age_layout = 2131099675;
-			
-			// aapt resource value: 0x7F06001A
-			public const int confirm_email = 2131099674;
-			
-			// aapt resource value: 0x7F060019
-			public const int confirm_email_address_layout = 2131099673;
-			
-			// aapt resource value: 0x7F06006F
-			public const int contact_add_button = 2131099759;
-			
-			// aapt resource value: 0x7F06005C
-			public const int contact_cancel_button = 2131099740;
-			
-			// aapt resource value: 0x7F060064
-			public const int contact_checkbox = 2131099748;
-			
-			// aapt resource value: 0x7F060066
-			public const int contact_email = 2131099750;
-			
-			// aapt resource value: 0x7F060054
-			public const int contact_entry = 2131099732;
-			
-			// aapt resource value: 0x7F060053
-			public const int contact_list = 2131099731;
-			
-			// aapt resource value: 0x7F06006C
-			public const int contact_list_view = 2131099756;
-			
-			// aapt resource value: 0x7F060065
-			public const int contact_name = 2131099749;
-			
-			// aapt resource value: 0x7F06005D
-			public const int contact_save_button = 2131099741;
-			
-			// aapt resource value: 0x7F06006D
-			public const int contact_selector_error_input_layout = 2131099757;
-			
-			// aapt resource value: 0x7F06006E
-			public const int contact_store_button = 2131099758;
-			
-			// aapt resource value: 0x7F06006B
-			public const int contacts_empty_text = 2131099755;
-			
-			// aapt resource value: 0x7F06003C
-			public const int cover_image = 2131099708;
-			
-			// aapt resource value: 0x7F060048
-			public const int delete_story_button = 2131099720;
-			
-			// aapt resource value: 0x7F06007F
-			public const int description = 2131099775;
-			
-			// aapt resource value: 0x7F06003B
-			public const int description_edit_text = 2131099707;
-			
-			// aapt resource value: 0x7F06003A
-			public const int description_edit_text_layout = 2131099706;
-			
-			// aapt resource value: 0x7F06006A
-			public const int dialog_message = 2131099754;
-			
-			// aapt resource value: 0x7F060069
-			public const int dialog_title = 2131099753;
-			
-			// aapt resource value: 0x7F060068
-			public const int DoneButton = 2131099752;
-			
-			// aapt resource value: 0x7F060062
-			public const int dont_show_again_checkbox = 2131099746;
-			
-			// aapt resource value: 0x7F060047
-			public const int edit_contacts_button = 2131099719;
-			
-			// aapt resource value: 0x7F060045
-			public const int edit_frame_label = 2131099717;
-			
-			// aapt resource value: 0x7F060018
-			public const int email_address = 2131099672;
-			
-			// aapt resource value: 0x7F060017
-			public const int email_address_layout = 2131099671;
-			
-			// aapt resource value: 0x7F060051
-			public const int email_confirm_input = 2131099729;
-			
-			// aapt resource value: 0x7F060050
-			public const int email_confirm_layout = 2131099728;
-			
-			// aapt resource value: 0x7F060058
-			public const int email_contact_confirm_input = 2131099736;
-			
-			// aapt resource value: 0x7F060057
-			public const int email_contact_confirm_layout = 2131099735;
-			
-			// aapt resource value: 0x7F060056
-			public const int email_contact_input = 2131099734;
-			
-			// aapt resource value: 0x7F060055
-			public const int email_contact_layout = 2131099733;
-			
-			// aapt resource value: 0x7F06004F
-			public const int email_input = 2131099727;
-			
-			// aapt resource value: 0x7F06004E
-			public const int email_layout = 2131099726;
-			
-			// aapt resource value: 0x7F06002F
-			public const int emailEditText = 2131099695;
-			
-			// aapt resource value: 0x7F06002E
-			public const int emailTextInputLayout = 2131099694;
-			
-			// aapt resource value: 0x7F060052
-			public const int empty_contact_information = 2131099730;
-			
-			// aapt resource value: 0x7F060086
-			public const int emptyTextView = 2131099782;
-			
-			// aapt resource value: 0x7F060023
-			public const int fab = 2131099683;
-			
-			// aapt resource value: 0x7F060034
-			public const int fabSave = 2131099700;
-			
-			// aapt resource value: 0x7F06004B
-			public const int first_name_input = 2131099723;
-			
-			// aapt resource value: 0x7F06004A
-			public const int first_name_layout = 2131099722;
-			
-			// aapt resource value: 0x7F06002B
-			public const int firstNameEditText = 2131099691;
-			
-			// aapt resource value: 0x7F060046
-			public const int frame_watermark_edit_spinner = 2131099718;
-			
-			// aapt resource value: 0x7F060089
-			public const int guest_contact_email = 2131099785;
-			
-			// aapt resource value: 0x7F060024
-			public const int guest_mode_switch = 2131099684;
-			
-			// aapt resource value: 0x7F06009F
-			public const int horizontal_bottom = 2131099807;
-			
-			// aapt resource value: 0x7F06007D
-			public const int icon = 2131099773;
-			
-			// aapt resource value: 0x7F060081
-			public const int image = 2131099777;
-			
-			// aapt resource value: 0x7F06008A
-			public const int imgThumbnail = 2131099786;
-			
-			// aapt resource value: 0x7F06004D
-			public const int last_name_input = 2131099725;
-			
-			// aapt resource value: 0x7F06004C
-			public const int last_name_layout = 2131099724;
-			
-			// aapt resource value: 0x7F06002D
-			public const int lastNameEditText = 2131099693;
-			
-			// aapt resource value: 0x7F060004
-			public const int main_layout = 2131099652;
-			
-			// aapt resource value: 0x7F06002A
-			public const int nameOnBackTextInputLayout = 2131099690;
-			
-			// aapt resource value: 0x7F06009C
-			public const int nextpageButton = 2131099804;
-			
-			// aapt resource value: 0x7F060016
-			public const int nickname = 2131099670;
-			
-			// aapt resource value: 0x7F060015
-			public const int nickname_layout = 2131099669;
-			
-			// aapt resource value: 0x7F060022
-			public const int pager = 2131099682;
-			
-			// aapt resource value: 0x7F060031
-			public const int phoneEditText = 2131099697;
-			
-			// aapt resource value: 0x7F060030
-			public const int phoneInputLayout = 2131099696;
-			
-			// aapt resource value: 0x7F06003F
-			public const int pick_image_button = 2131099711;
-			
-			// aapt resource value: 0x7F060043
-			public const int pick_video_button = 2131099715;
-			
-			// aapt resource value: 0x7F06009B
-			public const int prevpageButton = 2131099803;
+			public const int author = 2131099653;
 			
 			// aapt resource value: 0x7F060035
-			public const int processing_data = 2131099701;
+			public const int bodyTextInputLayout = 2131099701;
 			
-			// aapt resource value: 0x7F06001D
-			public const int progress = 2131099677;
+			// aapt resource value: 0x7F060092
+			public const int btnDownload = 2131099794;
 			
-			// aapt resource value: 0x7F060059
-			public const int progress_bar = 2131099737;
+			// aapt resource value: 0x7F060093
+			public const int btnEdit = 2131099795;
+			
+			// aapt resource value: 0x7F060027
+			public const int button_cancel_button = 2131099687;
 			
 			// aapt resource value: 0x7F060028
-			public const int progressBar = 2131099688;
+			public const int button_save_button = 2131099688;
+			
+			// aapt resource value: 0x7F060019
+			public const int camera_bottom_overlay = 2131099673;
+			
+			// aapt resource value: 0x7F060047
+			public const int camera_button = 2131099719;
+			
+			// aapt resource value: 0x7F060018
+			public const int camera_cancel = 2131099672;
+			
+			// aapt resource value: 0x7F06001D
+			public const int camera_done = 2131099677;
+			
+			// aapt resource value: 0x7F06001A
+			public const int camera_front_back_button = 2131099674;
+			
+			// aapt resource value: 0x7F060016
+			public const int camera_orientation_debug = 2131099670;
+			
+			// aapt resource value: 0x7F060010
+			public const int camera_preview = 2131099664;
+			
+			// aapt resource value: 0x7F06000F
+			public const int camera_preview_container = 2131099663;
+			
+			// aapt resource value: 0x7F06001E
+			public const int camera_progress_bar = 2131099678;
+			
+			// aapt resource value: 0x7F060012
+			public const int camera_reader = 2131099666;
+			
+			// aapt resource value: 0x7F060014
+			public const int camera_reader_next_page = 2131099668;
+			
+			// aapt resource value: 0x7F060013
+			public const int camera_reader_previous_page = 2131099667;
+			
+			// aapt resource value: 0x7F06001C
+			public const int camera_retake = 2131099676;
+			
+			// aapt resource value: 0x7F060069
+			public const int camera_rotate_help_overlay = 2131099753;
+			
+			// aapt resource value: 0x7F060017
+			public const int camera_rotation_debug = 2131099671;
+			
+			// aapt resource value: 0x7F06006A
+			public const int camera_rotation_help_continue_button = 2131099754;
+			
+			// aapt resource value: 0x7F060015
+			public const int camera_top_overlay = 2131099669;
+			
+			// aapt resource value: 0x7F06001B
+			public const int camera_video_shutter_release = 2131099675;
+			
+			// aapt resource value: 0x7F060064
+			public const int cancel_button = 2131099748;
+			
+			// aapt resource value: 0x7F060046
+			public const int capture_book_text = 2131099718;
+			
+			// aapt resource value: 0x7F060040
+			public const int card_view = 2131099712;
+			
+			// aapt resource value: 0x7F06009C
+			public const int clip_button = 2131099804;
+			
+			// aapt resource value: 0x7F060026
+			public const int confirm_age = 2131099686;
+			
+			// aapt resource value: 0x7F060025
+			public const int confirm_age_layout = 2131099685;
+			
+			// aapt resource value: 0x7F060024
+			public const int confirm_email = 2131099684;
+			
+			// aapt resource value: 0x7F060023
+			public const int confirm_email_address_layout = 2131099683;
+			
+			// aapt resource value: 0x7F060078
+			public const int contact_add_button = 2131099768;
+			
+			// aapt resource value: 0x7F060065
+			public const int contact_cancel_button = 2131099749;
+			
+			// aapt resource value: 0x7F06006E
+			public const int contact_checkbox = 2131099758;
+			
+			// aapt resource value: 0x7F060070
+			public const int contact_email = 2131099760;
+			
+			// aapt resource value: 0x7F06005D
+			public const int contact_entry = 2131099741;
+			
+			// aapt resource value: 0x7F06005C
+			public const int contact_list = 2131099740;
+			
+			// aapt resource value: 0x7F060075
+			public const int contact_list_view = 2131099765;
+			
+			// aapt resource value: 0x7F06006F
+			public const int contact_name = 2131099759;
+			
+			// aapt resource value: 0x7F060066
+			public const int contact_save_button = 2131099750;
+			
+			// aapt resource value: 0x7F060076
+			public const int contact_selector_error_input_layout = 2131099766;
+			
+			// aapt resource value: 0x7F060077
+			public const int contact_store_button = 2131099767;
+			
+			// aapt resource value: 0x7F060074
+			public const int contacts_empty_text = 2131099764;
+			
+			// aapt resource value: 0x7F060045
+			public const int cover_image = 2131099717;
+			
+			// aapt resource value: 0x7F06000C
+			public const int delete_button = 2131099660;
+			
+			// aapt resource value: 0x7F060051
+			public const int delete_story_button = 2131099729;
 			
 			// aapt resource value: 0x7F060007
-			public const int reader_frame_layout = 2131099655;
+			public const int description = 2131099655;
 			
-			// aapt resource value: 0x7F060099
-			public const int reader_layout = 2131099801;
+			// aapt resource value: 0x7F060044
+			public const int description_edit_text = 2131099716;
 			
-			// aapt resource value: 0x7F06009A
-			public const int reader_view = 2131099802;
+			// aapt resource value: 0x7F060043
+			public const int description_edit_text_layout = 2131099715;
 			
-			// aapt resource value: 0x7F060041
-			public const int record_video_text = 2131099713;
+			// aapt resource value: 0x7F060073
+			public const int dialog_message = 2131099763;
 			
-			// aapt resource value: 0x7F060067
-			public const int recycler_view = 2131099751;
+			// aapt resource value: 0x7F060072
+			public const int dialog_title = 2131099762;
 			
-			// aapt resource value: 0x7F060049
-			public const int save_button = 2131099721;
+			// aapt resource value: 0x7F060071
+			public const int DoneButton = 2131099761;
+			
+			// aapt resource value: 0x7F06006C
+			public const int dont_show_again_checkbox = 2131099756;
+			
+			// aapt resource value: 0x7F06000A
+			public const int download_button = 2131099658;
+			
+			// aapt resource value: 0x7F060050
+			public const int edit_contacts_button = 2131099728;
+			
+			// aapt resource value: 0x7F06004E
+			public const int edit_frame_label = 2131099726;
+			
+			// aapt resource value: 0x7F060022
+			public const int email_address = 2131099682;
+			
+			// aapt resource value: 0x7F060021
+			public const int email_address_layout = 2131099681;
+			
+			// aapt resource value: 0x7F06005A
+			public const int email_confirm_input = 2131099738;
+			
+			// aapt resource value: 0x7F060059
+			public const int email_confirm_layout = 2131099737;
+			
+			// aapt resource value: 0x7F060061
+			public const int email_contact_confirm_input = 2131099745;
+			
+			// aapt resource value: 0x7F060060
+			public const int email_contact_confirm_layout = 2131099744;
+			
+			// aapt resource value: 0x7F06005F
+			public const int email_contact_input = 2131099743;
+			
+			// aapt resource value: 0x7F06005E
+			public const int email_contact_layout = 2131099742;
+			
+			// aapt resource value: 0x7F060058
+			public const int email_input = 2131099736;
+			
+			// aapt resource value: 0x7F060057
+			public const int email_layout = 2131099735;
+			
+			// aapt resource value: 0x7F060038
+			public const int emailEditText = 2131099704;
+			
+			// aapt resource value: 0x7F060037
+			public const int emailTextInputLayout = 2131099703;
+			
+			// aapt resource value: 0x7F06005B
+			public const int empty_contact_information = 2131099739;
+			
+			// aapt resource value: 0x7F06008C
+			public const int emptyTextView = 2131099788;
+			
+			// aapt resource value: 0x7F06002C
+			public const int fab = 2131099692;
+			
+			// aapt resource value: 0x7F06003D
+			public const int fabSave = 2131099709;
+			
+			// aapt resource value: 0x7F060054
+			public const int first_name_input = 2131099732;
+			
+			// aapt resource value: 0x7F060053
+			public const int first_name_layout = 2131099731;
+			
+			// aapt resource value: 0x7F060034
+			public const int firstNameEditText = 2131099700;
+			
+			// aapt resource value: 0x7F06004F
+			public const int frame_watermark_edit_spinner = 2131099727;
+			
+			// aapt resource value: 0x7F06008F
+			public const int guest_contact_email = 2131099791;
+			
+			// aapt resource value: 0x7F06002D
+			public const int guest_mode_switch = 2131099693;
+			
+			// aapt resource value: 0x7F0600A4
+			public const int horizontal_bottom = 2131099812;
+			
+			// aapt resource value: 0x7F060086
+			public const int icon = 2131099782;
+			
+			// aapt resource value: 0x7F060087
+			public const int image = 2131099783;
+			
+			// aapt resource value: 0x7F060090
+			public const int imgThumbnail = 2131099792;
+			
+			// aapt resource value: 0x7F060056
+			public const int last_name_input = 2131099734;
+			
+			// aapt resource value: 0x7F060055
+			public const int last_name_layout = 2131099733;
+			
+			// aapt resource value: 0x7F060036
+			public const int lastNameEditText = 2131099702;
+			
+			// aapt resource value: 0x7F06000E
+			public const int main_layout = 2131099662;
+			
+			// aapt resource value: 0x7F060033
+			public const int nameOnBackTextInputLayout = 2131099699;
+			
+			// aapt resource value: 0x7F0600A1
+			public const int nextpageButton = 2131099809;
+			
+			// aapt resource value: 0x7F060020
+			public const int nickname = 2131099680;
+			
+			// aapt resource value: 0x7F06001F
+			public const int nickname_layout = 2131099679;
+			
+			// aapt resource value: 0x7F06002B
+			public const int pager = 2131099691;
+			
+			// aapt resource value: 0x7F06003A
+			public const int phoneEditText = 2131099706;
+			
+			// aapt resource value: 0x7F060039
+			public const int phoneInputLayout = 2131099705;
+			
+			// aapt resource value: 0x7F060048
+			public const int pick_image_button = 2131099720;
+			
+			// aapt resource value: 0x7F06004C
+			public const int pick_video_button = 2131099724;
+			
+			// aapt resource value: 0x7F0600A0
+			public const int prevpageButton = 2131099808;
+			
+			// aapt resource value: 0x7F06003E
+			public const int processing_data = 2131099710;
+			
+			// aapt resource value: 0x7F060008
+			public const int progress = 2131099656;
+			
+			// aapt resource value: 0x7F060062
+			public const int progress_bar = 2131099746;
+			
+			// aapt resource value: 0x7F060031
+			public const int progressBar = 2131099697;
+			
+			// aapt resource value: 0x7F060006
+			public const int publisher = 2131099654;
+			
+			// aapt resource value: 0x7F060011
+			public const int reader_frame_layout = 2131099665;
+			
+			// aapt resource value: 0x7F06009E
+			public const int reader_layout = 2131099806;
+			
+			// aapt resource value: 0x7F06009F
+			public const int reader_view = 2131099807;
+			
+			// aapt resource value: 0x7F06000B
+			public const int record_button = 2131099659;
+			
+			// aapt resource value: 0x7F06004A
+			public const int record_video_text = 2131099722;
+			
+			// aapt resource value: 0x7F06000D
+			public const int recycler_view = 2131099661;
+			
+			// aapt resource value: 0x7F060052
+			public const int save_button = 2131099730;
 			
 			// aapt resource value: 0x7F060003
 			public const int signin_button = 2131099651;
 			
-			// aapt resource value: 0x7F060029
-			public const int signinView = 2131099689;
+			// aapt resource value: 0x7F060032
+			public const int signinView = 2131099698;
 			
-			// aapt resource value: 0x7F060026
-			public const int signout_button = 2131099686;
+			// aapt resource value: 0x7F06002F
+			public const int signout_button = 2131099695;
 			
-			// aapt resource value: 0x7F060088
-			public const int simple_story_list = 2131099784;
+			// aapt resource value: 0x7F06008E
+			public const int simple_story_list = 2131099790;
 			
-			// aapt resource value: 0x7F060096
-			public const int slider_main = 2131099798;
+			// aapt resource value: 0x7F06009B
+			public const int slider_main = 2131099803;
 			
-			// aapt resource value: 0x7F060080
-			public const int status = 2131099776;
+			// aapt resource value: 0x7F060009
+			public const int status = 2131099657;
 			
-			// aapt resource value: 0x7F06007B
-			public const int story_detail_layout = 2131099771;
+			// aapt resource value: 0x7F060084
+			public const int story_detail_layout = 2131099780;
 			
-			// aapt resource value: 0x7F06007C
-			public const int story_detail_view = 2131099772;
+			// aapt resource value: 0x7F060085
+			public const int story_detail_view = 2131099781;
 			
-			// aapt resource value: 0x7F060036
-			public const int story_edit_view = 2131099702;
+			// aapt resource value: 0x7F06003F
+			public const int story_edit_view = 2131099711;
 			
 			// aapt resource value: 0x7F060001
 			public const int story_upload_detail_container = 2131099649;
 			
-			// aapt resource value: 0x7F060083
-			public const int story_upload_empty_text = 2131099779;
+			// aapt resource value: 0x7F060089
+			public const int story_upload_empty_text = 2131099785;
 			
-			// aapt resource value: 0x7F060085
-			public const int story_upload_list = 2131099781;
+			// aapt resource value: 0x7F06008B
+			public const int story_upload_list = 2131099787;
 			
-			// aapt resource value: 0x7F060082
-			public const int story_upload_progress_bar = 2131099778;
+			// aapt resource value: 0x7F060088
+			public const int story_upload_progress_bar = 2131099784;
 			
-			// aapt resource value: 0x7F060084
-			public const int story_upload_refresher = 2131099780;
+			// aapt resource value: 0x7F06008A
+			public const int story_upload_refresher = 2131099786;
 			
-			// aapt resource value: 0x7F060071
-			public const int storyDetailCaptureImageImageView = 2131099761;
+			// aapt resource value: 0x7F06007A
+			public const int storyDetailCaptureImageImageView = 2131099770;
 			
 			// aapt resource value: 0x7F060000
 			public const int storyDetailContainer = 2131099648;
 			
-			// aapt resource value: 0x7F060074
-			public const int storyDetailCreatorTextView = 2131099764;
+			// aapt resource value: 0x7F06007D
+			public const int storyDetailCreatorTextView = 2131099773;
 			
-			// aapt resource value: 0x7F060073
-			public const int storyDetailDescriptionTextView = 2131099763;
+			// aapt resource value: 0x7F06007C
+			public const int storyDetailDescriptionTextView = 2131099772;
 			
-			// aapt resource value: 0x7F060076
-			public const int storyDetailFileSizeTextView = 2131099766;
+			// aapt resource value: 0x7F06007F
+			public const int storyDetailFileSizeTextView = 2131099775;
 			
-			// aapt resource value: 0x7F060072
-			public const int storyDetailTitleTextView = 2131099762;
-			
-			// aapt resource value: 0x7F060075
-			public const int storyDetailUploadDateTextView = 2131099765;
-			
-			// aapt resource value: 0x7F060070
-			public const int storyDetailViewScrollView = 2131099760;
-			
-			// aapt resource value: 0x7F06007A
-			public const int storyDetailViewSharedContactsButton = 2131099770;
-			
-			// aapt resource value: 0x7F060077
-			public const int storyDetailViewVideoPlaybackImageButton = 2131099767;
-			
-			// aapt resource value: 0x7F060021
-			public const int storyListProgressBar = 2131099681;
-			
-			// aapt resource value: 0x7F060087
-			public const int storyListSwipeRefresh = 2131099783;
-			
-			// aapt resource value: 0x7F060079
-			public const int storyMetaViewDeleteVideoButton = 2131099769;
-			
-			// aapt resource value: 0x7F060078
-			public const int storyMetaViewDownloadVideoImageButton = 2131099768;
-			
-			// aapt resource value: 0x7F060098
-			public const int surface_view = 2131099800;
-			
-			// aapt resource value: 0x7F060027
-			public const int tabs = 2131099687;
+			// aapt resource value: 0x7F06007B
+			public const int storyDetailTitleTextView = 2131099771;
 			
 			// aapt resource value: 0x7F06007E
-			public const int title = 2131099774;
+			public const int storyDetailUploadDateTextView = 2131099774;
 			
-			// aapt resource value: 0x7F060039
-			public const int title_edit_text = 2131099705;
+			// aapt resource value: 0x7F060079
+			public const int storyDetailViewScrollView = 2131099769;
 			
-			// aapt resource value: 0x7F060038
-			public const int title_edit_text_layout = 2131099704;
+			// aapt resource value: 0x7F060083
+			public const int storyDetailViewSharedContactsButton = 2131099779;
+			
+			// aapt resource value: 0x7F060080
+			public const int storyDetailViewVideoPlaybackImageButton = 2131099776;
+			
+			// aapt resource value: 0x7F06002A
+			public const int storyListProgressBar = 2131099690;
+			
+			// aapt resource value: 0x7F06008D
+			public const int storyListSwipeRefresh = 2131099789;
+			
+			// aapt resource value: 0x7F060082
+			public const int storyMetaViewDeleteVideoButton = 2131099778;
+			
+			// aapt resource value: 0x7F060081
+			public const int storyMetaViewDownloadVideoImageButton = 2131099777;
+			
+			// aapt resource value: 0x7F06009D
+			public const int surface_view = 2131099805;
+			
+			// aapt resource value: 0x7F060030
+			public const int tabs = 2131099696;
+			
+			// aapt resource value: 0x7F060004
+			public const int title = 2131099652;
+			
+			// aapt resource value: 0x7F060042
+			public const int title_edit_text = 2131099714;
+			
+			// aapt resource value: 0x7F060041
+			public const int title_edit_text_layout = 2131099713;
 			
 			// aapt resource value: 0x7F060002
 			public const int toolbar = 2131099650;
 			
-			// aapt resource value: 0x7F060020
-			public const int toolbar_layout = 2131099680;
+			// aapt resource value: 0x7F060029
+			public const int toolbar_layout = 2131099689;
 			
-			// aapt resource value: 0x7F060063
-			public const int tripod_help_continue_button = 2131099747;
+			// aapt resource value: 0x7F06006D
+			public const int tripod_help_continue_button = 2131099757;
 			
-			// aapt resource value: 0x7F060061
-			public const int tripod_help_overlay = 2131099745;
-			
-			// aapt resource value: 0x7F06008C
-			public const int txtDescription = 2131099788;
-			
-			// aapt resource value: 0x7F06008B
-			public const int txtTitle = 2131099787;
-			
-			// aapt resource value: 0x7F060025
-			public const int upload_all_button = 2131099685;
-			
-			// aapt resource value: 0x7F060094
-			public const int upload_item_button_lower = 2131099796;
-			
-			// aapt resource value: 0x7F060093
-			public const int upload_item_button_top = 2131099795;
+			// aapt resource value: 0x7F06006B
+			public const int tripod_help_overlay = 2131099755;
 			
 			// aapt resource value: 0x7F060091
-			public const int upload_item_description = 2131099793;
+			public const int txtDescription = 2131099793;
 			
-			// aapt resource value: 0x7F06008F
-			public const int upload_item_icon = 2131099791;
+			// aapt resource value: 0x7F060068
+			public const int txtTitle = 2131099752;
 			
-			// aapt resource value: 0x7F060092
-			public const int upload_item_status = 2131099794;
+			// aapt resource value: 0x7F06002E
+			public const int upload_all_button = 2131099694;
 			
-			// aapt resource value: 0x7F060090
-			public const int upload_item_title = 2131099792;
+			// aapt resource value: 0x7F060099
+			public const int upload_item_button_lower = 2131099801;
 			
-			// aapt resource value: 0x7F060042
-			public const int video_button = 2131099714;
+			// aapt resource value: 0x7F060098
+			public const int upload_item_button_top = 2131099800;
 			
-			// aapt resource value: 0x7F060044
-			public const int video_edit_button = 2131099716;
+			// aapt resource value: 0x7F060096
+			public const int upload_item_description = 2131099798;
 			
-			// aapt resource value: 0x7F06009E
-			public const int video_fullscreen_button = 2131099806;
+			// aapt resource value: 0x7F060094
+			public const int upload_item_icon = 2131099796;
 			
-			// aapt resource value: 0x7F060040
-			public const int video_image = 2131099712;
-			
-			// aapt resource value: 0x7F06009D
-			public const int video_start_button = 2131099805;
+			// aapt resource value: 0x7F060097
+			public const int upload_item_status = 2131099799;
 			
 			// aapt resource value: 0x7F060095
-			public const int videoView = 2131099797;
+			public const int upload_item_title = 2131099797;
 			
-			// aapt resource value: 0x7F06005E
-			public const int viewpager = 2131099742;
+			// aapt resource value: 0x7F06004B
+			public const int video_button = 2131099723;
 			
-			// aapt resource value: 0x7F060033
-			public const int zipEditText = 2131099699;
+			// aapt resource value: 0x7F06004D
+			public const int video_edit_button = 2131099725;
 			
-			// aapt resource value: 0x7F060032
-			public const int zipInputLayout = 2131099698;
+			// aapt resource value: 0x7F0600A3
+			public const int video_fullscreen_button = 2131099811;
+			
+			// aapt resource value: 0x7F060049
+			public const int video_image = 2131099721;
+			
+			// aapt resource value: 0x7F0600A2
+			public const int video_start_button = 2131099810;
+			
+			// aapt resource value: 0x7F06009A
+			public const int videoView = 2131099802;
+			
+			// aapt resource value: 0x7F060067
+			public const int viewpager = 2131099751;
+			
+			// aapt resource value: 0x7F06003C
+			public const int zipEditText = 2131099708;
+			
+			// aapt resource value: 0x7F06003B
+			public const int zipInputLayout = 2131099707;
 			
 			private Id()
 			{
@@ -589,79 +604,85 @@ namespace Calrara.App.Droid
 			public const int activity_auth = 2130903040;
 			
 			// aapt resource value: 0x7F030001
-			public const int activity_book_list = 2130903041;
+			public const int activity_book_detail = 2130903041;
 			
 			// aapt resource value: 0x7F030002
-			public const int activity_camera = 2130903042;
+			public const int activity_book_list = 2130903042;
 			
 			// aapt resource value: 0x7F030003
-			public const int activity_camera_portrait = 2130903043;
+			public const int activity_camera = 2130903043;
 			
 			// aapt resource value: 0x7F030004
-			public const int activity_contact = 2130903044;
+			public const int activity_camera_portrait = 2130903044;
 			
 			// aapt resource value: 0x7F030005
-			public const int activity_detail = 2130903045;
+			public const int activity_contact = 2130903045;
 			
 			// aapt resource value: 0x7F030006
-			public const int activity_main = 2130903046;
+			public const int activity_detail = 2130903046;
 			
 			// aapt resource value: 0x7F030007
-			public const int activity_signin = 2130903047;
+			public const int activity_main = 2130903047;
 			
 			// aapt resource value: 0x7F030008
-			public const int activity_story_edit = 2130903048;
+			public const int activity_signin = 2130903048;
 			
 			// aapt resource value: 0x7F030009
-			public const int activity_story_guest_contact = 2130903049;
+			public const int activity_story_edit = 2130903049;
 			
 			// aapt resource value: 0x7F03000A
-			public const int activity_story_upload_detail = 2130903050;
+			public const int activity_story_guest_contact = 2130903050;
 			
 			// aapt resource value: 0x7F03000B
-			public const int camera_help_layout = 2130903051;
+			public const int activity_story_upload_detail = 2130903051;
 			
 			// aapt resource value: 0x7F03000C
-			public const int contact_item_layout = 2130903052;
+			public const int book_list_item = 2130903052;
 			
 			// aapt resource value: 0x7F03000D
-			public const int contact_list_layout = 2130903053;
+			public const int camera_help_layout = 2130903053;
 			
 			// aapt resource value: 0x7F03000E
-			public const int contact_selector_dialog = 2130903054;
+			public const int contact_item_layout = 2130903054;
 			
 			// aapt resource value: 0x7F03000F
-			public const int fragment_story_detail = 2130903055;
+			public const int contact_list_layout = 2130903055;
 			
 			// aapt resource value: 0x7F030010
-			public const int fragment_story_upload_detail = 2130903056;
+			public const int contact_selector_dialog = 2130903056;
 			
 			// aapt resource value: 0x7F030011
-			public const int fragment_story_upload_list = 2130903057;
+			public const int fragment_story_detail = 2130903057;
 			
 			// aapt resource value: 0x7F030012
-			public const int fragment_things = 2130903058;
+			public const int fragment_story_upload_detail = 2130903058;
 			
 			// aapt resource value: 0x7F030013
-			public const int guest_contact_item = 2130903059;
+			public const int fragment_story_upload_list = 2130903059;
 			
 			// aapt resource value: 0x7F030014
-			public const int story_draft_list_content = 2130903060;
+			public const int fragment_things = 2130903060;
 			
 			// aapt resource value: 0x7F030015
-			public const int story_upload_progress_dialog = 2130903061;
+			public const int guest_contact_item = 2130903061;
 			
 			// aapt resource value: 0x7F030016
-			public const int upload_list_item = 2130903062;
+			public const int story_draft_list_content = 2130903062;
 			
 			// aapt resource value: 0x7F030017
-			public const int video_edit_layout = 2130903063;
+			public const int story_upload_progress_dialog = 2130903063;
 			
 			// aapt resource value: 0x7F030018
-			public const int video_playback_fullscreen_layout = 2130903064;
+			public const int upload_list_item = 2130903064;
 			
 			// aapt resource value: 0x7F030019
-			public const int video_playback_layout = 2130903065;
+			public const int video_edit_layout = 2130903065;
+			
+			// aapt resource value: 0x7F03001A
+			public const int video_playback_fullscreen_layout = 2130903066;
+			
+			// aapt resource value: 0x7F03001B
+			public const int video_playback_layout = 2130903067;
 			
 			private Layout()
 			{

@@ -43,6 +43,8 @@ namespace Google.Android.Material.Snackbar
 
         public static Snackbar Make(View view, int resId, int duration) => new Snackbar(view.Context.GetString(resId));
 
+        public static Snackbar Make(View view, string text, int duration) => new Snackbar(text);
+
         public virtual void Show() => Phone.Current.ShowSnackbar(Text);
     }
 }
