@@ -115,8 +115,8 @@ namespace Calrara.App.Droid
 			// aapt resource value: 0x7F06001F
 			public const int button_save_button = 2131099679;
 			
-			// aapt resource value: 0x7F06000F
-			public const int camera_bottom_overlay = 2131099663;
+			// aapt resource value: 0x7F060011
+			public const int camera_bottom_overlay = 2131099665;
 			
 			// aapt resource value: 0x7F06003E
 			public const int camera_button = 2131099710;
@@ -127,8 +127,8 @@ namespace Calrara.App.Droid
 			// aapt resource value: 0x7F060013
 			public const int camera_done = 2131099667;
 			
-			// aapt resource value: 0x7F060010
-			public const int camera_front_back_button = 2131099664;
+			// aapt resource value: 0x7F06000F
+			public const int camera_front_back_button = 2131099663;
 			
 			// aapt resource value: 0x7F06000C
 			public const int camera_orientation_debug = 2131099660;
@@ -166,8 +166,8 @@ namespace Calrara.App.Droid
 			// aapt resource value: 0x7F06000B
 			public const int camera_top_overlay = 2131099659;
 			
-			// aapt resource value: 0x7F060011
-			public const int camera_video_shutter_release = 2131099665;
+			// aapt resource value: 0x7F060010
+			public const int camera_video_shutter_release = 2131099664;
 			
 			// aapt resource value: 0x7F06005B
 			public const int cancel_button = 2131099739;
@@ -767,6 +767,9 @@ namespace Calrara.App.Droid
 			// aapt resource value: 0x7F07003F
 			public const int error_cant_create_story = 2131165247;
 			
+			// aapt resource value: 0x7F070061
+			public const int error_cant_create_video = 2131165281;
+			
 			// aapt resource value: 0x7F070048
 			public const int error_contact_attach = 2131165256;
 			
@@ -946,6 +949,9 @@ namespace Calrara.App.Droid
 			
 			// aapt resource value: 0x7F07003A
 			public const int video_edit_confirm = 2131165242;
+			
+			// aapt resource value: 0x7F070060
+			public const int video_edit_load_error = 2131165280;
 			
 			// aapt resource value: 0x7F070039
 			public const int video_edit_message = 2131165241;

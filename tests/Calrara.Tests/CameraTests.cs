@@ -1,0 +1,147 @@
+using System;
+using System.IO;
+using Calrara.App.Droid;
+using Calrara.App.Droid.Activities.Cam;
+using Calrara.App.Droid.Activities.Stories;
+using Calrara.App.Droid.Widgets;
+using Calrara.App.Helpers;
+using Calrara.App.Services;
+using Xunit;
+
+namespace Calrara.Tests
+{
+    /// <summary>
+    /// The camera from a new draft: the cover photo, the video through the help screens, and
+    /// trimming it.
+    /// </summary>
+    public class CameraTests : PhoneWithServer
+    {
+        private static string TmpFile(int type) => CameraHelperStatic.GetTmpOutputImageFilePath("tmp", type);
+
+        /// <summary>
+        /// Upload tab, action button, a printed book: the new draft's edit screen.
+        /// </summary>
+        private void OpenNewDraft()
+        {
+            SignIn();
+            Phone.Tap("tabs", 2);
+            Phone.RunUntilIdle();
+            Phone.Tap("fab");
+            Phone.Pick(1);
+            Phone.RunUntilIdle();
+            Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
+        }
+
+        private void TapAndWait(string id)
+        {
+            Phone.Tap(id);
+            Phone.RunUntilIdle();
+        }
+
+        [Fact]
+        public void TheShutterTakesTheCoverPhotoAndTheDraftShowsIt()
+        {
+            OpenNewDraft();
+
+            TapAndWait("camera_button");
+            Assert.IsType<CameraActivity>(Phone.CurrentActivity);
+            TapAndWait("camera_video_shutter_release");
+
+            Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
+            Assert.True(File.Exists(TmpFile(MediaTypes.MEDIA_TYPE_IMAGE)));
+            Assert.True(File.Exists(TmpFile(MediaTypes.MEDIA_TYPE_IMAGE_THUMBNAIL)));
+            Assert.Contains("bitmap", Phone.Describe(Phone.Find("cover_image")));
+            Assert.Null(Phone.Find("capture_book_text"));
+        }
+
+        [Fact]
+        public void AVideoRecordedThroughTheHelpScreensBecomesTheDraftsVideo()
+        {
+            OpenNewDraft();
+
+            TapAndWait("video_button");
+            Assert.IsType<CameraHelpActivity>(Phone.CurrentActivity);
+            TapAndWait("tripod_help_continue_button");
+            TapAndWait("camera_rotation_help_continue_button");
+            Assert.IsType<CameraActivity>(Phone.CurrentActivity);
+            TapAndWait("camera_video_shutter_release");
+            TapAndWait("camera_video_shutter_release");
+
+            Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
+            Assert.True(new FileInfo(TmpFile(MediaTypes.MEDIA_TYPE_VIDEO)).Length > 0);
+            Assert.True(File.Exists(TmpFile(MediaTypes.MEDIA_TYPE_VIDEO_THUMBNAIL)));
+            Assert.Contains("bitmap", Phone.Describe(Phone.Find("video_image")));
+            Assert.NotNull(Phone.Find("video_edit_button"));
+            Assert.Null(Phone.Find("record_video_text"));
+        }
+
+        [Fact]
+        public void TheHelpIsSkippedOnlyOnceDontShowAgainWasTicked()
+        {
+            OpenNewDraft();
+
+            foreach (var tick in new[] { false, true })
+            {
+                TapAndWait("video_button");
+                Assert.IsType<CameraHelpActivity>(Phone.CurrentActivity);
+                Phone.Check("dont_show_again_checkbox", tick);
+                TapAndWait("tripod_help_continue_button");
+                TapAndWait("camera_rotation_help_continue_button");
+                Assert.IsType<CameraActivity>(Phone.CurrentActivity);
+                Phone.Back();
+                Phone.RunUntilIdle();
+                Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
+            }
+
+            Assert.Equal("true", KeyValueStoreFactory.EditGroup("CalraraPrefs").GetAsync("DontShowHelp").Result);
+            TapAndWait("video_button");
+            Assert.IsType<CameraActivity>(Phone.CurrentActivity);
+        }
+
+        [Fact]
+        public void ClippingPutsTheTrimmedVideoInTheDraftVideosPlaceAndCancelKeepsIt()
+        {
+            OpenNewDraft();
+            TapAndWait("pick_video_button");
+            var video = TmpFile(MediaTypes.MEDIA_TYPE_VIDEO);
+            var before = new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+            File.SetLastWriteTimeUtc(video, before);
+
+            TapAndWait("video_edit_button");
+            Assert.IsType<VideoEditActivity>(Phone.CurrentActivity);
+            // The slider shows once the presenter hands the view the range.
+            var slider = Assert.IsType<SliderView>(Phone.Find("slider_main"));
+            Phone.Looper.Invoke(() => slider.DragThumbs(200, 600));
+
+            TapAndWait("clip_button");
+            Assert.Equal("Clip video", Phone.Dialog.Title);
+            Phone.Press("Cancel");
+            Phone.RunUntilIdle();
+            Assert.IsType<VideoEditActivity>(Phone.CurrentActivity);
+            Assert.Equal(before, File.GetLastWriteTimeUtc(video));
+
+            TapAndWait("clip_button");
+            Phone.Press("Clip");
+            Phone.RunUntilIdle();
+
+            Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
+            Assert.True(File.GetLastWriteTimeUtc(video) > before);
+            Assert.False(File.Exists(Path.ChangeExtension(video, null) + "_trimmed.mp4"));
+            Assert.NotNull(Phone.Find("video_edit_button"));
+        }
+
+        [Fact]
+        public void AVideoWithNoLengthShowsTheLoadErrorInsteadOfTheRange()
+        {
+            OpenNewDraft();
+            TapAndWait("pick_video_button");
+            File.WriteAllBytes(TmpFile(MediaTypes.MEDIA_TYPE_VIDEO), new byte[] { 1, 2, 3 });
+
+            TapAndWait("video_edit_button");
+
+            Assert.IsType<VideoEditActivity>(Phone.CurrentActivity);
+            Assert.Equal("Unable to load the video", Phone.Snackbar);
+            Assert.Null(Phone.Find("slider_main"));
+        }
+    }
+}
