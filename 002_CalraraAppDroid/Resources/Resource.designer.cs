@@ -118,8 +118,8 @@ namespace Calrara.App.Droid
 			// aapt resource value: 0x7F060028
 			public const int button_save_button = 2131099688;
 			
-			// aapt resource value: 0x7F060019
-			public const int camera_bottom_overlay = 2131099673;
+			// aapt resource value: 0x7F06001B
+			public const int camera_bottom_overlay = 2131099675;
 			
 			// aapt resource value: 0x7F060047
 			public const int camera_button = 2131099719;
@@ -130,8 +130,8 @@ namespace Calrara.App.Droid
 			// aapt resource value: 0x7F06001D
 			public const int camera_done = 2131099677;
 			
-			// aapt resource value: 0x7F06001A
-			public const int camera_front_back_button = 2131099674;
+			// aapt resource value: 0x7F060019
+			public const int camera_front_back_button = 2131099673;
 			
 			// aapt resource value: 0x7F060016
 			public const int camera_orientation_debug = 2131099670;
@@ -169,8 +169,8 @@ namespace Calrara.App.Droid
 			// aapt resource value: 0x7F060015
 			public const int camera_top_overlay = 2131099669;
 			
-			// aapt resource value: 0x7F06001B
-			public const int camera_video_shutter_release = 2131099675;
+			// aapt resource value: 0x7F06001A
+			public const int camera_video_shutter_release = 2131099674;
 			
 			// aapt resource value: 0x7F060064
 			public const int cancel_button = 2131099748;
@@ -788,6 +788,9 @@ namespace Calrara.App.Droid
 			// aapt resource value: 0x7F07003F
 			public const int error_cant_create_story = 2131165247;
 			
+			// aapt resource value: 0x7F070061
+			public const int error_cant_create_video = 2131165281;
+			
 			// aapt resource value: 0x7F070048
 			public const int error_contact_attach = 2131165256;
 			
@@ -967,6 +970,9 @@ namespace Calrara.App.Droid
 			
 			// aapt resource value: 0x7F07003A
 			public const int video_edit_confirm = 2131165242;
+			
+			// aapt resource value: 0x7F070060
+			public const int video_edit_load_error = 2131165280;
 			
 			// aapt resource value: 0x7F070039
 			public const int video_edit_message = 2131165241;
