@@ -52,8 +52,10 @@ namespace Calrara.Tests
             {
                 Directory.Delete(PhoneDir, true);
             }
-            // Each process of the app initializes the static mapper once.
+            // Each process of the app initializes the static mapper once, and has no draft yet.
             Mapper.Reset();
+            App.App.EditStoryDetailModel = null;
+            App.App.EditStoryDetailModleIsChanged = false;
             Environment.SetEnvironmentVariable("CALRARA_ANDROID_DATA", PhoneDir);
             Phone = Phone.Start(typeof(MainApplication).Assembly);
         }

@@ -243,7 +243,9 @@ namespace Calrara.App.Services
 
             return ReadAsync(parsedId, async (storyId) =>
             {
-                var story = await _db.Stories.ReadDetailsAsync(storyId, false, false);
+                // Downloaded stories too, as ReadSharedStoryAsync reads them: their details,
+                // recipients and playback open them by id.
+                var story = await _db.Stories.ReadDetailsAsync(storyId, false);
                 if (story == null)
                     throw new Exception("Expected story not found");
                 return Mapper.Map<StoryDetailsModel>(story);

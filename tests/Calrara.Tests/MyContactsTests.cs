@@ -1,0 +1,149 @@
+using System;
+using System.Linq;
+using Calrara.App.Data;
+using Calrara.App.Droid.Activities.Stories;
+using Calrara.App.Helpers;
+using Calrara.Sdk;
+using Calrara.Sdk.Models.V1;
+using Calrara.Server;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Calrara.Tests
+{
+    /// <summary>
+    /// My contacts, reached as the app reaches them: the recipients of a new draft (upload tab,
+    /// action button, a printed book, edit recipients), and the recipients of my uploaded story.
+    /// </summary>
+    public class MyContactsTests : PhoneWithServer
+    {
+        private string Shown(string id) => Phone.Describe(Phone.Find(id));
+
+        private int StoredContacts()
+        {
+            using var scope = App.App.Container.CreateScope();
+            return scope.ServiceProvider.GetRequiredService<CalraraContext>().Contacts.Count();
+        }
+
+        private void OpenTheContactFormOfANewDraft()
+        {
+            SignIn();
+            Phone.Tap("tabs", 2);
+            Phone.RunUntilIdle();
+            Phone.Tap("fab");
+            Phone.RunUntilIdle();
+            Phone.Pick(1);
+            Phone.RunUntilIdle();
+            Phone.Tap("edit_contacts_button");
+            Phone.RunUntilIdle();
+            Phone.Tap("fab");
+            Phone.RunUntilIdle();
+        }
+
+        private void Save()
+        {
+            Phone.Tap("button_save_button");
+            Phone.RunUntilIdle();
+        }
+
+        private void FillAndSave(string nickName, string email)
+        {
+            Phone.Type("nickname", nickName);
+            Phone.Type("email_address", email);
+            Phone.Type("confirm_email", email.ToLowerInvariant());
+            Phone.Check("confirm_age");
+            Save();
+        }
+
+        [Fact]
+        public void AContactAddedFromTheRecipientsIsStoredHashedAndTickedForTheDraft()
+        {
+            OpenTheContactFormOfANewDraft();
+            FillAndSave("Gran", "Gran@Example.com");
+
+            Assert.IsType<ContactListActivity>(Phone.CurrentActivity);
+            Assert.Contains("[x]", Shown("contact_checkbox"));
+            using (var scope = App.App.Container.CreateScope())
+            {
+                var contact = Assert.Single(scope.ServiceProvider.GetRequiredService<CalraraContext>().Contacts.ToList());
+                Assert.Equal(("Gran", "gran@example.com"), (contact.nick_name, contact.email));
+                Assert.Equal(App.App.Container.GetService<IHashHelper>().GetHashString("gran@example.com"), contact.email_hash);
+                Assert.True(contact.ready_to_upload);
+                Assert.Equal(ClientStatus.CreatedOffline, contact.client_status);
+                Assert.Equal(contact.id, Assert.Single(App.App.EditStoryDetailModel.shares).contact_id);
+            }
+
+            // Unticked, then Done: the draft keeps no recipients and counts as changed.
+            Phone.Tap("recycler_view", 0);
+            Phone.Tap("DoneButton");
+            Phone.RunUntilIdle();
+            Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
+            Assert.Empty(App.App.EditStoryDetailModel.shares);
+            Assert.True(App.App.EditStoryDetailModleIsChanged);
+        }
+
+        [Fact]
+        public void TheContactFormRefusesEachCheckInTurnAndCancelStoresNothing()
+        {
+            OpenTheContactFormOfANewDraft();
+            FillAndSave("Gran", "gran@example.com");
+            Phone.Tap("fab");
+            Phone.RunUntilIdle();
+
+            var refusals = new (string Field, string Text, string Layout, string Error)[]
+            {
+                (null, null, "nickname_layout", "Please enter a nickname"),
+                ("nickname", "Gran", "nickname_layout", "This contact already exists"),
+                ("nickname", "Nan", "email_address_layout", "Please enter an email address"),
+                ("email_address", "nan@example", "email_address_layout", "Please enter a valid email address"),
+                ("email_address", " GRAN@example.com", "email_address_layout", "This contact already exists"),
+                ("email_address", "nan@example.com", "confirm_email_address_layout", "Please confirm the email address"),
+                ("confirm_email", "nan@example.org", "confirm_email_address_layout", "The email addresses do not match"),
+                ("confirm_email", "NAN@example.com", "confirm_age_layout", "Please confirm that the recipient is 18 or older"),
+            };
+            foreach (var (field, text, layout, error) in refusals)
+            {
+                if (field != null)
+                {
+                    Phone.Type(field, text);
+                }
+                Save();
+                Assert.IsType<ContactActivity>(Phone.CurrentActivity);
+                Assert.Contains($"error \"{error}\"", Shown(layout));
+                Assert.Equal(1, StoredContacts());
+            }
+
+            Phone.Check("confirm_age");
+            Phone.Tap("button_cancel_button");
+            Phone.RunUntilIdle();
+            Assert.IsType<ContactListActivity>(Phone.CurrentActivity);
+            Assert.Equal(1, StoredContacts());
+        }
+
+        [Fact]
+        public void TheRecipientsOfMyUploadedStoryAreListedReadOnly()
+        {
+            // The owner of the server's seed story, with one recipient on it.
+            StartServer("--IdMe:Uuid", "7f3e2d1c0b9a48e7a6b5c4d3e2f1a0b9", "--IdMe:Email", "team@calrara.example",
+                "--IdMe:FirstName", "Calrara", "--IdMe:LastName", "Team");
+            var store = Server.Services.GetRequiredService<Store>();
+            var story = store.Data.stories.Values.Single();
+            var contact = store.UpsertContact(new ContactModel { id = Guid.NewGuid(), account_id = story.account_id, nick_name = "Gran", email = "gran@example.com" });
+            story.shares.Add(new ShareModel { id = Guid.NewGuid(), story_id = story.id, contact_id = contact.id });
+
+            SignIn();
+            Phone.Tap("tabs", 1);
+            Phone.RunUntilIdle();
+            Phone.Tap("simple_story_list", 0);
+            Phone.RunUntilIdle();
+            Phone.Tap("storyDetailViewSharedContactsButton");
+            Phone.RunUntilIdle();
+
+            Assert.IsType<ContactListActivity>(Phone.CurrentActivity);
+            Assert.Null(Phone.Dialog);
+            Assert.Contains("Gran", Shown("contact_name"));
+            Assert.Null(Phone.Find("contact_checkbox"));
+            Assert.Null(Phone.Find("fab"));
+        }
+    }
+}
