@@ -1,11 +1,16 @@
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Calrara.App.Data;
 using Calrara.App.Droid.Activities.Stories;
 using Calrara.App.Helpers;
+using Calrara.App.Models;
+using Calrara.App.Presenters;
+using Calrara.App.Services;
 using Calrara.Sdk;
 using Calrara.Sdk.Models.V1;
 using Calrara.Server;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -118,6 +123,31 @@ namespace Calrara.Tests
             Phone.RunUntilIdle();
             Assert.IsType<ContactListActivity>(Phone.CurrentActivity);
             Assert.Equal(1, StoredContacts());
+        }
+
+        [Fact]
+        public async Task DoneOnAStoredStoryAddsRemovesAndRestoresItsShares()
+        {
+            SignIn();
+            var accountId = Guid.Parse(KeyValueStoreFactory.EditGroup("CalraraPrefs").Get("AccountId"));
+            var contacts = App.App.Container.GetService<ContactService>();
+            var gran = await contacts.CreateContactAsync(new Contact { id = Guid.NewGuid(), account_id = accountId, nick_name = "Gran" });
+            var pop = await contacts.CreateContactAsync(new Contact { id = Guid.NewGuid(), account_id = accountId, nick_name = "Pop" });
+            var story = await App.App.Container.GetService<StoryService>().CreateStoryAsync(new StoryModel { id = Guid.NewGuid(), account_id = accountId, title = "My book" });
+
+            // Done with these contacts ticked, as the recipients screen of the stored story saves them.
+            async Task<string> SharesAfterDone(params Contact[] ticked)
+            {
+                await new ContactListPresenter(story.id.ToString(), true).SaveAsync(ticked.ToList());
+                using var scope = App.App.Container.CreateScope();
+                return string.Join(", ", scope.ServiceProvider.GetRequiredService<CalraraContext>().Shares.Include(s => s.contact)
+                    .Where(s => s.story_id == story.id).OrderBy(s => s.contact.nick_name).AsEnumerable()
+                    .Select(s => s.contact.nick_name + (s.deleted == null ? "" : " (removed)")));
+            }
+
+            Assert.Equal("Gran", await SharesAfterDone(gran));
+            Assert.Equal("Gran (removed), Pop", await SharesAfterDone(pop));
+            Assert.Equal("Gran, Pop", await SharesAfterDone(gran, pop));
         }
 
         [Fact]

@@ -324,6 +324,12 @@ namespace Calrara.App.Services
                 {
                     dbStoryShare.deleted = DateTime.Now;
                 }
+                // A contact ticked again gets its removed share back, as AddContactsToStoryAsync
+                // adds none for a contact that already has one.
+                else
+                {
+                    dbStoryShare.deleted = null;
+                }
             }
 
             _db.Stories.Update(Mapper.Map<Story>(oldStory));
