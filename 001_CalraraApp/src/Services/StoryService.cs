@@ -243,7 +243,9 @@ namespace Calrara.App.Services
 
             return ReadAsync(parsedId, async (storyId) =>
             {
-                var story = await _db.Stories.ReadDetailsAsync(storyId, false, false);
+                // Downloaded stories too, as ReadSharedStoryAsync reads them: their details,
+                // recipients and playback open them by id.
+                var story = await _db.Stories.ReadDetailsAsync(storyId, false);
                 if (story == null)
                     throw new Exception("Expected story not found");
                 return Mapper.Map<StoryDetailsModel>(story);
@@ -321,6 +323,12 @@ namespace Calrara.App.Services
                 if (contacts.All(c => c.id != dbStoryShare.contact_id))
                 {
                     dbStoryShare.deleted = DateTime.Now;
+                }
+                // A contact ticked again gets its removed share back, as AddContactsToStoryAsync
+                // adds none for a contact that already has one.
+                else
+                {
+                    dbStoryShare.deleted = null;
                 }
             }
 
