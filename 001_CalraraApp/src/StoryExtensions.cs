@@ -69,7 +69,7 @@ namespace Calrara.App
                 .Include(s => s.shares)
                 .Include(s => s.video_image.sources)
                 .Where(s => 
-                    (ClientUploadStatus)s.client_status != ClientUploadStatus.Complete &&
+                    (ClientUploadStatus)s.client_status == ClientUploadStatus.Complete &&
                     (includeDeleted || s.deleted == null)
                 ).ToListAsync();
         }

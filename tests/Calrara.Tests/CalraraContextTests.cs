@@ -62,8 +62,8 @@ namespace Calrara.Tests
             using var db = NewContext();
             Assert.True(db.AllMigrationsApplied());
 
-            var story = Assert.Single(await db.Stories.ReadAllDetailsAsync());
-            Assert.Equal(_storyId, story.id);
+            Assert.Equal(_downloadedId, Assert.Single(await db.Stories.ReadAllDetailsAsync()).id);
+            var story = await db.Stories.ReadDetailsAsync(_storyId);
             Assert.Single(story.shares);
             Assert.Equal("books/a.epub", story.video_image.book_path);
             Assert.Equal("frame", story.frame_watermark);

@@ -243,7 +243,7 @@ namespace Calrara.App.Services
 
             return ReadAsync(parsedId, async (storyId) =>
             {
-                var story = await _db.Stories.ReadDetailsAsync(storyId, false, false);
+                var story = await _db.Stories.ReadDetailsAsync(storyId, false);
                 if (story == null)
                     throw new Exception("Expected story not found");
                 return Mapper.Map<StoryDetailsModel>(story);
