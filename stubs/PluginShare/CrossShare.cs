@@ -1,6 +1,9 @@
 // Stand-in for the Plugin.Share package, which no registry here serves. It holds only the member
-// the app calls, and for now records the URL instead of opening a browser.
+// the app calls and, as the plug-in does on Android, opens the URL with an ActionView intent,
+// here on the stand-in phone's browser (stubs/Android).
 using System.Threading.Tasks;
+using Android.App;
+using Android.Content;
 
 namespace Plugin.Share
 {
@@ -11,14 +14,9 @@ namespace Plugin.Share
 
     public class Share
     {
-        /// <summary>
-        /// The URL of the last OpenBrowser call.
-        /// </summary>
-        public string LastUrl { get; private set; }
-
         public Task<bool> OpenBrowser(string url)
         {
-            LastUrl = url;
+            Application.Context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(url)));
             return Task.FromResult(true);
         }
     }
