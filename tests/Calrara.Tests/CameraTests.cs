@@ -18,20 +18,6 @@ namespace Calrara.Tests
     {
         private static string TmpFile(int type) => CameraHelperStatic.GetTmpOutputImageFilePath("tmp", type);
 
-        /// <summary>
-        /// Upload tab, action button, a printed book: the new draft's edit screen.
-        /// </summary>
-        private void OpenNewDraft()
-        {
-            SignIn();
-            Phone.Tap("tabs", 2);
-            Phone.RunUntilIdle();
-            Phone.Tap("fab");
-            Phone.Pick(1);
-            Phone.RunUntilIdle();
-            Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
-        }
-
         private void TapAndWait(string id)
         {
             Phone.Tap(id);

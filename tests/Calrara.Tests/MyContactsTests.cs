@@ -32,13 +32,7 @@ namespace Calrara.Tests
 
         private void OpenTheContactFormOfANewDraft()
         {
-            SignIn();
-            Phone.Tap("tabs", 2);
-            Phone.RunUntilIdle();
-            Phone.Tap("fab");
-            Phone.RunUntilIdle();
-            Phone.Pick(1);
-            Phone.RunUntilIdle();
+            OpenNewDraft();
             Phone.Tap("edit_contacts_button");
             Phone.RunUntilIdle();
             Phone.Tap("fab");

@@ -4,6 +4,7 @@ using Android.Host;
 using AutoMapper;
 using Calrara.App.Droid;
 using Calrara.App.Droid.Activities;
+using Calrara.App.Droid.Activities.Stories;
 using Calrara.Server;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Data.Sqlite;
@@ -74,6 +75,20 @@ namespace Calrara.Tests
                 Phone.RunUntilIdle();
             }
             Assert.IsType<MainActivity>(Phone.CurrentActivity);
+        }
+
+        /// <summary>
+        /// Signed in, upload tab, action button, a printed book: the new draft's edit screen.
+        /// </summary>
+        protected void OpenNewDraft()
+        {
+            SignIn();
+            Phone.Tap("tabs", 2);
+            Phone.RunUntilIdle();
+            Phone.Tap("fab");
+            Phone.Pick(1);
+            Phone.RunUntilIdle();
+            Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
         }
 
         private void StopPhone()

@@ -112,11 +112,11 @@ namespace Calrara.App.Presenters
             for (int i = 0; i < stories.Length; i++)
             {
                 // A story not flagged ready_to_upload gets no status text (null). Among ready
-                // stories, ClientStatus.None shows as Pending, Uploading as Uploading, and every
-                // other client status shows as Failed.
+                // stories, one saved and not yet sent (CreatedOffline) shows as Pending, Uploading
+                // as Uploading, and every other client status shows as Failed.
                 stories[i].upload_status = !stories[i].ready_to_upload
                     ? null
-                    : stories[i].client_status == ClientStatus.None
+                    : stories[i].client_status == ClientStatus.CreatedOffline
                         ? _stringResolver.GetString(StringResId.Pending)
                         : stories[i].client_status == ClientStatus.Uploading
                             ? _stringResolver.GetString(StringResId.Uploading)

@@ -14,17 +14,18 @@ namespace Calrara.Sdk
         downloaded,
 
         // The app's names. Those that mean a state above share its value, so stored rows keep
-        // their meaning; the others take the values after downloaded.
+        // their meaning (a story saved and not yet sent is New, one whose upload failed is
+        // Error); the others take the values after downloaded.
         Unchanged = unchanged,
         CreatedOffline = created,
         UpdatedOffline = updated,
         DeletedOffline = deleted,
         Failed = failed,
+        New = created,
+        Error = failed,
         None = 6,
-        New = 7,
         Pending = 8,
         Uploading = 9,
-        Error = 10,
         Synchronized = 11
     }
 }

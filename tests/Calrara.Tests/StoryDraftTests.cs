@@ -1,0 +1,191 @@
+using System;
+using System.IO;
+using System.Linq;
+using Calrara.App.Data;
+using Calrara.App.Droid;
+using Calrara.App.Droid.Activities;
+using Calrara.App.Droid.Activities.Stories;
+using Calrara.App.Helpers;
+using Calrara.App.Models;
+using Calrara.App.Services;
+using Calrara.Sdk;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace Calrara.Tests
+{
+    /// <summary>
+    /// A story draft made from the upload tab's action button and edited again from its detail
+    /// screen: the stored rows, the pending row of the upload list and the checks of the edit screen.
+    /// </summary>
+    public class StoryDraftTests : PhoneWithServer
+    {
+        private string Shown(string id) => Phone.Describe(Phone.Find(id));
+
+        private void TapAndWait(string id)
+        {
+            Phone.Tap(id);
+            Phone.RunUntilIdle();
+        }
+
+        private static string TmpFile(int type) => CameraHelperStatic.GetTmpOutputImageFilePath("tmp", type);
+
+        /// <summary>
+        /// The drafts of my account, with their image, video and shares.
+        /// </summary>
+        private (Story Story, Image Image, Video Video)[] MyDrafts()
+        {
+            var accountId = Guid.Parse(KeyValueStoreFactory.EditGroup("CalraraPrefs").Get("AccountId"));
+            using var scope = App.App.Container.CreateScope();
+            var db = scope.ServiceProvider.GetRequiredService<CalraraContext>();
+            return db.Stories.Include(s => s.shares).Where(s => s.account_id == accountId).ToList()
+                .Select(s => (s, db.Images.Find(s.book_image_id), db.Videos.Find(s.video_image_id))).ToArray();
+        }
+
+        /// <summary>
+        /// From the recipients screen: a new contact, ticked, then Done.
+        /// </summary>
+        private void AddARecipient()
+        {
+            TapAndWait("fab");
+            Phone.Type("nickname", "Gran");
+            Phone.Type("email_address", "gran@example.com");
+            Phone.Type("confirm_email", "gran@example.com");
+            Phone.Check("confirm_age");
+            TapAndWait("button_save_button");
+            TapAndWait("DoneButton");
+            Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
+        }
+
+        /// <summary>
+        /// A new draft with a title, a description, the "Hearts" frame, a cover photo, a video and
+        /// a recipient, saved.
+        /// </summary>
+        private void SaveANewDraft()
+        {
+            OpenNewDraft();
+            Phone.Type("title_edit_text", "The Gruffalo");
+            Phone.Type("description_edit_text", "Read at bedtime");
+            Phone.Tap("frame_watermark_edit_spinner");
+            Phone.Pick(2);
+            TapAndWait("camera_button");
+            TapAndWait("camera_video_shutter_release");
+            TapAndWait("pick_video_button");
+            TapAndWait("edit_contacts_button");
+            AddARecipient();
+            TapAndWait("save_button");
+        }
+
+        [Fact]
+        public void ADraftSavedFromTheActionButtonIsStoredAndListedAsWaitingToUpload()
+        {
+            SaveANewDraft();
+
+            Assert.IsType<MainActivity>(Phone.CurrentActivity);
+            Assert.Contains("The Gruffalo", Shown("upload_item_title"));
+            Assert.Contains("Waiting to upload", Shown("upload_item_status"));
+
+            var (story, image, video) = Assert.Single(MyDrafts());
+            Assert.Equal(("The Gruffalo", "Read at bedtime", "frame_hearts"), (story.title, story.description, story.frame_watermark));
+            Assert.Equal(ClientStatus.CreatedOffline, story.client_status);
+            Assert.True(story.ready_to_upload);
+            Assert.Single(story.shares);
+            Assert.EndsWith($"IMG_{story.id.ToString().ToLowerInvariant()}.jpg", image.client_path);
+            Assert.EndsWith($"VID_{story.id.ToString().ToLowerInvariant()}.mp4", video.client_path);
+            Assert.True(File.Exists(image.client_path) && File.Exists(video.client_path));
+            Assert.False(File.Exists(TmpFile(MediaTypes.MEDIA_TYPE_IMAGE)) || File.Exists(TmpFile(MediaTypes.MEDIA_TYPE_VIDEO)));
+            // The frames the spinner offered after "None" are kept in the local table.
+            using var scope = App.App.Container.CreateScope();
+            Assert.Equal(3, scope.ServiceProvider.GetRequiredService<CalraraContext>().VideoFrames.Count());
+        }
+
+        [Fact]
+        public void SaveAsksForRecipientsFirstAndRefusesABlankTitle()
+        {
+            OpenNewDraft();
+
+            TapAndWait("save_button");
+            Assert.IsType<ContactListActivity>(Phone.CurrentActivity);
+            AddARecipient();
+            TapAndWait("save_button");
+
+            Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
+            Assert.Contains("error \"Please enter a title\"", Shown("title_edit_text_layout"));
+            Assert.Empty(MyDrafts());
+        }
+
+        [Fact]
+        public void EditingADraftFromItsDetailScreenUpdatesTheSameRows()
+        {
+            SaveANewDraft();
+            var before = Assert.Single(MyDrafts());
+
+            Phone.Tap("story_upload_list", 0);
+            Phone.RunUntilIdle();
+            Assert.IsType<StoryUploadDetailActivity>(Phone.CurrentActivity);
+            Assert.Contains("Waiting to upload", Shown("status"));
+            TapAndWait("fab");
+            Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
+            Assert.Contains("The Gruffalo", Shown("title_edit_text"));
+            Assert.Contains("Read at bedtime", Shown("description_edit_text"));
+            Assert.Contains("\"Hearts\"", Shown("frame_watermark_edit_spinner"));
+            Assert.Contains("bitmap", Shown("cover_image"));
+            Assert.Contains("bitmap", Shown("video_image"));
+
+            Phone.Type("title_edit_text", "The Gruffalo's Child");
+            Phone.Tap("frame_watermark_edit_spinner");
+            Phone.Pick(0);
+            TapAndWait("save_button");
+
+            Assert.IsType<StoryUploadDetailActivity>(Phone.CurrentActivity);
+            var (story, image, video) = Assert.Single(MyDrafts());
+            Assert.Equal((before.Story.id, before.Image.id, before.Video.id), (story.id, image.id, video.id));
+            Assert.Equal(("The Gruffalo's Child", ""), (story.title, story.frame_watermark));
+            Assert.Equal(ClientStatus.CreatedOffline, story.client_status);
+            Assert.True(story.ready_to_upload);
+        }
+
+        [Fact]
+        public void BackWithUnsavedChangesAsksAndOkDiscardsTheDraftsFiles()
+        {
+            OpenNewDraft();
+            TapAndWait("camera_button");
+            TapAndWait("camera_video_shutter_release");
+
+            Phone.Back();
+            Assert.Equal("Unsaved changes", Phone.Dialog.Title);
+            Phone.Press("Cancel");
+            Phone.RunUntilIdle();
+            Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
+            Assert.True(File.Exists(TmpFile(MediaTypes.MEDIA_TYPE_IMAGE)));
+
+            Phone.Back();
+            Phone.Press("OK");
+            Phone.RunUntilIdle();
+            Assert.IsType<MainActivity>(Phone.CurrentActivity);
+            Assert.False(File.Exists(TmpFile(MediaTypes.MEDIA_TYPE_IMAGE)) || File.Exists(TmpFile(MediaTypes.MEDIA_TYPE_IMAGE_THUMBNAIL)));
+            Assert.Null(App.App.EditStoryDetailModel);
+            Assert.Empty(MyDrafts());
+        }
+
+        [Fact]
+        public void ALoadErrorShowsTheErrorDialogWhoseOkClosesTheScreen()
+        {
+            SignIn();
+            Phone.Tap("tabs", 2);
+            Phone.RunUntilIdle();
+            Server.StopAsync().GetAwaiter().GetResult();
+
+            Phone.Tap("fab");
+            Phone.Pick(1);
+            Phone.RunUntilIdle();
+            Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
+            Assert.Equal("Unable to load the story", Phone.Dialog.Title);
+            Phone.Press("OK");
+            Phone.RunUntilIdle();
+
+            Assert.IsType<MainActivity>(Phone.CurrentActivity);
+        }
+    }
+}
