@@ -67,7 +67,7 @@ namespace Calrara.App.Services
             else
             {
                 stories = new List<Models.Story>();
-                Models.Story m = await _db.Stories.ReadDetailsAsync(Guid.Parse(id), false, true);
+                Models.Story m = await _db.Stories.ReadDetailsAsync(Guid.Parse(id), false, false);
                 if (m != null && m.ready_to_upload  && m.client_status != ClientStatus.Synchronized)
                 {
                     stories.Add(m);

@@ -24,7 +24,7 @@ namespace Calrara.Sdk
         New = 7,
         Pending = 8,
         Uploading = 9,
-        Error = 10,
+        Error = failed,
         Synchronized = 11
     }
 }
