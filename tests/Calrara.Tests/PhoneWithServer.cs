@@ -91,6 +91,19 @@ namespace Calrara.Tests
             Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
         }
 
+        /// <summary>
+        /// Confirms the upload and waits for it. UploadNowAsync first pauses half a second, which
+        /// the phone could take for idleness among the server's own timers.
+        /// </summary>
+        protected void ConfirmUpload()
+        {
+            var quietPeriod = Phone.QuietPeriod;
+            Phone.QuietPeriod = TimeSpan.FromSeconds(1);
+            Phone.Press("Upload");
+            Phone.RunUntilIdle();
+            Phone.QuietPeriod = quietPeriod;
+        }
+
         private void StopPhone()
         {
             Phone?.Dispose();

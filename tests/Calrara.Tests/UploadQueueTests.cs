@@ -49,18 +49,6 @@ namespace Calrara.Tests
         }
 
         /// <summary>
-        /// Confirms the upload and waits for it. UploadNowAsync first pauses half a second, which
-        /// the phone could take for idleness among the server's own timers.
-        /// </summary>
-        private void ConfirmUpload()
-        {
-            var quietPeriod = Phone.QuietPeriod;
-            Phone.QuietPeriod = TimeSpan.FromSeconds(1);
-            PressAndWait("Upload");
-            Phone.QuietPeriod = quietPeriod;
-        }
-
-        /// <summary>
         /// Signs in and saves a new printed-book draft for a new recipient, Gran; the upload tab
         /// shows it. Returns the stored story with its image and video.
         /// </summary>

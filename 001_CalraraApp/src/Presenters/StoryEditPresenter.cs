@@ -383,8 +383,7 @@ namespace Calrara.App.Presenters
             _cameraHelper.RemoveTmpFiles();
             App.EditStoryDetailModel = null;
             App.EditStoryDetailModleIsChanged = false;
-            // Uses the signed-in account id read during attach or save, not the guest account id.
-            return RemoveGuestAccountAndContactAsync(_accountId);
+            return RemoveGuestAccountAndContactAsync(_guestAccountId);
         }
 
         private async Task RemoveGuestAccountAndContactAsync(string accountId)
