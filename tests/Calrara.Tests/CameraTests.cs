@@ -18,12 +18,6 @@ namespace Calrara.Tests
     {
         private static string TmpFile(int type) => CameraHelperStatic.GetTmpOutputImageFilePath("tmp", type);
 
-        private void TapAndWait(string id)
-        {
-            Phone.Tap(id);
-            Phone.RunUntilIdle();
-        }
-
         [Fact]
         public void TheShutterTakesTheCoverPhotoAndTheDraftShowsIt()
         {

@@ -25,18 +25,6 @@ namespace Calrara.Tests
 
         private string Shown(string id) => Phone.Describe(Phone.Find(id));
 
-        private void TapAndWait(string id)
-        {
-            Phone.Tap(id);
-            Phone.RunUntilIdle();
-        }
-
-        private void TapAndWait(string id, int row)
-        {
-            Phone.Tap(id, row);
-            Phone.RunUntilIdle();
-        }
-
         private static Guid MyAccountId => Guid.Parse(KeyValueStoreFactory.EditGroup("CalraraPrefs").Get("AccountId"));
 
         /// <summary>

@@ -78,6 +78,47 @@ namespace Calrara.Tests
         }
 
         /// <summary>
+        /// Taps a view, a list's row or a view in a row, and waits until the phone is idle.
+        /// </summary>
+        protected void TapAndWait(string id, int row = -1, string child = null)
+        {
+            if (row < 0)
+            {
+                Phone.Tap(id);
+            }
+            else if (child == null)
+            {
+                Phone.Tap(id, row);
+            }
+            else
+            {
+                Phone.Tap(id, row, child);
+            }
+            Phone.RunUntilIdle();
+        }
+
+        protected void PressAndWait(string button)
+        {
+            Phone.Press(button);
+            Phone.RunUntilIdle();
+        }
+
+        /// <summary>
+        /// From the recipients screen: a new contact, Gran, ticked, then Done.
+        /// </summary>
+        protected void AddARecipient()
+        {
+            TapAndWait("fab");
+            Phone.Type("nickname", "Gran");
+            Phone.Type("email_address", "gran@example.com");
+            Phone.Type("confirm_email", "gran@example.com");
+            Phone.Check("confirm_age");
+            TapAndWait("button_save_button");
+            TapAndWait("DoneButton");
+            Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
+        }
+
+        /// <summary>
         /// Signed in, upload tab, action button, a printed book: the new draft's edit screen.
         /// </summary>
         protected void OpenNewDraft()

@@ -23,12 +23,6 @@ namespace Calrara.Tests
     {
         private string Shown(string id) => Phone.Describe(Phone.Find(id));
 
-        private void TapAndWait(string id)
-        {
-            Phone.Tap(id);
-            Phone.RunUntilIdle();
-        }
-
         private static string TmpFile(int type) => CameraHelperStatic.GetTmpOutputImageFilePath("tmp", type);
 
         /// <summary>
@@ -41,21 +35,6 @@ namespace Calrara.Tests
             var db = scope.ServiceProvider.GetRequiredService<CalraraContext>();
             return db.Stories.Include(s => s.shares).Where(s => s.account_id == accountId).ToList()
                 .Select(s => (s, db.Images.Find(s.book_image_id), db.Videos.Find(s.video_image_id))).ToArray();
-        }
-
-        /// <summary>
-        /// From the recipients screen: a new contact, ticked, then Done.
-        /// </summary>
-        private void AddARecipient()
-        {
-            TapAndWait("fab");
-            Phone.Type("nickname", "Gran");
-            Phone.Type("email_address", "gran@example.com");
-            Phone.Type("confirm_email", "gran@example.com");
-            Phone.Check("confirm_age");
-            TapAndWait("button_save_button");
-            TapAndWait("DoneButton");
-            Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
         }
 
         /// <summary>

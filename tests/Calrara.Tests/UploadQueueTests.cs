@@ -25,49 +25,16 @@ namespace Calrara.Tests
     {
         private Store ServerStore => Server.Services.GetRequiredService<Store>();
 
-        private void TapAndWait(string id, int row = -1, string child = null)
-        {
-            if (row < 0)
-            {
-                Phone.Tap(id);
-            }
-            else if (child == null)
-            {
-                Phone.Tap(id, row);
-            }
-            else
-            {
-                Phone.Tap(id, row, child);
-            }
-            Phone.RunUntilIdle();
-        }
-
-        private void PressAndWait(string button)
-        {
-            Phone.Press(button);
-            Phone.RunUntilIdle();
-        }
-
         /// <summary>
         /// Signs in and saves a new printed-book draft for a new recipient, Gran; the upload tab
         /// shows it. Returns the stored story with its image and video.
         /// </summary>
         private Story QueueDraft()
         {
-            SignIn();
-            TapAndWait("tabs", 2);
-            Phone.Tap("fab");
-            Phone.Pick(1);
-            Phone.RunUntilIdle();
+            OpenNewDraft();
             Phone.Type("title_edit_text", "My book");
             TapAndWait("edit_contacts_button");
-            TapAndWait("fab");
-            Phone.Type("nickname", "Gran");
-            Phone.Type("email_address", "gran@example.com");
-            Phone.Type("confirm_email", "gran@example.com");
-            Phone.Check("confirm_age");
-            TapAndWait("button_save_button");
-            TapAndWait("DoneButton");
+            AddARecipient();
             TapAndWait("pick_image_button");
             TapAndWait("pick_video_button");
             TapAndWait("save_button");
