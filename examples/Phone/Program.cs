@@ -8,7 +8,7 @@ using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using Calrara.App.Droid;
 
-const string Help = "commands: screen | tap ID [N [CHILD]] | type ID TEXT | check ID | pick N | press TEXT | back | home | wifi on|off | wait | quit";
+const string Help = "commands: screen | tap ID [N [CHILD]] | drag ID FROM TO | type ID TEXT | check ID | pick N | press TEXT | back | home | wifi on|off | wait | quit";
 
 using var phone = Phone.Start(typeof(MainApplication).Assembly);
 Console.WriteLine(Help);
@@ -49,6 +49,9 @@ void Run(string[] words, string rest)
             break;
         case "tap" when words.Length == 4:
             phone.Tap(words[1], int.Parse(words[2]), words[3]);
+            break;
+        case "drag" when words.Length == 4:
+            phone.Drag(words[1], int.Parse(words[2]), int.Parse(words[3]));
             break;
         case "type" when words.Length >= 2:
             phone.Type(words[1], rest);

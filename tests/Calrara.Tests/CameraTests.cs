@@ -1,9 +1,9 @@
 using System;
 using System.IO;
+using Android.Widget;
 using Calrara.App.Droid;
 using Calrara.App.Droid.Activities.Cam;
 using Calrara.App.Droid.Activities.Stories;
-using Calrara.App.Droid.Widgets;
 using Calrara.App.Helpers;
 using Calrara.App.Services;
 using Xunit;
@@ -89,9 +89,11 @@ namespace Calrara.Tests
 
             TapAndWait("video_edit_button");
             Assert.IsType<VideoEditActivity>(Phone.CurrentActivity);
-            // The slider shows once the presenter hands the view the range.
-            var slider = Assert.IsType<SliderView>(Phone.Find("slider_main"));
-            Phone.Looper.Invoke(() => slider.DragThumbs(200, 600));
+            Assert.Equal(5000, Assert.IsType<VideoView>(Phone.Find("videoView")).Duration);
+            // The start marker to 3 s, the end one to 4 s of the 5 s clip.
+            Phone.Drag("slider_main", 0, 600);
+            Phone.Drag("slider_main", 1000, 800);
+            Phone.RunUntilIdle();
 
             TapAndWait("clip_button");
             Assert.Equal("Clip video", Phone.Dialog.Title);
@@ -107,7 +109,8 @@ namespace Calrara.Tests
             Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
             Assert.True(File.GetLastWriteTimeUtc(video) > before);
             Assert.False(File.Exists(Path.ChangeExtension(video, null) + "_trimmed.mp4"));
-            Assert.NotNull(Phone.Find("video_edit_button"));
+            TapAndWait("video_edit_button");
+            Assert.Equal(1000, Assert.IsType<VideoView>(Phone.Find("videoView")).Duration);
         }
 
         [Fact]

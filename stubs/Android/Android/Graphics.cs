@@ -1,5 +1,6 @@
 // A stand-in of the Android host: Android.Graphics and Android.Webkit. No image is decoded or
-// drawn: a bitmap only knows its size, and saving one writes a blank placeholder image.
+// drawn: a bitmap only knows its size, saving one writes a blank placeholder image, and a canvas
+// draws nothing.
 using System;
 using System.IO;
 using Android.Content;
@@ -16,6 +17,29 @@ namespace Android.Graphics
         public Matrix() { }
 
         public bool PostRotate(float degrees) => true;
+    }
+
+    // Nothing is drawn, so a colour holds no value.
+    public readonly struct Color
+    {
+        public static Color White => default;
+        public static Color LightGray => default;
+        public static Color DarkGray => default;
+    }
+
+    public class Paint : Java.Lang.Object
+    {
+        public Paint() { }
+
+        public Color Color { get; set; }
+    }
+
+    public class Canvas : Java.Lang.Object
+    {
+        public Canvas() { }
+
+        public virtual void DrawRect(float left, float top, float right, float bottom, Paint paint) { }
+        public virtual void DrawCircle(float cx, float cy, float radius, Paint paint) { }
     }
 
     public class SurfaceTexture : Java.Lang.Object

@@ -1,6 +1,8 @@
 // A stand-in of the Android host: Android.Media. No codec: a recording is the placeholder MP4, an
-// extractor gives a file as one sample of one video track, and a muxer writes the samples back.
+// extractor cuts a file into the timed samples of one video track, and a muxer writes samples
+// back as an MP4 file that lasts as long as they span.
 using System;
+using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.IO;
 using Android.Graphics;
@@ -95,41 +97,69 @@ namespace Android.Media
         public int GetInteger(string name) => (int)_values[name];
     }
 
-    /// <summary>A file is one video track with one sample: all of its bytes, at time 0.</summary>
+    /// <summary>
+    /// A file is one video track: its bytes cut into one sample for each 100 ms of its duration
+    /// (as its MP4 header gives it), with the times spread evenly from 0 to the duration. Every
+    /// sample is a sync sample.
+    /// </summary>
     public sealed class MediaExtractor : Java.Lang.Object
     {
+        const long SampleSpanUs = 100_000;
+
         byte[] _data;
+        long _durationUs;
+        int _samples;
+        int _index;
         bool _selected;
-        bool _read;
 
         public MediaExtractor() { }
 
         public int TrackCount => _data == null ? 0 : 1;
-        public int SampleTrackIndex => _selected && !_read ? 0 : -1;
-        public long SampleTime => _selected && !_read ? 0 : -1;
+        public int SampleTrackIndex => HasSample ? 0 : -1;
+        public long SampleTime => HasSample ? TimeOf(_index) : -1;
         public MediaExtractorSampleFlags SampleFlags => MediaExtractorSampleFlags.Sync;
 
-        public void SetDataSource(string path) => _data = File.ReadAllBytes(path);
+        bool HasSample => _selected && _index < _samples;
 
-        public MediaFormat GetTrackFormat(int index) => new MediaFormat("video/avc", _data.Length);
+        public void SetDataSource(string path)
+        {
+            _data = File.ReadAllBytes(path);
+            _durationUs = Placeholders.Mp4Duration(path) * 1000L;
+            _samples = (int)Math.Max(1, Math.Min(_durationUs / SampleSpanUs + 1, _data.Length));
+        }
+
+        public MediaFormat GetTrackFormat(int index) => new MediaFormat("video/avc", _data.Length / _samples + 1);
 
         public void SelectTrack(int index) => _selected = true;
 
-        public void SeekTo(long timeUs, MediaExtractorSeekTo mode) { }
+        /// <summary>Goes to the sample whose time is closest to timeUs.</summary>
+        public void SeekTo(long timeUs, MediaExtractorSeekTo mode)
+        {
+            _index = 0;
+            while (_index + 1 < _samples && Math.Abs(TimeOf(_index + 1) - timeUs) < Math.Abs(TimeOf(_index) - timeUs))
+                _index++;
+        }
 
         public int ReadSampleData(Java.Nio.ByteBuffer byteBuf, int offset)
         {
-            if (!_selected || _read)
+            if (!HasSample)
                 return -1;
-            Array.Copy(_data, 0, byteBuf.Bytes, offset, _data.Length);
-            return _data.Length;
+            var start = Start(_index);
+            var size = Start(_index + 1) - start;
+            Array.Copy(_data, start, byteBuf.Bytes, offset, size);
+            return size;
         }
 
         public bool Advance()
         {
-            _read = true;
-            return false;
+            if (_index < _samples)
+                _index++;
+            return HasSample;
         }
+
+        int Start(int sample) => (int)((long)_data.Length * sample / _samples);
+
+        long TimeOf(int sample) => _samples == 1 ? 0 : _durationUs * sample / (_samples - 1);
     }
 
     public sealed class MediaCodec : Java.Lang.Object
@@ -147,11 +177,16 @@ namespace Android.Media
         }
     }
 
-    /// <summary>Writes the samples it is given, one after the other, to the output file.</summary>
+    /// <summary>
+    /// Writes the samples it is given, one after the other, in the media data of an MP4 file
+    /// whose movie header lasts the span of their times.
+    /// </summary>
     public sealed class MediaMuxer : Java.Lang.Object
     {
         readonly string _path;
         readonly MemoryStream _samples = new();
+        long _firstUs = -1;
+        long _lastUs;
         int _tracks;
         bool _started;
 
@@ -161,18 +196,50 @@ namespace Android.Media
         public void SetOrientationHint(int degrees) { }
         public void Start() => _started = true;
 
-        public void WriteSampleData(int trackIndex, Java.Nio.ByteBuffer byteBuf, MediaCodec.BufferInfo bufferInfo) =>
+        public void WriteSampleData(int trackIndex, Java.Nio.ByteBuffer byteBuf, MediaCodec.BufferInfo bufferInfo)
+        {
             _samples.Write(byteBuf.Bytes, bufferInfo.Offset, bufferInfo.Size);
+            if (_firstUs < 0)
+                _firstUs = bufferInfo.PresentationTimeUs;
+            _lastUs = bufferInfo.PresentationTimeUs;
+        }
 
         public void Stop()
         {
             if (!_started || _samples.Length == 0)
                 throw new Java.Lang.IllegalStateException("Failed to stop the muxer");
             _started = false;
-            File.WriteAllBytes(_path, _samples.ToArray());
+
+            // The movie header (version 0): times, a timescale of 1000 and the duration in ms,
+            // then rate, volume, matrix and the next track id.
+            var mvhd = new byte[100];
+            BinaryPrimitives.WriteUInt32BigEndian(mvhd.AsSpan(12), 1000);
+            BinaryPrimitives.WriteUInt32BigEndian(mvhd.AsSpan(16), (uint)((_lastUs - _firstUs) / 1000));
+            BinaryPrimitives.WriteUInt32BigEndian(mvhd.AsSpan(20), 0x00010000);
+            BinaryPrimitives.WriteUInt16BigEndian(mvhd.AsSpan(24), 0x0100);
+            BinaryPrimitives.WriteUInt32BigEndian(mvhd.AsSpan(36), 0x00010000);
+            BinaryPrimitives.WriteUInt32BigEndian(mvhd.AsSpan(52), 0x00010000);
+            BinaryPrimitives.WriteUInt32BigEndian(mvhd.AsSpan(68), 0x40000000);
+            BinaryPrimitives.WriteUInt32BigEndian(mvhd.AsSpan(96), (uint)_tracks + 1);
+
+            using var file = File.Create(_path);
+            WriteBox(file, "ftyp", System.Text.Encoding.ASCII.GetBytes("isom\0\0\0\0isom"));
+            WriteBox(file, "mdat", _samples.ToArray());
+            using var moov = new MemoryStream();
+            WriteBox(moov, "mvhd", mvhd);
+            WriteBox(file, "moov", moov.ToArray());
         }
 
         public void Release() { }
+
+        static void WriteBox(Stream stream, string type, byte[] content)
+        {
+            var header = new byte[8];
+            BinaryPrimitives.WriteUInt32BigEndian(header, (uint)(content.Length + 8));
+            System.Text.Encoding.ASCII.GetBytes(type, 0, 4, header, 4);
+            stream.Write(header);
+            stream.Write(content);
+        }
     }
 
     /// <summary>A video is upright and lasts as long as its MP4 header says.</summary>

@@ -1,9 +1,11 @@
 // A stand-in of the Android host: Android.Views. Views keep their state and raise their events
-// when the host taps them; nothing is drawn or measured.
+// when the host taps or drags them; nothing is measured, and a view draws on a canvas that draws
+// nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Android.Content;
+using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Host;
 using Android.OS;
@@ -91,6 +93,17 @@ namespace Android.Views
 
         public virtual void ScrollTo(int x, int y) { }
 
+        public virtual bool OnTouchEvent(MotionEvent e) => false;
+
+        protected virtual void OnDraw(Canvas canvas) { }
+
+        /// <summary>Asks for a draw pass, posted to the looper; a view that is not shown then draws nothing.</summary>
+        public void Invalidate() => Phone.Current.Looper.Post(() =>
+        {
+            if (IsShown)
+                OnDraw(new Canvas());
+        });
+
         public virtual void SetBackgroundResource(int resid) =>
             BackgroundName = Phone.Current.Resources.Name("color", resid) is { } color ? "@color/" + color : "@drawable/" + Phone.Current.Resources.Name("drawable", resid);
 
@@ -139,6 +152,24 @@ namespace Android.Views
 
         /// <summary>The host's one-line description of the view's state.</summary>
         internal virtual string Describe() => "";
+    }
+
+    public enum MotionEventActions { Down = 0, Up = 1, Move = 2 }
+
+    /// <summary>A finger at x on a view, as the host delivers a drag.</summary>
+    public sealed class MotionEvent : Java.Lang.Object
+    {
+        readonly float _x;
+
+        internal MotionEvent(MotionEventActions action, float x)
+        {
+            Action = action;
+            _x = x;
+        }
+
+        public MotionEventActions Action { get; }
+
+        public float GetX() => _x;
     }
 
     public abstract class ViewGroup : View

@@ -22,10 +22,11 @@ namespace Android.Host
     public sealed record ShownDialog(string Title, string Message, IReadOnlyList<string> Buttons, IReadOnlyList<string> Items, View View);
 
     /// <summary>
-    /// The phone. Start it with the app's assembly; then act as the user (Tap, Type, Check, Pick,
-    /// Press, Back, Home) and call RunUntilIdle before looking at the screen. Views are named by
-    /// their Resource.Id name. One phone runs at a time; its files lie in the folder that the
-    /// environment variable CALRARA_ANDROID_DATA names (default: calrara-android in the temp folder).
+    /// The phone. Start it with the app's assembly; then act as the user (Tap, Drag, Type, Check,
+    /// Pick, Press, Back, Home) and call RunUntilIdle before looking at the screen. Views are
+    /// named by their Resource.Id name. One phone runs at a time; its files lie in the folder
+    /// that the environment variable CALRARA_ANDROID_DATA names (default: calrara-android in the
+    /// temp folder).
     /// </summary>
     public sealed class Phone : IDisposable
     {
@@ -178,6 +179,18 @@ namespace Android.Host
         /// <summary>Taps the view with id child in row n of a list.</summary>
         public void Tap(string id, int row, string child) => Looper.Invoke(() =>
             TapView(RowOf(Require(id), row).Find(Resources.Id("id", child)) ?? throw new ArgumentException($"Row {row} of {id} has no {child}.")));
+
+        /// <summary>
+        /// Drags a finger across a view: down at from, moves, up at to; positions in thousandths
+        /// of the view's width.
+        /// </summary>
+        public void Drag(string id, int from, int to) => Looper.Invoke(() =>
+        {
+            var view = Require(id);
+            Touchable(view);
+            foreach (var (action, at) in new[] { (MotionEventActions.Down, from), (MotionEventActions.Move, (from + to) / 2), (MotionEventActions.Up, to) })
+                view.OnTouchEvent(new MotionEvent(action, at * view.Width / 1000f));
+        });
 
         /// <summary>Types into a text field, replacing its text.</summary>
         public void Type(string id, string text) => Looper.Invoke(() =>
