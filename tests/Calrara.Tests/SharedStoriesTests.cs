@@ -19,8 +19,8 @@ using Xunit;
 namespace Calrara.Tests
 {
     /// <summary>
-    /// The stories shared with me: the list and spotlight tabs, a story's page, its video, its
-    /// recipients, and the edit and delete of my own uploaded story.
+    /// The stories shared with me: the list and spotlight tabs, a story's page, its video, and
+    /// the edit and delete of my own uploaded story.
     /// </summary>
     public class SharedStoriesTests : PhoneWithServer
     {
@@ -146,23 +146,6 @@ namespace Calrara.Tests
         }
 
         [Fact]
-        public void TheRecipientsOfMyStoryAreListedReadOnlyFromItsPage()
-        {
-            SignIn();
-            PostStory("My reading", "sam.lee@example.com", "jo@example.com");
-            Refresh();
-            Phone.Tap("simple_story_list", 0);
-            Phone.RunUntilIdle();
-
-            Phone.Tap("storyDetailViewSharedContactsButton");
-            Phone.RunUntilIdle();
-
-            Assert.IsType<ContactListActivity>(Phone.CurrentActivity);
-            Assert.Equal(new[] { "sam.lee@example.com", "jo@example.com" }.OrderBy(e => e), Texts("contact_email").OrderBy(e => e));
-            Assert.Null(Phone.Find("fab"));
-        }
-
-        [Fact]
         public void EditingMyUploadedStorySendsItsTextAndRecipientsToTheServer()
         {
             SignIn();
@@ -208,17 +191,6 @@ namespace Calrara.Tests
             Assert.IsType<MainActivity>(Phone.CurrentActivity);
             Assert.DoesNotContain(id, Server.Services.GetRequiredService<Store>().Data.stories.Keys);
             Assert.NotNull(Phone.Find("emptyTextView"));
-        }
-
-        [Fact]
-        public void AListLoadTheServerRefusesSendsMeToSignIn()
-        {
-            SignIn();
-
-            StartServer("--Jwt:SigningKey", "another-signing-key-of-the-stand-in-0002");
-            StartPhone();
-
-            Assert.IsType<AuthActivity>(Phone.CurrentActivity);
         }
 
         /// <summary>

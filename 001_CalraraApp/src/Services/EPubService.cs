@@ -86,7 +86,7 @@ namespace Calrara.App.Services
                 return null;
             }
 
-            // The empty key makes the fallback checks below run when no cover name is found.
+            // No image yet (null), so the fallback checks below run when no cover name is found.
             EpubLocalByteContentFile image = null;
 
             var coverName = _book.Content.Cover?.Key;

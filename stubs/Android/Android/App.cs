@@ -96,7 +96,6 @@ namespace Android.App
         // The host's entries to the lifecycle callbacks.
         internal void PerformCreate(Bundle state) => OnCreate(state);
         internal void PerformStart() => OnStart();
-        internal void PerformRestoreInstanceState(Bundle state) => OnRestoreInstanceState(state);
         internal void PerformResume() => OnResume();
         internal void PerformPause() => OnPause();
         internal void PerformSaveInstanceState(Bundle state) => OnSaveInstanceState(state);

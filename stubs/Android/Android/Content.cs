@@ -52,7 +52,6 @@ namespace Android.Content
 
     public interface ISharedPreferences
     {
-        bool Contains(string key);
         string GetString(string key, string defValue);
         ISharedPreferencesEditor Edit();
     }
@@ -61,9 +60,7 @@ namespace Android.Content
     {
         ISharedPreferencesEditor PutString(string key, string value);
         ISharedPreferencesEditor Remove(string key);
-        ISharedPreferencesEditor Clear();
         bool Commit();
-        void Apply();
     }
 
     [Flags]

@@ -27,10 +27,7 @@ namespace Android.Views
             void OnClick(View v);
         }
 
-        public class LongClickEventArgs : EventArgs
-        {
-            public bool Handled { get; set; }
-        }
+        public class LongClickEventArgs : EventArgs { }
 
         internal ViewGroup Parent { get; set; }
         internal string ElementName { get; set; }

@@ -175,18 +175,8 @@ namespace AndroidX.LocalBroadcastManager.Content
 
 namespace AndroidX.Browser.CustomTabs
 {
-    /// <summary>A Custom Tab opens the URL in the host's browser.</summary>
-    public class CustomTabsIntent : Java.Lang.Object
-    {
-        CustomTabsIntent() { }
-
-        public void LaunchUrl(Context context, Android.Net.Uri url) => Phone.Current.Browser.Open(url);
-
-        public sealed class Builder : Java.Lang.Object
-        {
-            public CustomTabsIntent Build() => new CustomTabsIntent();
-        }
-    }
+    // 002 imports this namespace and uses none of its types.
+    static class NamespacePlaceholder { }
 }
 
 namespace AndroidX.SwipeRefreshLayout.Widget

@@ -80,12 +80,6 @@ namespace Android.Host
                 : new Dictionary<string, string>();
         }
 
-        public bool Contains(string key)
-        {
-            lock (_values)
-                return _values.ContainsKey(key);
-        }
-
         public string GetString(string key, string defValue)
         {
             lock (_values)
@@ -119,12 +113,6 @@ namespace Android.Host
                 return this;
             }
 
-            public ISharedPreferencesEditor Clear()
-            {
-                _changes.Insert(0, values => values.Clear());
-                return this;
-            }
-
             public bool Commit()
             {
                 var values = _preferences._values;
@@ -137,8 +125,6 @@ namespace Android.Host
                 }
                 return true;
             }
-
-            public void Apply() => Commit();
         }
     }
 }

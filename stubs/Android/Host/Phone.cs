@@ -19,7 +19,7 @@ using AndroidX.ViewPager.Widget;
 namespace Android.Host
 {
     /// <summary>A dialog as the user sees it.</summary>
-    public sealed record ShownDialog(string Title, string Message, IReadOnlyList<string> Buttons, IReadOnlyList<string> Items, View View);
+    public sealed record ShownDialog(string Title, string Message, IReadOnlyList<string> Buttons, IReadOnlyList<string> Items);
 
     /// <summary>
     /// The phone. Start it with the app's assembly; then act as the user (Tap, Type, Check, Pick,
@@ -97,9 +97,6 @@ namespace Android.Host
         /// <summary>The activity on top of the back stack, or null when the app has closed.</summary>
         public Activity CurrentActivity => Looper.Invoke(() => Screens.Top);
 
-        /// <summary>The back stack, bottom first.</summary>
-        public IReadOnlyList<Activity> Activities => Looper.Invoke(() => Screens.Stack);
-
         /// <summary>The started fragments of the current activity, with their child fragments.</summary>
         public IReadOnlyList<Fragment> Fragments => Looper.Invoke(() =>
         {
@@ -111,7 +108,7 @@ namespace Android.Host
         /// <summary>The dialog showing on the current screen, or null.</summary>
         public ShownDialog Dialog => Looper.Invoke(() => TopDialog() is { } d
             ? new ShownDialog(d.Title, (d as AlertDialog)?.Message, (d as AlertDialog)?.Buttons.Select(b => b.Text).ToList() ?? new List<string>(),
-                (d as AlertDialog)?.Items ?? Array.Empty<string>(), d.Frame.Children.FirstOrDefault())
+                (d as AlertDialog)?.Items ?? Array.Empty<string>())
             : null);
 
         /// <summary>The text of the last snackbar shown on the current activity, or null.</summary>
