@@ -124,7 +124,7 @@ namespace Android.Media
         public void SetDataSource(string path)
         {
             _data = File.ReadAllBytes(path);
-            _durationUs = Placeholders.Mp4Duration(path) * 1000L;
+            _durationUs = Placeholders.Mp4Duration(_data) * 1000L;
             _samples = (int)Math.Max(1, Math.Min(_durationUs / SampleSpanUs + 1, _data.Length));
         }
 

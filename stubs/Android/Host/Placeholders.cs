@@ -18,9 +18,12 @@ namespace Android.Host
         }
 
         /// <summary>The duration in ms from the movie header (moov/mvhd) of an MP4 file, or 0.</summary>
-        public static int Mp4Duration(string path)
+        public static int Mp4Duration(string path) =>
+            Mp4Duration(File.Exists(path) ? File.ReadAllBytes(path) : Array.Empty<byte>());
+
+        /// <summary>The duration in ms from the movie header of the bytes of an MP4 file, or 0.</summary>
+        public static int Mp4Duration(byte[] data)
         {
-            var data = File.Exists(path) ? File.ReadAllBytes(path) : Array.Empty<byte>();
             var (moov, moovEnd) = Find(data, 0, data.Length, "moov");
             var mvhd = moov < 0 ? -1 : Find(data, moov, moovEnd, "mvhd").Start;
             if (mvhd < 0)
