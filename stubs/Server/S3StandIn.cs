@@ -26,6 +26,8 @@ namespace Calrara.Server
         private readonly Store _store;
         private readonly string _partsDir;
         private readonly Dictionary<string, Upload> _uploads = new Dictionary<string, Upload>();
+        private static readonly FileExtensionContentTypeProvider ContentTypes =
+            new FileExtensionContentTypeProvider { Mappings = { [".epub"] = "application/epub+zip" } };
 
         public S3StandIn(Store store)
         {
@@ -51,9 +53,7 @@ namespace Calrara.Server
                 {
                     return Results.NotFound();
                 }
-                var types = new FileExtensionContentTypeProvider();
-                types.Mappings[".epub"] = "application/epub+zip";
-                return Results.File(path, types.TryGetContentType(path, out var type) ? type : "application/octet-stream", enableRangeProcessing: true);
+                return Results.File(path, ContentTypes.TryGetContentType(path, out var type) ? type : "application/octet-stream", enableRangeProcessing: true);
             });
         }
 
@@ -136,15 +136,12 @@ namespace Calrara.Server
                 return Results.NotFound();
             }
             var path = Path.Combine(_partsDir, uploadId, partNumber + ".part");
-            using (var file = File.Create(path))
+            using var md5 = MD5.Create();
+            using (var file = new CryptoStream(File.Create(path), md5, CryptoStreamMode.Write))
             {
                 await request.Body.CopyToAsync(file);
             }
-            string etag;
-            using (var file = File.OpenRead(path))
-            {
-                etag = $"\"{Convert.ToHexStringLower(MD5.HashData(file))}\"";
-            }
+            var etag = $"\"{Convert.ToHexStringLower(md5.Hash)}\"";
             lock (_uploads)
             {
                 upload.ETags[partNumber] = etag;
@@ -182,7 +179,8 @@ namespace Calrara.Server
             }
             var target = _store.ObjectPath(upload.KeyName);
             Directory.CreateDirectory(Path.GetDirectoryName(target));
-            using (var output = File.Create(target))
+            using var md5 = MD5.Create();
+            using (var output = new CryptoStream(File.Create(target), md5, CryptoStreamMode.Write))
             {
                 foreach (var part in parts)
                 {
@@ -193,10 +191,7 @@ namespace Calrara.Server
                 }
             }
             Directory.Delete(Path.Combine(_partsDir, model.UploadId), true);
-            using (var file = File.OpenRead(target))
-            {
-                return Api.Json(new S3UploadCompleteResponse { CheckSum = Convert.ToHexStringLower(MD5.HashData(file)) });
-            }
+            return Api.Json(new S3UploadCompleteResponse { CheckSum = Convert.ToHexStringLower(md5.Hash) });
         }
 
         private IResult Abort(HttpContext http, S3UploadAbortRequest model)
