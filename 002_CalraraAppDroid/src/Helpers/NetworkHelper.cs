@@ -15,8 +15,8 @@ namespace Calrara.App.Droid.Helpers
 
         public bool IsInternetConnected => ActiveNetwork?.IsConnected == true;
 
-        public bool IsMobileConnection => IsInternetConnected && ActiveNetwork.Type == ConnectivityType.Mobile;
+        public bool IsMobileConnection => ActiveNetwork is { IsConnected: true } network && network.Type == ConnectivityType.Mobile;
 
-        public bool IsWifiConnected => IsInternetConnected && ActiveNetwork.Type == ConnectivityType.Wifi;
+        public bool IsWifiConnected => ActiveNetwork is { IsConnected: true } network && network.Type == ConnectivityType.Wifi;
     }
 }

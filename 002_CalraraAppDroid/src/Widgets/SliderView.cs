@@ -106,7 +106,7 @@ namespace Calrara.App.Droid.Widgets
             }
             else
             {
-                DragThumbs(_startValue, Math.Max(value, _startValue));
+                DragThumbs(_startValue, value);
             }
             return true;
         }
