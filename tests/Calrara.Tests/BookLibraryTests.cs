@@ -52,15 +52,8 @@ namespace Calrara.Tests
         private void OpenPaperBoat()
         {
             OpenLibrary();
-            Phone.Tap("recycler_view", 0);
-            Phone.RunUntilIdle();
+            TapAndWait("recycler_view", 0);
             Assert.Equal("Tomas Reyes", ((TextView)Phone.Find("author")).Text);
-        }
-
-        private void Download()
-        {
-            Phone.Tap("download_button");
-            Phone.RunUntilIdle();
         }
 
         [Fact]
@@ -69,7 +62,7 @@ namespace Calrara.Tests
             SignIn();
             OpenPaperBoat();
 
-            Download();
+            TapAndWait("download_button");
 
             var book = StoredBook(PaperBoat);
             Assert.Equal(BookFolder, Path.GetDirectoryName(book.client_path));
@@ -83,15 +76,14 @@ namespace Calrara.Tests
         {
             SignIn();
             OpenPaperBoat();
-            Download();
+            TapAndWait("download_button");
             var file = StoredBook(PaperBoat).client_path;
 
-            Phone.Tap("delete_button");
-            Phone.RunUntilIdle();
+            TapAndWait("delete_button");
 
             Assert.False(File.Exists(file));
             Assert.Null(StoredBook(PaperBoat).client_path);
-            Download();
+            TapAndWait("download_button");
             Assert.True(File.Exists(StoredBook(PaperBoat).client_path));
         }
 
@@ -102,12 +94,10 @@ namespace Calrara.Tests
             SignIn();
             Phone.Check("guest_mode_switch");
             OpenLibraryAsGuest();
-            Phone.Tap("recycler_view", 0);
-            Phone.RunUntilIdle();
-            Download();
+            TapAndWait("recycler_view", 0);
+            TapAndWait("download_button");
 
-            Phone.Tap("record_button");
-            Phone.RunUntilIdle();
+            TapAndWait("record_button");
 
             var storyEdit = Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
             Assert.Equal(PaperBoat, storyEdit.Intent.GetStringExtra("resource_path"));
@@ -129,8 +119,7 @@ namespace Calrara.Tests
             Phone.Type("email_contact_input", "pat@example.com");
             Phone.Type("email_contact_confirm_input", "pat@example.com");
             Phone.Tap("contact_save_button");
-            Phone.Tap("save_button");
-            Phone.RunUntilIdle();
+            TapAndWait("save_button");
             Assert.IsType<BookListActivity>(Phone.CurrentActivity);
         }
 
@@ -166,7 +155,7 @@ namespace Calrara.Tests
             OpenPaperBoat();
             Phone.Wifi = false;
 
-            Download();
+            TapAndWait("download_button");
 
             Assert.Equal("An internet connection is required", Phone.Snackbar);
             Assert.Null(StoredBook(PaperBoat).client_path);

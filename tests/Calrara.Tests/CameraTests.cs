@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Android.Widget;
-using Calrara.App.Droid;
 using Calrara.App.Droid.Activities.Cam;
 using Calrara.App.Droid.Activities.Stories;
 using Calrara.App.Helpers;
@@ -16,8 +15,6 @@ namespace Calrara.Tests
     /// </summary>
     public class CameraTests : PhoneWithServer
     {
-        private static string TmpFile(int type) => CameraHelperStatic.GetTmpOutputImageFilePath("tmp", type);
-
         [Fact]
         public void TheShutterTakesTheCoverPhotoAndTheDraftShowsIt()
         {
@@ -97,14 +94,12 @@ namespace Calrara.Tests
 
             TapAndWait("clip_button");
             Assert.Equal("Clip video", Phone.Dialog.Title);
-            Phone.Press("Cancel");
-            Phone.RunUntilIdle();
+            PressAndWait("Cancel");
             Assert.IsType<VideoEditActivity>(Phone.CurrentActivity);
             Assert.Equal(before, File.GetLastWriteTimeUtc(video));
 
             TapAndWait("clip_button");
-            Phone.Press("Clip");
-            Phone.RunUntilIdle();
+            PressAndWait("Clip");
 
             Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
             Assert.True(File.GetLastWriteTimeUtc(video) > before);

@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.IO.Compression;
-using System.Linq;
 using Calrara.App.Services;
 using Calrara.Server;
 using Xunit;
@@ -9,7 +7,7 @@ using Xunit;
 namespace Calrara.Tests
 {
     /// <summary>
-    /// The reader's paging over the seed's book, packed from the server's files as it packs them.
+    /// The reader's paging over the seed's book, as the server's book library packs it.
     /// </summary>
     public class EPubServiceTests : IDisposable
     {
@@ -20,20 +18,9 @@ namespace Calrara.Tests
         [Fact]
         public void PagesStopAtTheEndsOfTheBookAndClosingRemovesItsAssets()
         {
-            var path = Path.Combine(_dir, "lighthouse-cat.epub");
-            var server = typeof(ServerApp).Assembly;
-            const string seed = "Data/books/lighthouse-cat/";
-            using (var zip = ZipFile.Open(path, ZipArchiveMode.Create))
-            {
-                foreach (var name in server.GetManifestResourceNames().Where(n => n.StartsWith(seed, StringComparison.Ordinal)))
-                {
-                    using (var target = zip.CreateEntry(name.Substring(seed.Length)).Open())
-                    using (var source = server.GetManifestResourceStream(name))
-                    {
-                        source.CopyTo(target);
-                    }
-                }
-            }
+            var store = Store.Open(_dir);
+            new BookLibrary(store);
+            var path = store.ObjectPath("books/lighthouse-cat.epub");
             var book = new EPubService(path);
 
             Assert.Contains("The Old Tower", book.LoadBook());

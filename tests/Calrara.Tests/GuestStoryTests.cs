@@ -5,7 +5,6 @@ using Calrara.App.Droid.Activities.Stories;
 using Calrara.App.Helpers;
 using Calrara.App.Models;
 using Calrara.App.Services;
-using Calrara.Server;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -20,10 +19,6 @@ namespace Calrara.Tests
         public GuestStoryTests() : base("--IdMe:Group", "facilitator")
         {
         }
-
-        private Store ServerStore => Server.Services.GetRequiredService<Store>();
-
-        private string Shown(string id) => Phone.Describe(Phone.Find(id));
 
         private static Guid MyAccountId => Guid.Parse(KeyValueStoreFactory.EditGroup("CalraraPrefs").Get("AccountId"));
 
@@ -120,8 +115,7 @@ namespace Calrara.Tests
                 Assert.Equal(guest.id, db.Videos.Find(story.video_image_id).account_id);
             }
 
-            Phone.Tap("story_upload_list", 0, "upload_item_button_top");
-            Phone.RunUntilIdle();
+            TapAndWait("story_upload_list", 0, "upload_item_button_top");
             ConfirmUpload();
 
             Assert.Null(Phone.Dialog);
@@ -178,8 +172,7 @@ namespace Calrara.Tests
             SaveGuest();
             Phone.Type("title_edit_text", "Sam's book");
             Phone.Back();
-            Phone.Press("OK");
-            Phone.RunUntilIdle();
+            PressAndWait("OK");
             AssertTheGuestIsGone();
 
             SaveGuest();
@@ -187,8 +180,7 @@ namespace Calrara.Tests
             TapAndWait("save_button");
             Assert.Single(Assert.Single(LocalGuests()).Stories);
             Phone.Tap("story_upload_list", 0, "upload_item_button_lower");
-            Phone.Press("Delete");
-            Phone.RunUntilIdle();
+            PressAndWait("Delete");
 
             Assert.Contains("No stories waiting", Shown("story_upload_empty_text"));
             AssertTheGuestIsGone();

@@ -9,7 +9,6 @@ using Calrara.App.Presenters;
 using Calrara.App.Services;
 using Calrara.Sdk;
 using Calrara.Sdk.Models.V1;
-using Calrara.Server;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -22,8 +21,6 @@ namespace Calrara.Tests
     /// </summary>
     public class MyContactsTests : PhoneWithServer
     {
-        private string Shown(string id) => Phone.Describe(Phone.Find(id));
-
         private int StoredContacts()
         {
             using var scope = App.App.Container.CreateScope();
@@ -33,25 +30,8 @@ namespace Calrara.Tests
         private void OpenTheContactFormOfANewDraft()
         {
             OpenNewDraft();
-            Phone.Tap("edit_contacts_button");
-            Phone.RunUntilIdle();
-            Phone.Tap("fab");
-            Phone.RunUntilIdle();
-        }
-
-        private void Save()
-        {
-            Phone.Tap("button_save_button");
-            Phone.RunUntilIdle();
-        }
-
-        private void FillAndSave(string nickName, string email)
-        {
-            Phone.Type("nickname", nickName);
-            Phone.Type("email_address", email);
-            Phone.Type("confirm_email", email.ToLowerInvariant());
-            Phone.Check("confirm_age");
-            Save();
+            TapAndWait("edit_contacts_button");
+            TapAndWait("fab");
         }
 
         [Fact]
@@ -74,8 +54,7 @@ namespace Calrara.Tests
 
             // Unticked, then Done: the draft keeps no recipients and counts as changed.
             Phone.Tap("recycler_view", 0);
-            Phone.Tap("DoneButton");
-            Phone.RunUntilIdle();
+            TapAndWait("DoneButton");
             Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
             Assert.Empty(App.App.EditStoryDetailModel.shares);
             Assert.True(App.App.EditStoryDetailModleIsChanged);
@@ -86,8 +65,7 @@ namespace Calrara.Tests
         {
             OpenTheContactFormOfANewDraft();
             FillAndSave("Gran", "gran@example.com");
-            Phone.Tap("fab");
-            Phone.RunUntilIdle();
+            TapAndWait("fab");
 
             var refusals = new (string Field, string Text, string Layout, string Error)[]
             {
@@ -106,15 +84,14 @@ namespace Calrara.Tests
                 {
                     Phone.Type(field, text);
                 }
-                Save();
+                TapAndWait("button_save_button");
                 Assert.IsType<ContactActivity>(Phone.CurrentActivity);
                 Assert.Contains($"error \"{error}\"", Shown(layout));
                 Assert.Equal(1, StoredContacts());
             }
 
             Phone.Check("confirm_age");
-            Phone.Tap("button_cancel_button");
-            Phone.RunUntilIdle();
+            TapAndWait("button_cancel_button");
             Assert.IsType<ContactListActivity>(Phone.CurrentActivity);
             Assert.Equal(1, StoredContacts());
         }
@@ -150,18 +127,15 @@ namespace Calrara.Tests
             // The owner of the server's seed story, with one recipient on it.
             StartServer("--IdMe:Uuid", "7f3e2d1c0b9a48e7a6b5c4d3e2f1a0b9", "--IdMe:Email", "team@calrara.example",
                 "--IdMe:FirstName", "Calrara", "--IdMe:LastName", "Team");
-            var store = Server.Services.GetRequiredService<Store>();
+            var store = ServerStore;
             var story = store.Data.stories.Values.Single();
             var contact = store.UpsertContact(new ContactModel { id = Guid.NewGuid(), account_id = story.account_id, nick_name = "Gran", email = "gran@example.com" });
             story.shares.Add(new ShareModel { id = Guid.NewGuid(), story_id = story.id, contact_id = contact.id });
 
             SignIn();
-            Phone.Tap("tabs", 1);
-            Phone.RunUntilIdle();
-            Phone.Tap("simple_story_list", 0);
-            Phone.RunUntilIdle();
-            Phone.Tap("storyDetailViewSharedContactsButton");
-            Phone.RunUntilIdle();
+            TapAndWait("tabs", 1);
+            TapAndWait("simple_story_list", 0);
+            TapAndWait("storyDetailViewSharedContactsButton");
 
             Assert.IsType<ContactListActivity>(Phone.CurrentActivity);
             Assert.Null(Phone.Dialog);

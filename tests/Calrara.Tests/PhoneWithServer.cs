@@ -8,6 +8,7 @@ using Calrara.App.Droid.Activities.Stories;
 using Calrara.Server;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Data.Sqlite;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace Calrara.Tests
@@ -67,12 +68,10 @@ namespace Calrara.Tests
         /// </summary>
         protected void SignIn()
         {
-            Phone.Tap("signin_button");
-            Phone.RunUntilIdle();
+            TapAndWait("signin_button");
             if (Phone.CurrentActivity is SignInActivity)
             {
-                Phone.Tap("fabSave");
-                Phone.RunUntilIdle();
+                TapAndWait("fabSave");
             }
             Assert.IsType<MainActivity>(Phone.CurrentActivity);
         }
@@ -103,17 +102,28 @@ namespace Calrara.Tests
             Phone.RunUntilIdle();
         }
 
+        protected string Shown(string id) => Phone.Describe(Phone.Find(id));
+
+        protected Store ServerStore => Server.Services.GetRequiredService<Store>();
+
+        protected static string TmpFile(int type) => CameraHelperStatic.GetTmpOutputImageFilePath("tmp", type);
+
+        protected void FillAndSave(string nickName, string email)
+        {
+            Phone.Type("nickname", nickName);
+            Phone.Type("email_address", email);
+            Phone.Type("confirm_email", email.ToLowerInvariant());
+            Phone.Check("confirm_age");
+            TapAndWait("button_save_button");
+        }
+
         /// <summary>
         /// From the recipients screen: a new contact, Gran, ticked, then Done.
         /// </summary>
         protected void AddARecipient()
         {
             TapAndWait("fab");
-            Phone.Type("nickname", "Gran");
-            Phone.Type("email_address", "gran@example.com");
-            Phone.Type("confirm_email", "gran@example.com");
-            Phone.Check("confirm_age");
-            TapAndWait("button_save_button");
+            FillAndSave("Gran", "gran@example.com");
             TapAndWait("DoneButton");
             Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
         }
@@ -124,8 +134,7 @@ namespace Calrara.Tests
         protected void OpenNewDraft()
         {
             SignIn();
-            Phone.Tap("tabs", 2);
-            Phone.RunUntilIdle();
+            TapAndWait("tabs", 2);
             Phone.Tap("fab");
             Phone.Pick(1);
             Phone.RunUntilIdle();

@@ -10,27 +10,20 @@ namespace Calrara.Tests
     {
         private const string StoryId = "c1d2e3f4-a5b6-4c7d-8e9f-0a1b2c3d4e41";
 
-        private string Shown(string id) => Phone.Describe(Phone.Find(id));
-
         [Fact]
         public void ADownloadedStoryPlaysWithItsBookBeside()
         {
             SignIn();
-            Phone.Tap("tabs", 1);
-            Phone.RunUntilIdle();
-            Phone.Tap("simple_story_list", 0, "btnDownload");
-            Phone.RunUntilIdle();
-            Phone.Tap("simple_story_list", 0, "btnDownload");
-            Phone.RunUntilIdle();
+            TapAndWait("tabs", 1);
+            TapAndWait("simple_story_list", 0, "btnDownload");
+            TapAndWait("simple_story_list", 0, "btnDownload");
 
             Assert.IsType<VideoPlaybackActivity>(Phone.CurrentActivity);
             Assert.Contains("The Old Tower", Shown("reader_view"));
-            Phone.Tap("video_start_button");
-            Phone.RunUntilIdle();
+            TapAndWait("video_start_button");
             Assert.Contains($"VID_{StoryId}.mp4 1000/1000 ms", Shown("surface_view"));
 
-            Phone.Tap("nextpageButton");
-            Phone.RunUntilIdle();
+            TapAndWait("nextpageButton");
             Assert.Contains("The Storm", Shown("reader_view"));
         }
     }

@@ -8,12 +8,10 @@ using Android.Widget;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Calrara.App.Data;
-using Calrara.App.Droid;
 using Calrara.App.Droid.Activities;
 using Calrara.App.Droid.Activities.Stories;
 using Calrara.App.Services;
 using Calrara.Sdk.Models.V1;
-using Calrara.Server;
 using Xunit;
 
 namespace Calrara.Tests
@@ -36,8 +34,7 @@ namespace Calrara.Tests
 
             Assert.Equal(new[] { "Sam reads Paper Boat" }, Texts("txtTitle"));
             Assert.True(File.Exists(MediaFile("IMG", sharedId, "jpg")));
-            Phone.Tap("tabs", 1);
-            Phone.RunUntilIdle();
+            TapAndWait("tabs", 1);
             Assert.Equal(new[] { SpotlightTitle }, Texts("txtTitle"));
 
             using var scope = App.App.Container.CreateScope();
@@ -54,12 +51,12 @@ namespace Calrara.Tests
         {
             SignIn();
             var first = PostStory("First reading", "sam.lee@example.com");
-            Refresh();
+            TapAndWait("storyListSwipeRefresh");
             Http.DeleteAsync(App.App.Settings.Api.StoryEndpoint + "/" + first, Prefs("BearerToken")).GetAwaiter().GetResult();
             var second = PostStory("Second reading", "sam.lee@example.com");
 
-            Refresh();
-            Refresh();
+            TapAndWait("storyListSwipeRefresh");
+            TapAndWait("storyListSwipeRefresh");
 
             Assert.Equal(new[] { "Second reading" }, Texts("txtTitle"));
             using var scope = App.App.Container.CreateScope();
@@ -73,14 +70,13 @@ namespace Calrara.Tests
         {
             SignIn();
             PostStory("My reading", "sam.lee@example.com");
-            Refresh();
+            TapAndWait("storyListSwipeRefresh");
 
             Phone.Wifi = false;
-            Refresh();
+            TapAndWait("storyListSwipeRefresh");
 
             Assert.Equal(new[] { "My reading" }, Texts("txtTitle"));
-            Phone.Tap("tabs", 1);
-            Phone.RunUntilIdle();
+            TapAndWait("tabs", 1);
             Assert.Equal(new[] { SpotlightTitle }, Texts("txtTitle"));
         }
 
@@ -89,16 +85,15 @@ namespace Calrara.Tests
         {
             var sharedId = ShareAStoryWithMeAsSam();
             PostStory("My reading", "sam.lee@example.com");
-            Refresh();
+            TapAndWait("storyListSwipeRefresh");
             Assert.Equal(new[] { "My reading", "Sam reads Paper Boat" }, Texts("txtTitle"));
 
-            Phone.Tap("simple_story_list", 1);
-            Phone.RunUntilIdle();
+            TapAndWait("simple_story_list", 1);
 
             Assert.IsType<StoryDetailActivity>(Phone.CurrentActivity);
             Assert.Equal("Sam reads Paper Boat", Text("storyDetailTitleTextView"));
             Assert.Equal("Uploaded By:\nSam Lee", Text("storyDetailCreatorTextView"));
-            var created = Server.Services.GetRequiredService<Store>().Data.stories[sharedId].created;
+            var created = ServerStore.Data.stories[sharedId].created;
             Assert.Equal("Uploaded:\n" + created.ToString("MMMM dd yyyy", CultureInfo.CurrentCulture), Text("storyDetailUploadDateTextView"));
             Assert.Null(Phone.Find("fab"));
         }
@@ -107,19 +102,16 @@ namespace Calrara.Tests
         public void TheRowsDownloadButtonWritesTheVideoAndBookAndWithoutWifiShowsTheError()
         {
             SignIn();
-            Phone.Tap("tabs", 1);
-            Phone.RunUntilIdle();
+            TapAndWait("tabs", 1);
 
             Phone.Wifi = false;
-            Phone.Tap("simple_story_list", 0, "btnDownload");
-            Phone.RunUntilIdle();
+            TapAndWait("simple_story_list", 0, "btnDownload");
             Assert.Equal("Unable to download the story's video", Phone.Snackbar);
             Assert.False(File.Exists(MediaFile("VID", SpotlightId, "mp4")));
 
             Phone.Wifi = true;
-            Phone.Tap("simple_story_list", 0, "btnDownload");
-            Phone.RunUntilIdle();
-            var store = Server.Services.GetRequiredService<Store>();
+            TapAndWait("simple_story_list", 0, "btnDownload");
+            var store = ServerStore;
             Assert.Equal(File.ReadAllBytes(store.ObjectPath("spotlight/reading.mp4")), File.ReadAllBytes(MediaFile("VID", SpotlightId, "mp4")));
             Assert.Equal(File.ReadAllBytes(store.ObjectPath("books/lighthouse-cat.epub")), File.ReadAllBytes(MediaFile("EBOOK", SpotlightId, "epub")));
         }
@@ -128,17 +120,13 @@ namespace Calrara.Tests
         public void RemovingTheDownloadedVideoOnItsPageOffersTheDownloadAgain()
         {
             SignIn();
-            Phone.Tap("tabs", 1);
-            Phone.RunUntilIdle();
-            Phone.Tap("simple_story_list", 0);
-            Phone.RunUntilIdle();
-            Phone.Tap("storyMetaViewDownloadVideoImageButton");
-            Phone.RunUntilIdle();
+            TapAndWait("tabs", 1);
+            TapAndWait("simple_story_list", 0);
+            TapAndWait("storyMetaViewDownloadVideoImageButton");
             Assert.True(File.Exists(MediaFile("VID", SpotlightId, "mp4")));
             Assert.NotNull(Phone.Find("storyDetailViewVideoPlaybackImageButton"));
 
-            Phone.Tap("storyMetaViewDeleteVideoButton");
-            Phone.RunUntilIdle();
+            TapAndWait("storyMetaViewDeleteVideoButton");
 
             Assert.False(File.Exists(MediaFile("VID", SpotlightId, "mp4")));
             Assert.NotNull(Phone.Find("storyMetaViewDownloadVideoImageButton"));
@@ -150,24 +138,20 @@ namespace Calrara.Tests
         {
             SignIn();
             var id = PostStory("My reading", "sam.lee@example.com", "jo@example.com");
-            Refresh();
-            Phone.Tap("simple_story_list", 0, "btnEdit");
-            Phone.RunUntilIdle();
+            TapAndWait("storyListSwipeRefresh");
+            TapAndWait("simple_story_list", 0, "btnEdit");
             Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
 
-            Phone.Tap("edit_contacts_button");
-            Phone.RunUntilIdle();
+            TapAndWait("edit_contacts_button");
             Phone.Tap("recycler_view", Texts("contact_email").IndexOf("jo@example.com"));
-            Phone.Tap("DoneButton");
-            Phone.RunUntilIdle();
+            TapAndWait("DoneButton");
             Phone.Type("title_edit_text", "My new reading");
             Phone.Type("description_edit_text", "New words");
-            Phone.Tap("save_button");
-            Phone.RunUntilIdle();
+            TapAndWait("save_button");
 
             Assert.IsType<MainActivity>(Phone.CurrentActivity);
             Assert.Equal(new[] { "My new reading" }, Texts("txtTitle"));
-            var store = Server.Services.GetRequiredService<Store>();
+            var store = ServerStore;
             var story = store.Data.stories[id];
             Assert.Equal(("My new reading", "New words"), (story.title, story.description));
             Assert.Equal(new[] { "sam.lee@example.com" }, story.shares.Where(s => s.deleted == null).Select(s => store.Data.contacts[s.contact_id].email));
@@ -178,18 +162,15 @@ namespace Calrara.Tests
         {
             SignIn();
             var id = PostStory("My reading", "sam.lee@example.com");
-            Refresh();
-            Phone.Tap("simple_story_list", 0, "btnEdit");
-            Phone.RunUntilIdle();
+            TapAndWait("storyListSwipeRefresh");
+            TapAndWait("simple_story_list", 0, "btnEdit");
 
-            Phone.Tap("delete_story_button");
-            Phone.RunUntilIdle();
+            TapAndWait("delete_story_button");
             Assert.Equal("This story will be deleted from the server. This cannot be undone.", Phone.Dialog.Message);
-            Phone.Press("Delete");
-            Phone.RunUntilIdle();
+            PressAndWait("Delete");
 
             Assert.IsType<MainActivity>(Phone.CurrentActivity);
-            Assert.DoesNotContain(id, Server.Services.GetRequiredService<Store>().Data.stories.Keys);
+            Assert.DoesNotContain(id, ServerStore.Data.stories.Keys);
             Assert.NotNull(Phone.Find("emptyTextView"));
         }
 
@@ -239,12 +220,6 @@ namespace Calrara.Tests
             Http.PostJsonAsync<T, T>(url, model, token).GetAwaiter().GetResult();
 
         private static string Prefs(string key) => KeyValueStoreFactory.EditGroup("CalraraPrefs").Get(key);
-
-        private void Refresh()
-        {
-            Phone.Tap("storyListSwipeRefresh");
-            Phone.RunUntilIdle();
-        }
 
         private string MediaFile(string prefix, Guid id, string extension) =>
             Path.Combine(PhoneDir, "external", "files", $"{prefix}_{id}.{extension}");

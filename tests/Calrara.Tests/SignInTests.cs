@@ -5,7 +5,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Calrara.App.Data;
 using Calrara.App.Droid.Activities;
 using Calrara.App.Services;
-using Calrara.Server;
 using Xunit;
 
 namespace Calrara.Tests
@@ -30,12 +29,9 @@ namespace Calrara.Tests
             return scope.ServiceProvider.GetRequiredService<CalraraContext>().Accounts.Select(a => a.idme_uuid).ToArray();
         }
 
-        private Store ServerStore => Server.Services.GetRequiredService<Store>();
-
         private void OpenAccountForm()
         {
-            Phone.Tap("signin_button");
-            Phone.RunUntilIdle();
+            TapAndWait("signin_button");
             Assert.IsType<SignInActivity>(Phone.CurrentActivity);
         }
 
@@ -48,8 +44,7 @@ namespace Calrara.Tests
             Assert.Equal("22201", ((EditText)Phone.Find("zipEditText")).Text);
 
             Phone.Type("phoneEditText", "555-0100");
-            Phone.Tap("fabSave");
-            Phone.RunUntilIdle();
+            TapAndWait("fabSave");
 
             Assert.IsType<MainActivity>(Phone.CurrentActivity);
             Assert.Contains(Uuid, LocalIdMeUuids());
@@ -65,8 +60,7 @@ namespace Calrara.Tests
             SignIn();
             StartPhone(clean: true);
 
-            Phone.Tap("signin_button");
-            Phone.RunUntilIdle();
+            TapAndWait("signin_button");
 
             Assert.IsType<MainActivity>(Phone.CurrentActivity);
             Assert.Contains(Uuid, LocalIdMeUuids());
@@ -77,8 +71,7 @@ namespace Calrara.Tests
         {
             OpenAccountForm();
             Phone.Type("zipEditText", " ");
-            Phone.Tap("fabSave");
-            Phone.RunUntilIdle();
+            TapAndWait("fabSave");
 
             Assert.IsType<SignInActivity>(Phone.CurrentActivity);
             Assert.Equal("Please enter your zip code", ((TextInputLayout)Phone.Find("zipInputLayout")).Error);
@@ -91,12 +84,10 @@ namespace Calrara.Tests
         {
             OpenAccountForm();
             Phone.Type("emailEditText", "team@calrara.example");
-            Phone.Tap("fabSave");
-            Phone.RunUntilIdle();
+            TapAndWait("fabSave");
 
             Assert.Equal("This email is already used by another account.", Phone.Dialog.Message);
-            Phone.Press("OK");
-            Phone.RunUntilIdle();
+            PressAndWait("OK");
             Assert.IsType<AuthActivity>(Phone.CurrentActivity);
             Assert.Null(ServerStore.AccountByIdMeUuid(Uuid));
         }
@@ -106,8 +97,7 @@ namespace Calrara.Tests
         {
             SignIn();
             Phone.Tap("signout_button");
-            Phone.Press("Sign out");
-            Phone.RunUntilIdle();
+            PressAndWait("Sign out");
 
             Assert.IsType<AuthActivity>(Phone.CurrentActivity);
             Assert.Null(Prefs.Get("BearerToken"));
@@ -148,8 +138,7 @@ namespace Calrara.Tests
         public void WithoutWifiSignInShowsTheNoWifiDialogAndOpensNothing()
         {
             Phone.Wifi = false;
-            Phone.Tap("signin_button");
-            Phone.RunUntilIdle();
+            TapAndWait("signin_button");
 
             Assert.Equal("No Wi-Fi", Phone.Dialog.Title);
             Assert.Null(Prefs.Get("CodeVerifier"));

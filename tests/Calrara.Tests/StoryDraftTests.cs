@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using Calrara.App.Data;
-using Calrara.App.Droid;
 using Calrara.App.Droid.Activities;
 using Calrara.App.Droid.Activities.Stories;
 using Calrara.App.Helpers;
@@ -21,10 +20,6 @@ namespace Calrara.Tests
     /// </summary>
     public class StoryDraftTests : PhoneWithServer
     {
-        private string Shown(string id) => Phone.Describe(Phone.Find(id));
-
-        private static string TmpFile(int type) => CameraHelperStatic.GetTmpOutputImageFilePath("tmp", type);
-
         /// <summary>
         /// The drafts of my account, with their image, video and shares.
         /// </summary>
@@ -100,8 +95,7 @@ namespace Calrara.Tests
             SaveANewDraft();
             var before = Assert.Single(MyDrafts());
 
-            Phone.Tap("story_upload_list", 0);
-            Phone.RunUntilIdle();
+            TapAndWait("story_upload_list", 0);
             Assert.IsType<StoryUploadDetailActivity>(Phone.CurrentActivity);
             Assert.Contains("Waiting to upload", Shown("status"));
             TapAndWait("fab");
@@ -134,14 +128,12 @@ namespace Calrara.Tests
 
             Phone.Back();
             Assert.Equal("Unsaved changes", Phone.Dialog.Title);
-            Phone.Press("Cancel");
-            Phone.RunUntilIdle();
+            PressAndWait("Cancel");
             Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
             Assert.True(File.Exists(TmpFile(MediaTypes.MEDIA_TYPE_IMAGE)));
 
             Phone.Back();
-            Phone.Press("OK");
-            Phone.RunUntilIdle();
+            PressAndWait("OK");
             Assert.IsType<MainActivity>(Phone.CurrentActivity);
             Assert.False(File.Exists(TmpFile(MediaTypes.MEDIA_TYPE_IMAGE)) || File.Exists(TmpFile(MediaTypes.MEDIA_TYPE_IMAGE_THUMBNAIL)));
             Assert.Null(App.App.EditStoryDetailModel);
@@ -152,8 +144,7 @@ namespace Calrara.Tests
         public void ALoadErrorShowsTheErrorDialogWhoseOkClosesTheScreen()
         {
             SignIn();
-            Phone.Tap("tabs", 2);
-            Phone.RunUntilIdle();
+            TapAndWait("tabs", 2);
             Server.StopAsync().GetAwaiter().GetResult();
 
             Phone.Tap("fab");
@@ -161,8 +152,7 @@ namespace Calrara.Tests
             Phone.RunUntilIdle();
             Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
             Assert.Equal("Unable to load the story", Phone.Dialog.Title);
-            Phone.Press("OK");
-            Phone.RunUntilIdle();
+            PressAndWait("OK");
 
             Assert.IsType<MainActivity>(Phone.CurrentActivity);
         }

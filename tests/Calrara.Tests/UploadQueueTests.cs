@@ -23,8 +23,6 @@ namespace Calrara.Tests
     /// </summary>
     public class UploadQueueTests : PhoneWithServer
     {
-        private Store ServerStore => Server.Services.GetRequiredService<Store>();
-
         /// <summary>
         /// Signs in and saves a new printed-book draft for a new recipient, Gran; the upload tab
         /// shows it. Returns the stored story with its image and video.
