@@ -27,8 +27,6 @@ namespace Android.App
     /// <summary>The host creates the class marked [Application] first and runs its OnCreate.</summary>
     public class Application : ContextWrapper
     {
-        public Application() { }
-
         protected Application(IntPtr javaReference, JniHandleOwnership transfer) { }
 
         public static Context Context => Phone.Current.Application;
@@ -112,7 +110,7 @@ namespace Android.App
         }
     }
 
-    public class Dialog : Java.Lang.Object, IDialogInterface
+    public class Dialog : Java.Lang.Object
     {
         internal Dialog(Context context)
         {

@@ -135,8 +135,6 @@ namespace Android.Content
         public abstract void OnReceive(Context context, Intent intent);
     }
 
-    public interface IDialogInterface { }
-
     public class DialogClickEventArgs : EventArgs
     {
         internal DialogClickEventArgs(int which) { Which = which; }
@@ -150,14 +148,14 @@ namespace Android.Content.PM
     [Flags]
     public enum ConfigChanges { Locale = 0x4, KeyboardHidden = 0x20, Orientation = 0x80, ScreenSize = 0x400 }
 
-    public enum Permission { Denied = -1, Granted = 0 }
+    public enum Permission { Granted = 0 }
 
     public enum ScreenOrientation { Portrait = 1 }
 }
 
 namespace Android.Content.Res
 {
-    public enum Orientation { Undefined = 0, Portrait = 1, Landscape = 2 }
+    public enum Orientation { Portrait = 1 }
 
     /// <summary>The phone is held upright.</summary>
     public class Configuration : Java.Lang.Object

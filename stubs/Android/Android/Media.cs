@@ -261,7 +261,6 @@ namespace Android.Media
 
     public class ThumbnailUtils : Java.Lang.Object
     {
-        public static Bitmap CreateVideoThumbnail(string filePath, ThumbnailKind kind) =>
-            File.Exists(filePath) ? BitmapFactory.DecodeFile(filePath) : null;
+        public static Bitmap CreateVideoThumbnail(string filePath, ThumbnailKind kind) => BitmapFactory.DecodeFile(filePath);
     }
 }

@@ -132,10 +132,7 @@ namespace Android.Net
 
 namespace Android.Util
 {
-    public interface IAttributeSet
-    {
-        string GetAttributeValue(string namespaceUri, string name);
-    }
+    public interface IAttributeSet { }
 
     /// <summary>Logcat is the standard error stream.</summary>
     public sealed class Log
@@ -170,7 +167,7 @@ namespace Android.Runtime
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
     public sealed class GeneratedEnumAttribute : Attribute { }
 
-    public enum JniHandleOwnership { DoNotTransfer = 0, TransferLocalRef = 1, TransferGlobalRef = 2 }
+    public enum JniHandleOwnership { DoNotTransfer = 0 }
 }
 
 namespace Android.Database

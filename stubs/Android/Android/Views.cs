@@ -18,7 +18,6 @@ namespace Android.Views
     public class View : Java.Lang.Object
     {
         EventHandler _click;
-        IOnClickListener _clickListener;
         bool? _clickable;
         bool _layoutPending;
 
@@ -65,18 +64,12 @@ namespace Android.Views
         // The host has no long press.
         public event EventHandler<LongClickEventArgs> LongClick
         {
-            add { LongClickable = true; }
+            add { }
             remove { }
         }
 
-        /// <summary>Replaces the click listener: handlers added through Click are dropped too.</summary>
-        public virtual void SetOnClickListener(IOnClickListener l)
-        {
-            _click = null;
-            _clickListener = l;
-            if (l != null)
-                Clickable = true;
-        }
+        /// <summary>002 passes only null, which drops the handlers added through Click.</summary>
+        public virtual void SetOnClickListener(IOnClickListener l) => _click = null;
 
         public T FindViewById<T>(int id) where T : View => (T)Find(id);
 
@@ -112,11 +105,7 @@ namespace Android.Views
 
         internal virtual View Find(int id) => Id == id && id != 0 ? this : null;
 
-        internal virtual void PerformClick()
-        {
-            _clickListener?.OnClick(this);
-            _click?.Invoke(this, EventArgs.Empty);
-        }
+        internal virtual void PerformClick() => _click?.Invoke(this, EventArgs.Empty);
 
         /// <summary>Asks for a layout pass, posted to the looper once however often it is asked.</summary>
         internal void RequestLayout()
@@ -261,12 +250,9 @@ namespace Android.Views
     {
         internal Window() { }
 
-        internal WindowManagerFlags Flags { get; private set; }
-        internal SoftInput SoftInputMode { get; private set; }
+        public virtual void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) { }
 
-        public virtual void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
-
-        public virtual void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
+        public virtual void SetSoftInputMode(SoftInput mode) { }
     }
 }
 

@@ -21,7 +21,6 @@ namespace Android.Widget
         public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
 
         internal string Hint { get; set; }
-        internal bool CursorVisible { get; private set; } = true;
 
         /// <summary>Setting the text, by code or by typing, raises AfterTextChanged, as on Android.</summary>
         public string Text
@@ -36,7 +35,7 @@ namespace Android.Widget
 
         public void SetText(int resid) => Text = Context.GetString(resid);
 
-        public virtual void SetCursorVisible(bool visible) => CursorVisible = visible;
+        public virtual void SetCursorVisible(bool visible) { }
 
         internal override void Inflated(LayoutAttributes attrs)
         {
@@ -241,10 +240,9 @@ namespace Android.Widget
 
         public class ItemSelectedEventArgs : EventArgs
         {
-            internal ItemSelectedEventArgs(int position, View view) { Position = position; View = view; }
+            internal ItemSelectedEventArgs(int position) { Position = position; }
 
             public int Position { get; }
-            public View View { get; }
         }
 
         internal IAdapter RowAdapter
@@ -316,7 +314,7 @@ namespace Android.Widget
             if (_selected >= 0 && _selected != _notified && Children.Count > 0)
             {
                 _notified = _selected;
-                ItemSelected?.Invoke(this, new ItemSelectedEventArgs(_selected, Children[0]));
+                ItemSelected?.Invoke(this, new ItemSelectedEventArgs(_selected));
             }
         }
 

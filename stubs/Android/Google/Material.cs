@@ -105,8 +105,6 @@ namespace Plugin.CurrentActivity
 
 namespace Xamarin.Essentials
 {
-    public class MediaPickerOptions { }
-
     public class FileResult
     {
         internal FileResult(string fullPath) { FullPath = fullPath; }
@@ -117,9 +115,9 @@ namespace Xamarin.Essentials
     /// <summary>The picker's screen comes and goes; the user picks a blank placeholder photo or video, copied to the app's cache.</summary>
     public static class MediaPicker
     {
-        public static Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) => Pick("placeholder.jpg");
+        public static Task<FileResult> PickPhotoAsync() => Pick("placeholder.jpg");
 
-        public static Task<FileResult> PickVideoAsync(MediaPickerOptions options = null) => Pick("placeholder.mp4");
+        public static Task<FileResult> PickVideoAsync() => Pick("placeholder.mp4");
 
         static Task<FileResult> Pick(string placeholder) => Phone.Current.Screens.Visit(() =>
         {

@@ -45,13 +45,7 @@ namespace Android.Host
             }
         }
 
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (IsCurrentThread)
-                d(state);
-            else
-                Invoke(() => d(state));
-        }
+        public override void Send(SendOrPostCallback d, object state) => Invoke(() => d(state));
 
         // Async void methods started on this thread count as pending until they complete.
         public override void OperationStarted()

@@ -73,10 +73,9 @@ namespace Android.Host
                 phone.Looper.Invoke(() =>
                 {
                     var types = app.GetTypes();
-                    var applicationType = types.FirstOrDefault(t => t.GetCustomAttribute<ApplicationAttribute>() != null) ?? typeof(Application);
-                    phone.Application = (Application)(applicationType.GetConstructor(new[] { typeof(IntPtr), typeof(Android.Runtime.JniHandleOwnership) }) is { } ctor
-                        ? ctor.Invoke(new object[] { IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer })
-                        : Activator.CreateInstance(applicationType, true));
+                    var applicationType = types.FirstOrDefault(t => t.GetCustomAttribute<ApplicationAttribute>() != null)
+                        ?? throw new InvalidOperationException("No class has [Application].");
+                    phone.Application = (Application)Activator.CreateInstance(applicationType, IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer);
                     phone.Application.OnCreate();
                     var launcher = types.FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
                         ?? throw new InvalidOperationException("No activity has MainLauncher = true.");
@@ -121,23 +120,8 @@ namespace Android.Host
         /// <summary>The title of the current activity's action bar (its label by default).</summary>
         public string Title => Looper.Invoke(() => (Screens.Top as AppCompatActivity)?.SupportActionBar?.Title ?? Label(Screens.Top));
 
-        /// <summary>The visible views of the current screen, depth first: the activity's, then the dialog's.</summary>
-        public IReadOnlyList<(View View, int Depth)> Screen() => Looper.Invoke(() =>
-        {
-            var list = new List<(View, int)>();
-            void Walk(View view, int depth)
-            {
-                if (view.Visibility != ViewStates.Visible)
-                    return;
-                list.Add((view, depth));
-                if (view is ViewGroup group)
-                    foreach (var child in group.Children)
-                        Walk(child, depth + 1);
-            }
-            foreach (var root in Roots())
-                Walk(root, 0);
-            return list;
-        });
+        /// <summary>The visible views of the current screen, depth first: the dialog's, then the activity's.</summary>
+        public IReadOnlyList<(View View, int Depth)> Screen() => Looper.Invoke(() => Shown().ToList());
 
         /// <summary>The Resource.Id name of a view, or null.</summary>
         public string IdName(View view) => view.Id == 0 ? null : Resources.Name("id", view.Id);
@@ -333,16 +317,20 @@ namespace Android.Host
                     yield return view;
         }
 
+        /// <summary>The visible views under Roots(), depth first; a hidden view hides its subtree.</summary>
+        IEnumerable<(View View, int Depth)> Shown()
+        {
+            IEnumerable<(View, int)> Walk(View view, int depth) => view.Visibility != ViewStates.Visible ? Enumerable.Empty<(View, int)>()
+                : ((view as ViewGroup)?.Children ?? new List<View>()).SelectMany(c => Walk(c, depth + 1)).Prepend((view, depth));
+            return Roots().SelectMany(r => Walk(r, 0));
+        }
+
         View FindShown(string id)
         {
             var value = Resources.Id("id", id);
             if (value == 0)
                 throw new ArgumentException($"Resource.Id has no {id}.");
-            return Roots().Select(r => Find(r, value)).FirstOrDefault(v => v != null);
-
-            static View Find(View view, int value) => view.Visibility != ViewStates.Visible ? null
-                : view.Id == value ? view
-                : (view as ViewGroup)?.Children.Select(c => Find(c, value)).FirstOrDefault(v => v != null);
+            return Shown().Select(s => s.View).FirstOrDefault(v => v.Id == value);
         }
 
         View Require(string id) => FindShown(id) ?? throw new ArgumentException($"No visible view {id} on the screen.");

@@ -23,7 +23,6 @@ namespace Android.Host
         public Screens(Phone phone) { _phone = phone; }
 
         public Activity Top => _stack.LastOrDefault();
-        public IReadOnlyList<Activity> Stack => _stack.ToList();
 
         public void Start(Intent intent) => _phone.Looper.Post(() => DoStart(intent));
 

@@ -8,18 +8,9 @@ namespace Java.Lang
     {
         public void Dispose() { }
 
-        public static implicit operator Object(string value) => value == null ? null : new JavaString(value);
+        public static implicit operator Object(string value) => value == null ? null : new String(value);
 
         public static explicit operator string(Object value) => value?.ToString();
-
-        sealed class JavaString : Object
-        {
-            readonly string _value;
-            public JavaString(string value) { _value = value; }
-            public override string ToString() => _value;
-            public override bool Equals(object obj) => obj is JavaString s && s._value == _value;
-            public override int GetHashCode() => _value.GetHashCode();
-        }
     }
 
     public interface ICharSequence { }
@@ -29,15 +20,11 @@ namespace Java.Lang
         readonly string _value;
         public String(string value) { _value = value; }
         public override string ToString() => _value;
+        public override bool Equals(object obj) => obj is String s && s._value == _value;
+        public override int GetHashCode() => _value.GetHashCode();
     }
 
-    public class Throwable : System.Exception
-    {
-        public Throwable() { }
-        public Throwable(string message) : base(message) { }
-    }
-
-    public class Exception : Throwable
+    public class Exception : System.Exception
     {
         public Exception() { }
         public Exception(string message) : base(message) { }
