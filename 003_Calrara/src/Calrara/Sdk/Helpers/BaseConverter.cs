@@ -269,8 +269,7 @@ namespace Calrara.Sdk.Helpers
         }
 
         /// <summary>
-        /// Unlike the byte decoder this one does no character check, so an unknown character reads
-        /// as digit ulong.MaxValue from the -1 index.
+        /// Like the byte decoder, an unknown character is a FormatException.
         /// </summary>
         private static ulong FromBaseStringFast(string n, ulong b, string c)
         {
@@ -281,10 +280,13 @@ namespace Calrara.Sdk.Helpers
 
             for (int i = 0; i < n.Length; i++)
             {
-                ulong dig = (ulong)c.IndexOf(n[i]);
+                int index = c.IndexOf(n[i]);
+                if (index < 0)
+                    throw new FormatException(string.Format(CultureInfo.InvariantCulture, "Invalid BaseN character '{0}' at position {1}", n[i], i));
+                ulong dig = (ulong)index;
 
                 // check for overflow
-                if (num * b < num)
+                if (num > ulong.MaxValue / b)
                     throw new OverflowException();
                 num *= b;
 

@@ -55,7 +55,7 @@ namespace Calrara.Sdk.Helpers
             if (length < 32 || length > 96)
                 throw new ArgumentOutOfRangeException("code_verifier raw length is invalid");
 
-            var randomNumberGenerator = new RNGCryptoServiceProvider();
+            using var randomNumberGenerator = new RNGCryptoServiceProvider();
             var bytes = new Byte[length];
             randomNumberGenerator.GetBytes(bytes);
 
