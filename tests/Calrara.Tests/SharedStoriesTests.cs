@@ -158,6 +158,22 @@ namespace Calrara.Tests
         }
 
         [Fact]
+        public void AStoryPageStaysOnTheStorySwipedToAfterItsRecipients()
+        {
+            SignIn();
+            PostStory("First reading", "sam.lee@example.com");
+            PostStory("Second reading", "sam.lee@example.com");
+            TapAndWait("storyListSwipeRefresh");
+            TapAndWait("simple_story_list", 0);
+            TapAndWait("pager", 1);
+            TapAndWait("storyDetailViewSharedContactsButton");
+            Phone.Back();
+            Phone.RunUntilIdle();
+
+            Assert.Contains("page 2 of 2", Shown("pager"));
+        }
+
+        [Fact]
         public void DeletingMyUploadedStoryAfterTheConfirmDeletesItOnTheServer()
         {
             SignIn();

@@ -120,6 +120,28 @@ namespace Calrara.Tests
         }
 
         [Fact]
+        public void TheDetailScreenStaysOnTheDraftSwipedToAfterItsEditScreen()
+        {
+            SaveANewDraft();
+            Phone.Tap("fab");
+            Phone.Pick(1);
+            Phone.RunUntilIdle();
+            Phone.Type("title_edit_text", "Room on the Broom");
+            TapAndWait("edit_contacts_button");
+            TapAndWait("recycler_view", 0);
+            TapAndWait("DoneButton");
+            TapAndWait("save_button");
+
+            TapAndWait("story_upload_list", 0);
+            TapAndWait("viewpager", 1);
+            TapAndWait("fab");
+            TapAndWait("save_button");
+
+            Assert.Contains("page 2 of 2", Shown("viewpager"));
+            Assert.Contains("Room on the Broom", Shown("title"));
+        }
+
+        [Fact]
         public void BackWithUnsavedChangesAsksAndOkDiscardsTheDraftsFiles()
         {
             OpenNewDraft();

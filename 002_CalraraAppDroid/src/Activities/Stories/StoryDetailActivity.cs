@@ -192,10 +192,14 @@ namespace Calrara.App.Droid.Activities.Stories
             _pagerAdapter.Stories = _stories = values;
             if (!String.IsNullOrWhiteSpace(_initialItemId))
             {
-                // Not found gives -1, which leaves the pager on its current page.
+                // Not found gives -1, which leaves the pager on its current page. Once found, the id
+                // is cleared so a later reload keeps the page the user swiped to.
                 _currentPosition = _stories.FindIndex(s => s.id.ToString() == _initialItemId);
                 if (_currentPosition >= 0 && _currentPosition < _stories.Length)
+                {
                     _pager.SetCurrentItem(_currentPosition, false);
+                    _initialItemId = null;
+                }
             }
         }
 

@@ -186,8 +186,12 @@ namespace Calrara.App.Droid.Activities.Stories
                 // range check below then leaves the pager where it is.
                 _currentPosition = _stories.FindIndex(s => s.id.ToString() == _initialItemId);
 
+                // Once found, the id is cleared so a later reload keeps the page the user swiped to.
                 if (_currentPosition >= 0 && _currentPosition < _stories.Length)
+                {
                     _pager.SetCurrentItem(_currentPosition, false);
+                    _initialItemId = null;
+                }
             }
         }
 
