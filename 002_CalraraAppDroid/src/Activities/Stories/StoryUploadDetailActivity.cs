@@ -100,9 +100,9 @@ namespace Calrara.App.Droid.Activities.Stories
 
         private void FloatingActionButton_Click(object sender, EventArgs e)
         {
-            // _currentPosition starts at -1 and is set only by a page selection or by a match on
-            // the initial id, so this check also covers a tap before any data or selection
-            // arrives.
+            // _currentPosition starts at -1 and is set by a page selection, by a match on the
+            // initial id or by the pager's page when data arrives without one, so this check also
+            // covers a tap before any data or selection arrives.
             if (_currentPosition < _stories.Length && _currentPosition >= 0)
             {
                 Guid itemId = _stories[_currentPosition].id;
@@ -192,6 +192,11 @@ namespace Calrara.App.Droid.Activities.Stories
                     _pager.SetCurrentItem(_currentPosition, false);
                     _initialItemId = null;
                 }
+            }
+            else
+            {
+                // A recreated activity gets no selection event for the page the pager shows.
+                _currentPosition = _pager.CurrentItem;
             }
         }
 
