@@ -273,8 +273,8 @@ namespace Calrara.App.Droid.Activities.Stories
         }
 
         /// <summary>
-        /// Null and empty both show the empty text; a null array is still passed to the adapter,
-        /// where ItemCount would then throw.
+        /// Null and empty both show the empty text, and the adapter gets an empty array for null,
+        /// since its ItemCount reads the array's Length.
         /// </summary>
         public void OnDataChanged(StoryDetailsModel[] values)
         {
@@ -289,7 +289,7 @@ namespace Calrara.App.Droid.Activities.Stories
                 _emptyTextView.Visibility = Android.Views.ViewStates.Gone;
             }
 
-            _itemsAdapter.Stories = values;
+            _itemsAdapter.Stories = values ?? new StoryDetailsModel[0];
         }
 
         /// <summary>

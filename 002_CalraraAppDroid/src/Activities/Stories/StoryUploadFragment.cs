@@ -370,8 +370,8 @@ namespace Calrara.App.Droid.Activities.Stories
 
         public void OnDataChanged(StoryUploadModel[] values)
         {
-            // A null array is treated like an empty one for visibility. It is still handed to the
-            // adapter, whose ItemCount reads its Length.
+            // A null array is treated like an empty one, for visibility and for the adapter, whose
+            // ItemCount reads its Length.
             if ((values == null) || (values.Length == 0)) {
                 _recyclerView.Visibility = Android.Views.ViewStates.Gone;
                 _emptyTextView.Visibility = Android.Views.ViewStates.Visible;
@@ -380,7 +380,7 @@ namespace Calrara.App.Droid.Activities.Stories
                 _emptyTextView.Visibility = Android.Views.ViewStates.Gone;
             }
 
-            _itemsAdapter.Stories = values;
+            _itemsAdapter.Stories = values ?? new StoryUploadModel[0];
             // In two-pane mode an open detail pane gets the same data, so its status matches the
             // list.
             if (_currentDetailFragment != null) {
