@@ -270,7 +270,7 @@ namespace Calrara.App.Droid.Activities.Stories
 
         /// <summary>
         /// Each handler attached in OnStart is removed here, so returning to this screen does not
-        /// attach it twice. The spinner handler is not removed, so every OnStart adds it again.
+        /// attach it twice.
         /// </summary>
         protected override void OnStop()
         {
@@ -281,6 +281,7 @@ namespace Calrara.App.Droid.Activities.Stories
             _videoButton.Click -= VideoButton_Click;
             _titleEditText.AfterTextChanged -= TitleTextChanged;
             _descriptionEditText.AfterTextChanged -= DescriptionTextChanged;
+            _frameWatermarkEditSpinner.ItemSelected -= frameWaterMark_ItemSelected;
             _cardView.Click -= CardView_Click;
             _videoEditButton.Click -= VideoEditButton_Click;
             _pickVideoButton.Click -= PickVideoButton_Click;
