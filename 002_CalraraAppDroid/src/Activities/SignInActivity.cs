@@ -276,8 +276,7 @@ namespace Calrara.App.Droid.Activities
                 _zipEditText.Text = tokenResponse.zip;
             }
 
-            // Focus goes to the first missing name field. After that, the branches test for a
-            // present email or zip rather than a missing one.
+            // Focus goes to the first missing field, and to the phone when none is missing.
             if (string.IsNullOrWhiteSpace(tokenResponse.first_name))
             {
                 RequestFocus(_firstNameEditText);
@@ -286,11 +285,11 @@ namespace Calrara.App.Droid.Activities
             {
                 RequestFocus(_lastNameEditText);
             }
-            else if (!string.IsNullOrWhiteSpace(tokenResponse.email))
+            else if (string.IsNullOrWhiteSpace(tokenResponse.email))
             {
                 RequestFocus(_emailEditText);
             }
-            else if (!string.IsNullOrWhiteSpace(tokenResponse.zip))
+            else if (string.IsNullOrWhiteSpace(tokenResponse.zip))
             {
                 RequestFocus(_zipEditText);
             }
