@@ -8,6 +8,8 @@ using Calrara.App.Models;
 using Calrara.Sdk;
 using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Migrations;
 using Xunit;
 
 namespace Calrara.Tests
@@ -84,6 +86,36 @@ namespace Calrara.Tests
             db.SaveChanges();
 
             Assert.Equal(new[] { _storyId }, db.Stories.Select(s => s.id).ToArray());
+        }
+
+        [Fact]
+        public void MigratingBlobIdsToTextKeepsAVideosSources()
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db3");
+            var options = new DbContextOptionsBuilder<CalraraContext>().UseSqlite($"Data Source={path}").Options;
+            var (accountId, videoId, sourceId) = (Guid.NewGuid(), Guid.NewGuid(), Guid.NewGuid());
+            try
+            {
+                using (var db = new CalraraContext(options))
+                {
+                    db.GetService<IMigrator>().Migrate("20190129195437_add_parent_account_id");
+                    db.Database.ExecuteSqlRaw("INSERT INTO account (id, is_guest, ready_to_upload, client_status, created, updated) VALUES ({0}, 0, 0, 0, '2020-08-01', '2020-08-01')", accountId.ToByteArray());
+                    db.Database.ExecuteSqlRaw("INSERT INTO video (id, account_id, client_status, ready_to_upload, created, updated) VALUES ({0}, {1}, 0, 0, '2020-08-01', '2020-08-01')", videoId.ToByteArray(), accountId.ToByteArray());
+                    db.Database.ExecuteSqlRaw("INSERT INTO VideoSourceModel (id, video_id, Videoid, created, updated) VALUES ({0}, {1}, {1}, '2020-08-01', '2020-08-01')", sourceId.ToByteArray(), videoId.ToByteArray());
+                    db.Database.Migrate();
+                }
+                using (var db = new CalraraContext(options))
+                {
+                    var video = db.Videos.Include(v => v.sources).Single();
+                    Assert.Equal(videoId, video.id);
+                    Assert.Equal(sourceId, Assert.Single(video.sources).id);
+                }
+            }
+            finally
+            {
+                SqliteConnection.ClearAllPools();
+                File.Delete(path);
+            }
         }
     }
 }

@@ -63,9 +63,10 @@ namespace Calrara.App.Data.Migrations
 
             // VideoSourceModel table
             updateSqlCommands += AddUpdateGUIDInTableToSql("VideoSourceModel", "id");
-            // Only video_id is rewritten here. The Videoid column that the model maps as this
-            // table's foreign key is not included in the conversion.
+            // Videoid, the column that the model maps as this table's foreign key, is converted
+            // along with video_id.
             updateSqlCommands += AddUpdateGUIDInTableToSql("VideoSourceModel", "video_id");
+            updateSqlCommands += AddUpdateGUIDInTableToSql("VideoSourceModel", "Videoid");
 
             // Enforcement is switched back on only after every key and every referencing column
             // has been converted to the same text form.
