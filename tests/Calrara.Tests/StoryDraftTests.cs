@@ -1,13 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Calrara.App.Data;
 using Calrara.App.Droid.Activities;
 using Calrara.App.Droid.Activities.Stories;
 using Calrara.App.Helpers;
 using Calrara.App.Models;
+using Calrara.App.Presenters;
 using Calrara.App.Services;
 using Calrara.Sdk;
+using Calrara.Sdk.Models.V1;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -117,6 +121,34 @@ namespace Calrara.Tests
             Assert.Equal(("The Gruffalo's Child", ""), (story.title, story.frame_watermark));
             Assert.Equal(ClientStatus.CreatedOffline, story.client_status);
             Assert.True(story.ready_to_upload);
+        }
+
+        private class EditView : IStoryEditView
+        {
+            public StoryDetailsModel Story;
+            public string Error;
+            public void OnError(int messageId, string messageDetail) => Error = messageDetail;
+            public void OnLoading(bool loading) { }
+            public void OnSaving(bool saving) { }
+            public void OnDataLoaded(StoryDetailsModel story, List<VideoFrame> videoFrames) => Story = story;
+            public void OnSaveComplete(bool isNewStory) { }
+        }
+
+        [Fact]
+        public async Task ANewStorySavedTwiceByOnePresenterUpdatesItsRows()
+        {
+            SignIn();
+            var view = new EditView();
+            using var presenter = new StoryEditPresenter(null);
+            await presenter.AttachViewAsync(view);
+            view.Story.title = "The Gruffalo";
+            view.Story.shares = new List<ShareModel>();
+            await presenter.SaveAsync(view.Story);
+            view.Story.title = "The Gruffalo's Child";
+            await presenter.SaveAsync(view.Story);
+
+            Assert.Null(view.Error);
+            Assert.Equal("The Gruffalo's Child", Assert.Single(MyDrafts()).Story.title);
         }
 
         [Fact]

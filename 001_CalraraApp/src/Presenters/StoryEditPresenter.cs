@@ -190,6 +190,7 @@ namespace Calrara.App.Presenters
                 if (_saving)
                     return;
 
+                var isNewStory = _isNewStory;
                 var storyService = App.Container.GetService<StoryService>();
                 var imageService = App.Container.GetService<ImageService>();
                 var videoService = App.Container.GetService<VideoService>();
@@ -246,7 +247,7 @@ namespace Calrara.App.Presenters
                     }
                 }
 
-                View?.OnSaveComplete(_isNewStory);
+                View?.OnSaveComplete(isNewStory);
             }
             catch (Exception ex)
             {
@@ -297,7 +298,10 @@ namespace Calrara.App.Presenters
         private async Task CreateOrUpdateStory(StoryService storyService, StoryDetailsModel model)
         {
             if (_isNewStory)
+            {
                 await storyService.CreateStoryAsync(model);
+                _isNewStory = false;
+            }
             else
                 await storyService.UpdateStoryAsync(model, model.shares.Count > 0);
         }
@@ -305,7 +309,10 @@ namespace Calrara.App.Presenters
         private async Task CreateOrUpdateImage(ImageService imageService, ImageClientModel image)
         {
             if (_isNewImage)
+            {
                 await imageService.CreateImageModelAsync(image);
+                _isNewImage = false;
+            }
             else
                 await imageService.UpdateImageModelAsync(image, false);
         }
@@ -313,7 +320,10 @@ namespace Calrara.App.Presenters
         private async Task CreateOrUpdateVideo(VideoService videoService, VideoClientModel video)
         {
             if (_isNewVideo)
+            {
                 await videoService.CreateVideoAsync(video);
+                _isNewVideo = false;
+            }
             else
                 await videoService.UpdateVideoAsync(video, false);
         }
