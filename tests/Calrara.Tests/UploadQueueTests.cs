@@ -83,6 +83,34 @@ namespace Calrara.Tests
         }
 
         [Fact]
+        public void AnUploadThatEndsAfterTheListIsLeftReportsNoError()
+        {
+            var draft = QueueDraft();
+            TapAndWait("story_upload_list", 0, "upload_item_button_top");
+            var log = new StringWriter();
+            var stderr = Console.Error;
+            Console.SetError(log);
+            try
+            {
+                // Back closes the progress dialog, and the row's detail screen stops the list
+                // before the upload ends.
+                Phone.QuietPeriod = TimeSpan.FromSeconds(1);
+                Phone.Press("Upload");
+                Phone.Back();
+                Phone.Tap("story_upload_list", 0);
+                Phone.RunUntilIdle();
+            }
+            finally
+            {
+                Console.SetError(stderr);
+            }
+
+            Assert.IsType<StoryUploadDetailActivity>(Phone.CurrentActivity);
+            Assert.True(ServerStore.Data.stories.ContainsKey(draft.id));
+            Assert.DoesNotContain("E/CALRARA StoryUploadPresenter", log.ToString());
+        }
+
+        [Fact]
         public async Task AFileOverOnePartIsSentInPartsThatTheServerJoinsByteForByte()
         {
             SignIn();

@@ -95,11 +95,12 @@ namespace Calrara.App.Presenters
             {
                 // The loading indicator is switched off only while _loading is still set. This
                 // keeps the view from getting a second OnLoading(false) after the 401 path or
-                // after DetachView.
+                // after DetachView. The cache is told that loading ended in every case.
                 if (_loading)
                 {
                     View?.OnLoading(_loading = false);
                 }
+                _storyUploadDetailPresenterCache.OnLoading(false);
             }
         }
 
@@ -172,7 +173,7 @@ namespace Calrara.App.Presenters
 
                 // Setting _refreshing here makes the other user actions return early until the
                 // finally block clears it.
-                View.OnRefreshing(_refreshing = true);
+                View?.OnRefreshing(_refreshing = true);
 
                 var storyService = App.Container.GetService<StoryService>();
                 var calraraPrefs = KeyValueStoreFactory.EditGroup("CalraraPrefs");
@@ -488,9 +489,9 @@ namespace Calrara.App.Presenters
                         await videoService.DeleteVideoAsync(videoClientModel);
                     }
                 }
-            }
 
-            await RemoveGuestAccountAndContactAsync(storyDetailsModel.account_id.ToString());
+                await RemoveGuestAccountAndContactAsync(storyDetailsModel.account_id.ToString());
+            }
         }
 
         private async Task RemoveGuestAccountAndContactAsync(string accountId)
