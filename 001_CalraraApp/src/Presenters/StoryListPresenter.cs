@@ -41,8 +41,8 @@ namespace Calrara.App.Presenters
 
                 StoryService storyService = App.Container.GetService<StoryService>();
                 View.OnLoading(_loading = true);
-                // The cache is told about loading separately from the view, and is reset in
-                // DetachView.
+                // The cache is told about loading separately from the view, and is reset when the
+                // load ends and in DetachView.
                 _storyDetailCache.OnLoading(true);
                 IKeyValueStore keyValueStore = KeyValueStoreFactory.EditGroup("CalraraPrefs");
                 string accessToken = await keyValueStore.GetAsync("BearerToken");
@@ -79,6 +79,7 @@ namespace Calrara.App.Presenters
             {
                 if (_loading)
                     View?.OnLoading(_loading = false);
+                _storyDetailCache.OnLoading(false);
             }
         }
 
