@@ -44,7 +44,7 @@ namespace Calrara.App.Presenters
                 // later reads back from "AccessToken".
                 var tokenResponse = await signInService.GetAndStoreAccessTokenAsync(_accessCode, _codeVerifier);
 
-                // An empty access token falls through to OnCreateAccount, not to an error.
+                // An empty access token is an error, as a missing account is.
                 if (!String.IsNullOrWhiteSpace(tokenResponse.access_token))
                 {
                     // An access token with no bearer token means there is no account yet, so the
@@ -55,12 +55,16 @@ namespace Calrara.App.Presenters
                         if (null != acccountModel)
                         {
                             // If the bearer token is not saved, hasAccount stays false and the
-                            // user is sent to account creation, not to an error.
+                            // user is sent to an error, not to account creation.
                             var tokenSaved = await signInService.GetAndStoreBearerTokenAsync(tokenResponse.access_token);
                             if (null != tokenSaved)
                             {
                                 hasAccount = true;
                                 _loading = false;
+                            }
+                            else
+                            {
+                                error = true;
                             }
                         }
                         else
@@ -72,6 +76,10 @@ namespace Calrara.App.Presenters
                     {
                         View?.OnDataLoaded(tokenResponse);
                     }
+                }
+                else
+                {
+                    error = true;
                 }
 
                 // The spinner is cleared before navigation so the next screen does not open with
