@@ -162,7 +162,8 @@ namespace Calrara.App.Presenters
             // With no approved connection the same error 11 is shown as for a failed download.
             if(_storyService.HasApprovedInternetConnection())
             {
-                // This method calls View directly, so it must only run while a view is attached.
+                // This method must start while a view is attached; the view may leave while the
+                // download runs.
                 View.OnLoading(true);
                 try
                 {
@@ -171,14 +172,14 @@ namespace Calrara.App.Presenters
                 catch (Exception e)
                 {
                     _log.Error(TAG, e.Message);
-                    View.OnError(11);
+                    View?.OnError(11);
                 }
                 finally
                 {
-                    View.OnLoading(false);
+                    View?.OnLoading(false);
                     // The story is shown again even after a failure, so the view reflects any
                     // partly changed state.
-                    View.OnDataLoaded(_story);
+                    View?.OnDataLoaded(_story);
                 }
             }
             else
