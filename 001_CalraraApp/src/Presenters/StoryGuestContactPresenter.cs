@@ -81,20 +81,17 @@ namespace Calrara.App.Presenters
                 // The account is stored before its contacts so each contact can take its id.
                 await accountService.CreateLocalAccountAsync(account);
 
-                if (View != null)
-                {
-                    var hashHelper = App.Container.GetService<IHashHelper>();
+                var hashHelper = App.Container.GetService<IHashHelper>();
 
-                    // Each contact gets a fresh id and an email hash; the nickname defaults to the
-                    // email.
-                    foreach (var c in _contacts)
-                    {
-                        c.id = Guid.NewGuid();
-                        c.nick_name = c.email;
-                        c.email_hash = hashHelper.GetHashString(c.email);
-                        c.account_id = account.id;
-                        await contactService.CreateContactAsync(c);
-                    }
+                // Each contact gets a fresh id and an email hash; the nickname defaults to the
+                // email.
+                foreach (var c in _contacts)
+                {
+                    c.id = Guid.NewGuid();
+                    c.nick_name = c.email;
+                    c.email_hash = hashHelper.GetHashString(c.email);
+                    c.account_id = account.id;
+                    await contactService.CreateContactAsync(c);
                 }
 
                 // Return the account 
