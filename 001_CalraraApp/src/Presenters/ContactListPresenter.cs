@@ -69,7 +69,7 @@ namespace Calrara.App.Presenters
                 }
 
                 View?.OnDataLoaded(contacts);
-                // The spinner is cleared only on success; this method has no finally block.
+                // The spinner is cleared here on success and in the catch on an error.
                 View?.OnLoading(_loading = false);
             }
             catch (Exception e)
@@ -81,6 +81,7 @@ namespace Calrara.App.Presenters
                 }
 
                 _log.Error(TAG, "Could not select contact: " + innerException);
+                View?.OnLoading(_loading = false);
                 View?.OnError(29, innerException);
             }
         }
