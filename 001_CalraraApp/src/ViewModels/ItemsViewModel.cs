@@ -1,9 +1,11 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
 
 using Calrara.App.Models;
 using Calrara.App.Helpers;
+using Calrara.App.Services;
 
 namespace Calrara.App.ViewModels
 {
@@ -40,8 +42,9 @@ namespace Calrara.App.ViewModels
                     Items.Add(item);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                App.Container.GetService<ILog>().Error("CALRARA ItemsViewModel", "Error loading items: " + ex.Message);
             }
             finally
             {
