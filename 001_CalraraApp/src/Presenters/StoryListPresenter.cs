@@ -188,12 +188,12 @@ namespace Calrara.App.Presenters
                 catch (Exception e)
                 {
                     _log.Error(TAG, e.Message);
-                    View.OnError(ErrorCode.UnableToDownloadStory);
+                    View?.OnError(ErrorCode.UnableToDownloadStory);
 
                 }
                 finally
                 {
-                    View.OnLoading(false);
+                    View?.OnLoading(false);
                 }
             }
             else
