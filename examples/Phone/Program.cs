@@ -8,7 +8,7 @@ using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using Calrara.App.Droid;
 
-const string Help = "commands: screen | tap ID [N [CHILD]] | drag ID FROM TO | type ID TEXT | check ID | pick N | press TEXT | back | home | wifi on|off | wait | quit";
+const string Help = "commands: screen | tap ID [N [CHILD]] | drag ID FROM TO | type ID TEXT | check ID | pick N | press TEXT | back | home | away | wifi on|off | wait | quit";
 
 using var phone = Phone.Start(typeof(MainApplication).Assembly);
 Console.WriteLine(Help);
@@ -70,6 +70,9 @@ void Run(string[] words, string rest)
             break;
         case "home":
             phone.Home();
+            break;
+        case "away":
+            phone.Away();
             break;
         case "wifi" when words.Length == 2 && words[1] is "on" or "off":
             phone.Wifi = words[1] == "on";

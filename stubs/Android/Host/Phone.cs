@@ -23,7 +23,7 @@ namespace Android.Host
 
     /// <summary>
     /// The phone. Start it with the app's assembly; then act as the user (Tap, Drag, Type, Check,
-    /// Pick, Press, Back, Home) and call RunUntilIdle before looking at the screen. Views are
+    /// Pick, Press, Back, Home, Away) and call RunUntilIdle before looking at the screen. Views are
     /// named by their Resource.Id name. One phone runs at a time; its files lie in the folder
     /// that the environment variable CALRARA_ANDROID_DATA names (default: calrara-android in the
     /// temp folder).
@@ -241,6 +241,9 @@ namespace Android.Host
             if (!activity.OnOptionsItemSelected(new MenuItem(Android.Resource.Id.Home)) && parent != null)
                 Screens.NavigateUp(activity, new Intent(activity, parent));
         });
+
+        /// <summary>The user switches to another app and back: the current activity stops, then starts and resumes again.</summary>
+        public void Away() => Screens.Visit(() => true);
 
         /// <summary>Kills the app's process: no more callbacks run.</summary>
         public void Dispose()
