@@ -32,6 +32,21 @@ namespace Calrara.Tests
         }
 
         [Fact]
+        public void AfterAVisitToAnotherAppTheCameraSwitchesAndTakesThePhoto()
+        {
+            OpenNewDraft();
+            TapAndWait("camera_button");
+            Phone.Away();
+            Phone.RunUntilIdle();
+
+            TapAndWait("camera_front_back_button");
+            TapAndWait("camera_video_shutter_release");
+
+            Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
+            Assert.Contains("bitmap", Phone.Describe(Phone.Find("cover_image")));
+        }
+
+        [Fact]
         public void AVideoRecordedThroughTheHelpScreensBecomesTheDraftsVideo()
         {
             OpenNewDraft();

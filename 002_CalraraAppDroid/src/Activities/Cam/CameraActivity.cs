@@ -328,6 +328,9 @@ namespace Calrara.App.Droid.Activities.Cam
         protected override async void OnResume()
         {
             base.OnResume();
+            // OnPause disabled the buttons.
+            _shutterRelease.Enabled = true;
+            _frontBackButton.Enabled = true;
 
             //Get a new camera object and preview
             await _cameraPresenter.AttachViewAsync(this);
@@ -343,8 +346,8 @@ namespace Calrara.App.Droid.Activities.Cam
             // The recorder is stopped and the camera released on pause, so another app can open
             // the camera.
             StopPreview();
-            // false also disables the buttons and shows progress. They are re-enabled only
-            // elsewhere.
+            // false also disables the buttons and shows progress. OnResume enables the buttons
+            // again and the presenter's attach hides the progress.
             ShowRecording(false);
 
             _cameraPresenter.DetachView();
@@ -370,6 +373,8 @@ namespace Calrara.App.Droid.Activities.Cam
         {
             if (_cameraMode == CameraMode.Photo)
             {
+                // Ignored unless a preview is running, as there is no camera to take it.
+                if (!_isPreviewing) { return; }
                 // The buttons are disabled until the picture callback finishes, which prevents a
                 // second TakePicture.
                 _shutterRelease.Enabled = false;
