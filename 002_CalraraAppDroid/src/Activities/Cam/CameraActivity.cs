@@ -569,10 +569,9 @@ namespace Calrara.App.Droid.Activities.Cam
             {
                 //Front facing
                 rotation += _currentDeviceRotation;
-                // The modulo maps a sum of exactly 360 to 0. The sum never exceeds 540, because
-                // the device rotation is at most 270, so 360 - rotation can go negative (down to
-                // -180). C# % keeps the sign, so such a hint comes out negative.
-                rotation = (360 - rotation) % 360;
+                // The sum is brought into 0..359 before it is mirrored, so the hint is never
+                // negative: for example 270 + 180 gives 90, and 360 - 90 gives 270.
+                rotation = (360 - rotation % 360) % 360;
             }
 
             // SetOrientationHint has to be called before Prepare.
@@ -755,7 +754,7 @@ namespace Calrara.App.Droid.Activities.Cam
                 {
                     //Front facing
                     rotation += _currentDeviceRotation;
-                    rotation = (360 - rotation) % 360;
+                    rotation = (360 - rotation % 360) % 360;
                 }
 
                 return CameraHelperStatic.SaveTmpImageAndThumbnailForOrientation(data, rotation);
