@@ -542,15 +542,15 @@ namespace Calrara.App.Droid.Activities.Cam
             //Quality must be chosen that device supports it.
 
             var profile = GetBestCamcorderQualityOrNull(_cameraId, cameraSize);
-            // If no profile or output file is available, the method returns false and
-            // _mediaRecorder is not released here. The camera also stays unlocked.
-            if (profile == null) { return false; }
+            // If no profile or output file is available, the recorder is released, the camera
+            // locked again and the method returns false.
+            if (profile == null) { ReleaseMediaRecorder(); return false; }
 
             _mediaRecorder.SetProfile(profile);
 
             // The argument 2 is passed to the helper unchanged.
             _outputFile = CameraHelperStatic.GetTmpOutputImageFile(2);
-            if (_outputFile == null) { return false; }
+            if (_outputFile == null) { ReleaseMediaRecorder(); return false; }
 
             _mediaRecorder.SetOutputFile(_outputFile.Path);
 
