@@ -726,6 +726,10 @@ namespace Calrara.App.Droid.Activities.Cam
                 // 83 is a string resource id passed to the resolver.
                 OnError(83);
                 _progressBar.Visibility = ViewStates.Invisible;
+                // The preview and the buttons come back so the photo can be taken again.
+                _camera?.StartPreview();
+                _shutterRelease.Enabled = true;
+                _frontBackButton.Enabled = true;
             }
             else
             {
