@@ -25,6 +25,16 @@ namespace Calrara.Tests
 
             TapAndWait("nextpageButton");
             Assert.Contains("The Storm", Shown("reader_view"));
+
+            // Back from another app the book opens again; a tap turns one page, and the fullscreen
+            // button hides the book.
+            Phone.Away();
+            Phone.RunUntilIdle();
+            Assert.Contains("The Old Tower", Shown("reader_view"));
+            TapAndWait("nextpageButton");
+            Assert.Contains("The Storm", Shown("reader_view"));
+            TapAndWait("video_fullscreen_button");
+            Assert.Null(Phone.Find("reader_view"));
         }
     }
 }

@@ -106,8 +106,15 @@ namespace Calrara.App.Droid.Activities.Cam
         protected override void OnStop()
         {
             // Handlers attached in SetUpView are detached so a restarted activity does not stack
-            // them on the same VideoView.
+            // them on the same views.
             _videoView.Prepared -= OnVideoPlayerPrepared;
+            _fullScreenButton.Click -= FullScreenButton_Click;
+            _videoStart.Click -= VideoStartButton_Click;
+            if (_nextPage != null)
+            {
+                _nextPage.Click -= OnNextPage;
+                _prevPage.Click -= OnPreviousPage;
+            }
 
             // The presence of file type 5 for this story is what decides whether an e-book reader
             // exists to tear down.
@@ -157,8 +164,7 @@ namespace Calrara.App.Droid.Activities.Cam
             _mediaController = new MediaController(this);
             _progressBar = FindViewById<ProgressBar>(Resource.Id.progress_bar);
             _fullScreenButton = FindViewById<ImageButton>(Resource.Id.video_fullscreen_button);
-            // SetUpView runs on every start and rotation; these handlers are added each time
-            // without being removed.
+            // SetUpView runs on every start and rotation; OnStop removes these handlers again.
             _fullScreenButton.Click += FullScreenButton_Click;
             _videoStart = FindViewById<Button>(Resource.Id.video_start_button);
             _videoStart.Click += VideoStartButton_Click;
