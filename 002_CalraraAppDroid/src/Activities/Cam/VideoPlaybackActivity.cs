@@ -87,11 +87,11 @@ namespace Calrara.App.Droid.Activities.Cam
                 SetContentView(Resource.Layout.video_playback_fullscreen_layout);
             }
 
-            // Here the view is attached before SetUpView, the reverse of OnStart, so presenter
-            // callbacks may arrive before the new views are looked up.
-            await _videoPlaybackPresenter.AttachViewAsync(this);
-
+            // As in OnStart, the new views are looked up before the view is attached, so the
+            // presenter's callbacks reach them.
             SetUpView();
+
+            await _videoPlaybackPresenter.AttachViewAsync(this);
         }
 
         protected override async void OnStart()
