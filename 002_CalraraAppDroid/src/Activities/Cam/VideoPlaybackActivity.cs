@@ -214,6 +214,7 @@ namespace Calrara.App.Droid.Activities.Cam
             {
                 Log.Debug(TAG, "Video file doesn't exist.");
                 Finish();
+                return;
             }
             _videoView.SetVideoPath(file.AbsolutePath);
             _videoView.SetMediaController(_mediaController);
