@@ -964,7 +964,8 @@ namespace Calrara.App.Droid.Activities.Cam
             _readerView.Visibility = ViewStates.Gone;
             _readerView.ScrollTo(0, 0);
 
-            _readerView?.LoadDataWithBaseURL(null, data, "text/html", "utf-8", null);
+            // The base URL is the book's asset folder, so the page's relative links load from it.
+            _readerView?.LoadDataWithBaseURL("file://" + baseUrlString + "/", data, "text/html", "utf-8", null);
         }
     }
 }

@@ -284,8 +284,8 @@ namespace Calrara.App.Droid.Activities.Cam
             // visible again is left to its web view client.
             _readerView.Visibility = ViewStates.Gone;
             _readerView.ScrollTo(0, 0);
-            // The baseUrl argument is not passed on; the page is loaded with a null base URL.
-            _readerView?.LoadDataWithBaseURL(null, data, "text/html", "utf-8", null);
+            // The base URL is the book's asset folder, so the page's relative links load from it.
+            _readerView?.LoadDataWithBaseURL("file://" + baseUrl + "/", data, "text/html", "utf-8", null);
         }
 
         private void OnNextPage(object sender, EventArgs e)
