@@ -437,9 +437,13 @@ namespace Calrara.App.Droid
             File video = GetTmpOutputImageFile(2);
             if (video.Exists())
             {
-                // CreateVideoThumbnail can return null for a video it cannot read, and Compress
-                // would then throw.
+                // CreateVideoThumbnail returns null for a video it cannot read; then no thumbnail
+                // is saved.
                 Bitmap thumbBmp = ThumbnailUtils.CreateVideoThumbnail(video.AbsolutePath, ThumbnailKind.MiniKind);
+                if (thumbBmp == null)
+                {
+                    return null;
+                }
                 using (Stream fs = System.IO.File.Create(thumbnail.AbsolutePath))
                 {
                     thumbBmp.Compress(Bitmap.CompressFormat.Png, 100, fs);
@@ -461,7 +465,7 @@ namespace Calrara.App.Droid
 
         /// <summary>
         /// Creates and saves the thumbnail for a story's video; returns null when that video is not
-        /// there.
+        /// there or cannot be read.
         /// </summary>
         public static Bitmap CreateVideoThumbNail(string id)
         {
@@ -470,6 +474,10 @@ namespace Calrara.App.Droid
             {
                 File thumbnail = GetTmpOutputImageFile(id, Constants.MEDIA_TYPE_VIDEO_THUMBNAIL);
                 Bitmap thumbBmp = ThumbnailUtils.CreateVideoThumbnail(video.AbsolutePath, ThumbnailKind.MiniKind);
+                if (thumbBmp == null)
+                {
+                    return null;
+                }
 
                 using (Stream fs = System.IO.File.Create(thumbnail.AbsolutePath))
                 {

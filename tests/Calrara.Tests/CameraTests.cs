@@ -124,6 +124,22 @@ namespace Calrara.Tests
         }
 
         [Fact]
+        public void AVideoThatCannotBeDecodedShowsAsNoVideoAndLeavesNoThumbnail()
+        {
+            OpenNewDraft();
+            TapAndWait("pick_video_button");
+            File.WriteAllBytes(TmpFile(MediaTypes.MEDIA_TYPE_VIDEO), Array.Empty<byte>());
+            File.Delete(TmpFile(MediaTypes.MEDIA_TYPE_VIDEO_THUMBNAIL));
+
+            Phone.Away();
+            Phone.RunUntilIdle();
+
+            Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
+            Assert.NotNull(Phone.Find("record_video_text"));
+            Assert.False(File.Exists(TmpFile(MediaTypes.MEDIA_TYPE_VIDEO_THUMBNAIL)));
+        }
+
+        [Fact]
         public void AVideoWithNoLengthShowsTheLoadErrorInsteadOfTheRange()
         {
             OpenNewDraft();

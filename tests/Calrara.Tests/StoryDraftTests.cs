@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Calrara.App.Data;
+using Calrara.App.Droid;
 using Calrara.App.Droid.Activities;
 using Calrara.App.Droid.Activities.Stories;
 using Calrara.App.Helpers;
@@ -117,6 +118,21 @@ namespace Calrara.Tests
             Assert.Equal(("The Gruffalo's Child", ""), (story.title, story.frame_watermark));
             Assert.Equal(ClientStatus.CreatedOffline, story.client_status);
             Assert.True(story.ready_to_upload);
+        }
+
+        [Fact]
+        public void ADraftWhoseVideoCannotBeDecodedShowsItsDetailWithoutAVideoThumbnail()
+        {
+            SaveANewDraft();
+            var (story, _, video) = Assert.Single(MyDrafts());
+            var thumbnail = CameraHelperStatic.GetTmpOutputImageFilePath(story.id.ToString(), MediaTypes.MEDIA_TYPE_VIDEO_THUMBNAIL);
+            File.WriteAllBytes(video.client_path, Array.Empty<byte>());
+            File.Delete(thumbnail);
+
+            TapAndWait("story_upload_list", 0);
+
+            Assert.IsType<StoryUploadDetailActivity>(Phone.CurrentActivity);
+            Assert.False(File.Exists(thumbnail));
         }
 
         [Fact]
