@@ -756,7 +756,7 @@ namespace Calrara.App.Droid
             {
                 // The extractor takes microseconds, so 1500 ms becomes 1500000. Seeking to a sync
                 // frame means the output may begin before startMs.
-                mediaExtractor.SeekTo(startMs * 1000, MediaExtractorSeekTo.ClosestSync);
+                mediaExtractor.SeekTo(startMs * 1000L, MediaExtractorSeekTo.ClosestSync);
             }
             int offset = 0;
             int trackIndex = -1;
@@ -782,7 +782,7 @@ namespace Calrara.App.Droid
                         bufferInfo.PresentationTimeUs = mediaExtractor.SampleTime;
                         // Samples are read in time order, so the first one after the end time
                         // stops the whole copy for all tracks.
-                        if (endMs > 0 && bufferInfo.PresentationTimeUs > endMs * 1000)
+                        if (endMs > 0 && bufferInfo.PresentationTimeUs > endMs * 1000L)
                         {
                             System.Console.WriteLine("The current sample is over the trim end time.");
                             break;
