@@ -741,6 +741,7 @@ namespace Calrara.App.Droid
             // The rotation has to be set before Start, or the trimmed video loses the source
             // rotation.
             String degreesStr = mmr.ExtractMetadata(MetadataKey.VideoRotation);
+            mmr.Release();
             if (degreesStr != null)
             {
                 int rotationDegrees = int.Parse(degreesStr);
@@ -807,6 +808,7 @@ namespace Calrara.App.Droid
             finally
             {
                 mediaMuxer.Release();
+                mediaExtractor.Release();
             }
 #pragma warning restore CA1416
             return outPath;

@@ -131,6 +131,7 @@ namespace Android.Media
         public MediaFormat GetTrackFormat(int index) => new MediaFormat("video/avc", _data.Length / _samples + 1);
 
         public void SelectTrack(int index) => _selected = true;
+        public void Release() { }
 
         /// <summary>Goes to the sample whose time is closest to timeUs.</summary>
         public void SeekTo(long timeUs, MediaExtractorSeekTo mode)
@@ -250,6 +251,7 @@ namespace Android.Media
         public MediaMetadataRetriever() { }
 
         public virtual void SetDataSource(string path) => _path = path;
+        public virtual void Release() { }
 
         public virtual string ExtractMetadata(MetadataKey keyCode) => keyCode switch
         {
