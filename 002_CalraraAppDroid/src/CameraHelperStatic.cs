@@ -682,8 +682,8 @@ namespace Calrara.App.Droid
 
         /// <summary>
         /// Copies the audio and video samples from the nearest key frame at or before startMs up to
-        /// endMs into a new MP4 next to the input, and returns that path. This runs on the calling
-        /// thread. A zero endMs copies to the end.
+        /// endMs into a new MP4 next to the input, and returns that path, or null when the copy
+        /// fails. This runs on the calling thread. A zero endMs copies to the end.
         /// </summary>
         public static String TrimVideoAsync(int startMs, int endMs, string inputPath)
         {
@@ -798,12 +798,13 @@ namespace Calrara.App.Droid
                     }
                 }
                 // Stop throws when no sample was written; that case is caught below as a malformed
-                // file. The path is returned even then.
+                // file, and null is returned instead of the path.
                 mediaMuxer.Stop();
             }
             catch (Java.Lang.IllegalStateException e)
             {
                 System.Console.WriteLine("The source video file is malformed: " + e.Message);
+                outPath = null;
             }
             finally
             {
