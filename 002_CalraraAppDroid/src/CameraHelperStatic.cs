@@ -833,7 +833,7 @@ namespace Calrara.App.Droid
                 case MediaExtractorSampleFlags.None:
                     return MediaCodecBufferFlags.None;
                 case MediaExtractorSampleFlags.Encrypted:
-                    return MediaCodecBufferFlags.KeyFrame;
+                    return MediaCodecBufferFlags.None;
                 case MediaExtractorSampleFlags.Sync:
                     return MediaCodecBufferFlags.KeyFrame;
                 default:
