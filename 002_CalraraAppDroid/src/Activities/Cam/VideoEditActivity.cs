@@ -98,9 +98,8 @@ namespace Calrara.App.Droid.Activities.Cam
                 if (!file.Exists())
                 {
                     Log.Debug(TAG, "Video file doesn't exist.");
-                    // Finish does not return early, so SetVideoPath below still runs with the
-                    // missing file's path.
                     Finish();
+                    return;
                 }
             }
 
