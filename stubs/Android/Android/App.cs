@@ -125,6 +125,8 @@ namespace Android.App
 
         public void SetTitle(string title) => Title = title;
 
+        public event EventHandler CancelEvent;
+
         public void SetCanceledOnTouchOutside(bool cancel) { }
 
         public void Show()
@@ -134,6 +136,13 @@ namespace Android.App
         }
 
         public void Dismiss() => Showing = false;
+
+        /// <summary>Back (or a touch outside): the cancel handlers run, then the dialog closes.</summary>
+        internal void Cancel()
+        {
+            CancelEvent?.Invoke(this, EventArgs.Empty);
+            Dismiss();
+        }
     }
 
     public class AlertDialog : Dialog

@@ -224,7 +224,7 @@ namespace Android.Host
         public void Back() => Looper.Invoke(() =>
         {
             if (TopDialog() is { } dialog)
-                dialog.Dismiss();
+                dialog.Cancel();
             else if (_openSpinner != null)
                 _openSpinner = null;
             else

@@ -144,6 +144,8 @@ namespace Calrara.App.Droid.Activities.Cam
             alert.SetButton(GetString(Resource.String.video_edit_confirm), (c, ev) => { onOk(); });
 
             alert.SetButton2(GetString(Resource.String.video_edit_cancel), (c, ev) => { onCancel(); });
+            // Back or a touch outside the dialog cancels it as the Cancel button does.
+            alert.CancelEvent += (c, ev) => { onCancel(); };
             alert.Show();
         }
 
