@@ -157,7 +157,7 @@ namespace Calrara.App.Droid.Activities.Cam
         {
             if (endThumbChanged)
             {
-                _endMillis = thumbEnd * _videoLength / 1000;
+                _endMillis = (int)((long)thumbEnd * _videoLength / 1000);
                 _videoView.SeekTo(_endMillis);
             }
 
@@ -165,7 +165,7 @@ namespace Calrara.App.Droid.Activities.Cam
             // start frame.
             if (startThumbChanged)
             {
-                _startMillis = thumbStart * _videoLength / 1000;
+                _startMillis = (int)((long)thumbStart * _videoLength / 1000);
                 _videoView.SeekTo(_startMillis);
             }
 
@@ -211,9 +211,9 @@ namespace Calrara.App.Droid.Activities.Cam
             }
             // Inverse of the slider mapping: 10000 ms on a 40000 ms clip gives 10000 * 1000 /
             // 40000 = 250. A zero duration would throw here.
-            var end = endMillis * 1000 / _videoLength;
+            var end = (int)(endMillis * 1000L / _videoLength);
             _sliderView.EndValue = end;
-            var start = startMillis * 1000 / _videoLength;
+            var start = (int)(startMillis * 1000L / _videoLength);
             _sliderView.StartValue = start;
             _sliderView.Visibility = ViewStates.Visible;
 
