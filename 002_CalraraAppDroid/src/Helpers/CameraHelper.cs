@@ -30,7 +30,9 @@ namespace Calrara.App.Droid.Helpers
         {
             var retriever = new MediaMetadataRetriever();
             retriever.SetDataSource(GetTmpOutputImageFilePath(storyId, Constants.MEDIA_TYPE_VIDEO));
-            return long.Parse(retriever.ExtractMetadata(MetadataKey.Duration));
+            var duration = retriever.ExtractMetadata(MetadataKey.Duration);
+            retriever.Release();
+            return long.Parse(duration);
         }
 
         public void MoveTmpImageVideoAndThumbnails(string id) => CameraHelperStatic.MoveTmpImageVideoAndThumbnails(id);
