@@ -437,9 +437,13 @@ namespace Calrara.App.Droid
             File video = GetTmpOutputImageFile(2);
             if (video.Exists())
             {
-                // CreateVideoThumbnail can return null for a video it cannot read, and Compress
-                // would then throw.
+                // CreateVideoThumbnail returns null for a video it cannot read; then no thumbnail
+                // is saved.
                 Bitmap thumbBmp = ThumbnailUtils.CreateVideoThumbnail(video.AbsolutePath, ThumbnailKind.MiniKind);
+                if (thumbBmp == null)
+                {
+                    return null;
+                }
                 using (Stream fs = System.IO.File.Create(thumbnail.AbsolutePath))
                 {
                     thumbBmp.Compress(Bitmap.CompressFormat.Png, 100, fs);
@@ -461,7 +465,7 @@ namespace Calrara.App.Droid
 
         /// <summary>
         /// Creates and saves the thumbnail for a story's video; returns null when that video is not
-        /// there.
+        /// there or cannot be read.
         /// </summary>
         public static Bitmap CreateVideoThumbNail(string id)
         {
@@ -470,6 +474,10 @@ namespace Calrara.App.Droid
             {
                 File thumbnail = GetTmpOutputImageFile(id, Constants.MEDIA_TYPE_VIDEO_THUMBNAIL);
                 Bitmap thumbBmp = ThumbnailUtils.CreateVideoThumbnail(video.AbsolutePath, ThumbnailKind.MiniKind);
+                if (thumbBmp == null)
+                {
+                    return null;
+                }
 
                 using (Stream fs = System.IO.File.Create(thumbnail.AbsolutePath))
                 {
@@ -674,8 +682,8 @@ namespace Calrara.App.Droid
 
         /// <summary>
         /// Copies the audio and video samples from the nearest key frame at or before startMs up to
-        /// endMs into a new MP4 next to the input, and returns that path. This runs on the calling
-        /// thread. A zero endMs copies to the end.
+        /// endMs into a new MP4 next to the input, and returns that path, or null when the copy
+        /// fails. This runs on the calling thread. A zero endMs copies to the end.
         /// </summary>
         public static String TrimVideoAsync(int startMs, int endMs, string inputPath)
         {
@@ -733,6 +741,7 @@ namespace Calrara.App.Droid
             // The rotation has to be set before Start, or the trimmed video loses the source
             // rotation.
             String degreesStr = mmr.ExtractMetadata(MetadataKey.VideoRotation);
+            mmr.Release();
             if (degreesStr != null)
             {
                 int rotationDegrees = int.Parse(degreesStr);
@@ -748,7 +757,7 @@ namespace Calrara.App.Droid
             {
                 // The extractor takes microseconds, so 1500 ms becomes 1500000. Seeking to a sync
                 // frame means the output may begin before startMs.
-                mediaExtractor.SeekTo(startMs * 1000, MediaExtractorSeekTo.ClosestSync);
+                mediaExtractor.SeekTo(startMs * 1000L, MediaExtractorSeekTo.ClosestSync);
             }
             int offset = 0;
             int trackIndex = -1;
@@ -774,7 +783,7 @@ namespace Calrara.App.Droid
                         bufferInfo.PresentationTimeUs = mediaExtractor.SampleTime;
                         // Samples are read in time order, so the first one after the end time
                         // stops the whole copy for all tracks.
-                        if (endMs > 0 && bufferInfo.PresentationTimeUs > endMs * 1000)
+                        if (endMs > 0 && bufferInfo.PresentationTimeUs > endMs * 1000L)
                         {
                             System.Console.WriteLine("The current sample is over the trim end time.");
                             break;
@@ -789,16 +798,18 @@ namespace Calrara.App.Droid
                     }
                 }
                 // Stop throws when no sample was written; that case is caught below as a malformed
-                // file. The path is returned even then.
+                // file, and null is returned instead of the path.
                 mediaMuxer.Stop();
             }
             catch (Java.Lang.IllegalStateException e)
             {
                 System.Console.WriteLine("The source video file is malformed: " + e.Message);
+                outPath = null;
             }
             finally
             {
                 mediaMuxer.Release();
+                mediaExtractor.Release();
             }
 #pragma warning restore CA1416
             return outPath;
@@ -822,7 +833,7 @@ namespace Calrara.App.Droid
                 case MediaExtractorSampleFlags.None:
                     return MediaCodecBufferFlags.None;
                 case MediaExtractorSampleFlags.Encrypted:
-                    return MediaCodecBufferFlags.KeyFrame;
+                    return MediaCodecBufferFlags.None;
                 case MediaExtractorSampleFlags.Sync:
                     return MediaCodecBufferFlags.KeyFrame;
                 default:

@@ -32,6 +32,21 @@ namespace Calrara.Tests
         }
 
         [Fact]
+        public void AfterAVisitToAnotherAppTheCameraSwitchesAndTakesThePhoto()
+        {
+            OpenNewDraft();
+            TapAndWait("camera_button");
+            Phone.Away();
+            Phone.RunUntilIdle();
+
+            TapAndWait("camera_front_back_button");
+            TapAndWait("camera_video_shutter_release");
+
+            Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
+            Assert.Contains("bitmap", Phone.Describe(Phone.Find("cover_image")));
+        }
+
+        [Fact]
         public void AVideoRecordedThroughTheHelpScreensBecomesTheDraftsVideo()
         {
             OpenNewDraft();
@@ -106,6 +121,22 @@ namespace Calrara.Tests
             Assert.False(File.Exists(Path.ChangeExtension(video, null) + "_trimmed.mp4"));
             TapAndWait("video_edit_button");
             Assert.Equal(1000, Assert.IsType<VideoView>(Phone.Find("videoView")).Duration);
+        }
+
+        [Fact]
+        public void AVideoThatCannotBeDecodedShowsAsNoVideoAndLeavesNoThumbnail()
+        {
+            OpenNewDraft();
+            TapAndWait("pick_video_button");
+            File.WriteAllBytes(TmpFile(MediaTypes.MEDIA_TYPE_VIDEO), Array.Empty<byte>());
+            File.Delete(TmpFile(MediaTypes.MEDIA_TYPE_VIDEO_THUMBNAIL));
+
+            Phone.Away();
+            Phone.RunUntilIdle();
+
+            Assert.IsType<StoryEditActivity>(Phone.CurrentActivity);
+            Assert.NotNull(Phone.Find("record_video_text"));
+            Assert.False(File.Exists(TmpFile(MediaTypes.MEDIA_TYPE_VIDEO_THUMBNAIL)));
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Calrara.App.Data;
+using Calrara.App.Droid;
 using Calrara.App.Droid.Activities;
 using Calrara.App.Droid.Activities.Stories;
 using Calrara.App.Helpers;
@@ -171,6 +172,21 @@ namespace Calrara.Tests
 
             Assert.Contains("page 2 of 2", Shown("viewpager"));
             Assert.Contains("Room on the Broom", Shown("title"));
+        }
+
+        [Fact]
+        public void ADraftWhoseVideoCannotBeDecodedShowsItsDetailWithoutAVideoThumbnail()
+        {
+            SaveANewDraft();
+            var (story, _, video) = Assert.Single(MyDrafts());
+            var thumbnail = CameraHelperStatic.GetTmpOutputImageFilePath(story.id.ToString(), MediaTypes.MEDIA_TYPE_VIDEO_THUMBNAIL);
+            File.WriteAllBytes(video.client_path, Array.Empty<byte>());
+            File.Delete(thumbnail);
+
+            TapAndWait("story_upload_list", 0);
+
+            Assert.IsType<StoryUploadDetailActivity>(Phone.CurrentActivity);
+            Assert.False(File.Exists(thumbnail));
         }
 
         [Fact]

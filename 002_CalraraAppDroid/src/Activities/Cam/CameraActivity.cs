@@ -328,6 +328,9 @@ namespace Calrara.App.Droid.Activities.Cam
         protected override async void OnResume()
         {
             base.OnResume();
+            // OnPause disabled the buttons.
+            _shutterRelease.Enabled = true;
+            _frontBackButton.Enabled = true;
 
             //Get a new camera object and preview
             await _cameraPresenter.AttachViewAsync(this);
@@ -343,8 +346,8 @@ namespace Calrara.App.Droid.Activities.Cam
             // The recorder is stopped and the camera released on pause, so another app can open
             // the camera.
             StopPreview();
-            // false also disables the buttons and shows progress. They are re-enabled only
-            // elsewhere.
+            // false also disables the buttons and shows progress. OnResume enables the buttons
+            // again and the presenter's attach hides the progress.
             ShowRecording(false);
 
             _cameraPresenter.DetachView();
@@ -370,6 +373,8 @@ namespace Calrara.App.Droid.Activities.Cam
         {
             if (_cameraMode == CameraMode.Photo)
             {
+                // Ignored unless a preview is running, as there is no camera to take it.
+                if (!_isPreviewing) { return; }
                 // The buttons are disabled until the picture callback finishes, which prevents a
                 // second TakePicture.
                 _shutterRelease.Enabled = false;
@@ -537,15 +542,15 @@ namespace Calrara.App.Droid.Activities.Cam
             //Quality must be chosen that device supports it.
 
             var profile = GetBestCamcorderQualityOrNull(_cameraId, cameraSize);
-            // If no profile or output file is available, the method returns false and
-            // _mediaRecorder is not released here. The camera also stays unlocked.
-            if (profile == null) { return false; }
+            // If no profile or output file is available, the recorder is released, the camera
+            // locked again and the method returns false.
+            if (profile == null) { ReleaseMediaRecorder(); return false; }
 
             _mediaRecorder.SetProfile(profile);
 
             // The argument 2 is passed to the helper unchanged.
             _outputFile = CameraHelperStatic.GetTmpOutputImageFile(2);
-            if (_outputFile == null) { return false; }
+            if (_outputFile == null) { ReleaseMediaRecorder(); return false; }
 
             _mediaRecorder.SetOutputFile(_outputFile.Path);
 
@@ -564,10 +569,9 @@ namespace Calrara.App.Droid.Activities.Cam
             {
                 //Front facing
                 rotation += _currentDeviceRotation;
-                // The modulo maps a sum of exactly 360 to 0. The sum never exceeds 540, because
-                // the device rotation is at most 270, so 360 - rotation can go negative (down to
-                // -180). C# % keeps the sign, so such a hint comes out negative.
-                rotation = (360 - rotation) % 360;
+                // The sum is brought into 0..359 before it is mirrored, so the hint is never
+                // negative: for example 270 + 180 gives 90, and 360 - 90 gives 270.
+                rotation = (360 - rotation % 360) % 360;
             }
 
             // SetOrientationHint has to be called before Prepare.
@@ -722,6 +726,10 @@ namespace Calrara.App.Droid.Activities.Cam
                 // 83 is a string resource id passed to the resolver.
                 OnError(83);
                 _progressBar.Visibility = ViewStates.Invisible;
+                // The preview and the buttons come back so the photo can be taken again.
+                _camera?.StartPreview();
+                _shutterRelease.Enabled = true;
+                _frontBackButton.Enabled = true;
             }
             else
             {
@@ -750,7 +758,7 @@ namespace Calrara.App.Droid.Activities.Cam
                 {
                     //Front facing
                     rotation += _currentDeviceRotation;
-                    rotation = (360 - rotation) % 360;
+                    rotation = (360 - rotation % 360) % 360;
                 }
 
                 return CameraHelperStatic.SaveTmpImageAndThumbnailForOrientation(data, rotation);
@@ -956,7 +964,8 @@ namespace Calrara.App.Droid.Activities.Cam
             _readerView.Visibility = ViewStates.Gone;
             _readerView.ScrollTo(0, 0);
 
-            _readerView?.LoadDataWithBaseURL(null, data, "text/html", "utf-8", null);
+            // The base URL is the book's asset folder, so the page's relative links load from it.
+            _readerView?.LoadDataWithBaseURL("file://" + baseUrlString + "/", data, "text/html", "utf-8", null);
         }
     }
 }

@@ -87,11 +87,11 @@ namespace Calrara.App.Droid.Activities.Cam
                 SetContentView(Resource.Layout.video_playback_fullscreen_layout);
             }
 
-            // Here the view is attached before SetUpView, the reverse of OnStart, so presenter
-            // callbacks may arrive before the new views are looked up.
-            await _videoPlaybackPresenter.AttachViewAsync(this);
-
+            // As in OnStart, the new views are looked up before the view is attached, so the
+            // presenter's callbacks reach them.
             SetUpView();
+
+            await _videoPlaybackPresenter.AttachViewAsync(this);
         }
 
         protected override async void OnStart()
@@ -106,8 +106,15 @@ namespace Calrara.App.Droid.Activities.Cam
         protected override void OnStop()
         {
             // Handlers attached in SetUpView are detached so a restarted activity does not stack
-            // them on the same VideoView.
+            // them on the same views.
             _videoView.Prepared -= OnVideoPlayerPrepared;
+            _fullScreenButton.Click -= FullScreenButton_Click;
+            _videoStart.Click -= VideoStartButton_Click;
+            if (_nextPage != null)
+            {
+                _nextPage.Click -= OnNextPage;
+                _prevPage.Click -= OnPreviousPage;
+            }
 
             // The presence of file type 5 for this story is what decides whether an e-book reader
             // exists to tear down.
@@ -157,8 +164,7 @@ namespace Calrara.App.Droid.Activities.Cam
             _mediaController = new MediaController(this);
             _progressBar = FindViewById<ProgressBar>(Resource.Id.progress_bar);
             _fullScreenButton = FindViewById<ImageButton>(Resource.Id.video_fullscreen_button);
-            // SetUpView runs on every start and rotation; these handlers are added each time
-            // without being removed.
+            // SetUpView runs on every start and rotation; OnStop removes these handlers again.
             _fullScreenButton.Click += FullScreenButton_Click;
             _videoStart = FindViewById<Button>(Resource.Id.video_start_button);
             _videoStart.Click += VideoStartButton_Click;
@@ -208,6 +214,7 @@ namespace Calrara.App.Droid.Activities.Cam
             {
                 Log.Debug(TAG, "Video file doesn't exist.");
                 Finish();
+                return;
             }
             _videoView.SetVideoPath(file.AbsolutePath);
             _videoView.SetMediaController(_mediaController);
@@ -277,8 +284,8 @@ namespace Calrara.App.Droid.Activities.Cam
             // visible again is left to its web view client.
             _readerView.Visibility = ViewStates.Gone;
             _readerView.ScrollTo(0, 0);
-            // The baseUrl argument is not passed on; the page is loaded with a null base URL.
-            _readerView?.LoadDataWithBaseURL(null, data, "text/html", "utf-8", null);
+            // The base URL is the book's asset folder, so the page's relative links load from it.
+            _readerView?.LoadDataWithBaseURL("file://" + baseUrl + "/", data, "text/html", "utf-8", null);
         }
 
         private void OnNextPage(object sender, EventArgs e)
