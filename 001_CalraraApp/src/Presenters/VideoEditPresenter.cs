@@ -75,7 +75,7 @@ namespace Calrara.App.Presenters
                 }
 
                 var trimmedPath = await _cameraHelper.TrimVideoAsync(startMillis, endMillis, videoPath);
-                // A failed trim still returns the path, with no file or an empty one there.
+                // A failed trim returns no path, or a path with no file or an empty one there.
                 if (!File.Exists(trimmedPath) || new FileInfo(trimmedPath).Length == 0)
                     throw new InvalidDataException("The trim wrote no video");
 
