@@ -129,12 +129,16 @@ namespace Calrara.Tests
             SignIn();
             Directory.CreateDirectory(BookFolder);
             var droppedFile = Path.Combine(BookFolder, "dropped.epub");
+            var catFile = Path.Combine(BookFolder, "cat.epub");
             File.WriteAllText(droppedFile, "epub");
+            File.WriteAllText(catFile, "epub");
             using (var scope = App.App.Container.CreateScope())
             {
                 var db = scope.ServiceProvider.GetRequiredService<CalraraContext>();
                 db.BookDetails.Add(new BookDetail { id = Guid.NewGuid(), ResourcePath = PaperBoat, Title = "An old title" });
                 db.BookDetails.Add(new BookDetail { id = Guid.NewGuid(), ResourcePath = "books/dropped.epub", Title = "A dropped book", client_path = droppedFile });
+                // Listed by the server in lower case.
+                db.BookDetails.Add(new BookDetail { id = Guid.NewGuid(), ResourcePath = "Books/Lighthouse-Cat.epub", Title = "The Lighthouse Cat", client_path = catFile });
                 db.SaveChanges();
             }
 
@@ -146,6 +150,8 @@ namespace Calrara.Tests
             Assert.Null(StoredBook("books/dropped.epub"));
             Assert.False(File.Exists(droppedFile));
             Assert.NotNull(StoredBook(PaperBoat));
+            Assert.NotNull(StoredBook("Books/Lighthouse-Cat.epub"));
+            Assert.True(File.Exists(catFile));
         }
 
         [Fact]

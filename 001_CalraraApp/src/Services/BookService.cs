@@ -77,9 +77,9 @@ namespace Calrara.App.Services
             // NOTE: we ensure that if network was available that only those books are used.
             if (_networkHelper.IsInternetConnected && results.Count > 0)
             {
-                // This uses case-sensitive Equals while the dictionary ignores case, so a key
-                // whose casing differs from the server's is treated as unlisted and deleted.
-                books.Keys.Where(x => !results.Any(y => y.ResourcePath.Equals(x)))
+                // Ignores case as the dictionary does, so a key whose casing differs from the
+                // server's still counts as listed.
+                books.Keys.Where(x => !results.Any(y => y.ResourcePath.Equals(x, StringComparison.CurrentCultureIgnoreCase)))
                     .ToList()
                     .ForEach(x => {
                         // Removes the database row and the downloaded file, not just the entry in
