@@ -119,6 +119,8 @@ namespace Calrara.Tests
             Assert.Equal("Gran", await SharesAfterDone(gran));
             Assert.Equal("Gran (removed), Pop", await SharesAfterDone(pop));
             Assert.Equal("Gran, Pop", await SharesAfterDone(gran, pop));
+            pop.isSelected = false;
+            Assert.Equal("Gran, Pop (removed)", await SharesAfterDone(gran, pop));
         }
 
         [Fact]

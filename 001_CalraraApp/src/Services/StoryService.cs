@@ -317,10 +317,10 @@ namespace Calrara.App.Services
 
             // Any stored share whose contact is not in the passed list is soft-deleted by stamping
             // deleted with local time, not removed; this covers contacts passed but left
-            // unselected, since only the list itself is checked.
+            // unselected, as AddContactsToStoryAsync also reads only the selected ones.
             foreach (var dbStoryShare in oldStory.shares)
             {
-                if (contacts.All(c => c.id != dbStoryShare.contact_id))
+                if (contacts.All(c => !c.isSelected || c.id != dbStoryShare.contact_id))
                 {
                     dbStoryShare.deleted = DateTime.Now;
                 }
