@@ -124,6 +124,21 @@ namespace Calrara.Tests
         }
 
         [Fact]
+        public async Task UpdatingAContactStoresItsChangedFields()
+        {
+            SignIn();
+            var accountId = Guid.Parse(KeyValueStoreFactory.EditGroup("CalraraPrefs").Get("AccountId"));
+            var contacts = App.App.Container.GetService<ContactService>();
+            var gran = await contacts.CreateContactAsync(new Contact { id = Guid.NewGuid(), account_id = accountId, nick_name = "Gran" });
+
+            await contacts.UpdateContactAsync(new Contact { id = gran.id, account_id = accountId, nick_name = "Nan", email = "nan@example.com" });
+
+            using var scope = App.App.Container.CreateScope();
+            var contact = scope.ServiceProvider.GetRequiredService<CalraraContext>().Contacts.Single();
+            Assert.Equal(("Nan", "nan@example.com", ClientStatus.CreatedOffline), (contact.nick_name, contact.email, contact.client_status));
+        }
+
+        [Fact]
         public void TheRecipientsOfMyUploadedStoryAreListedReadOnly()
         {
             // The owner of the server's seed story, with one recipient on it.

@@ -1,13 +1,16 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Calrara.App.Data;
 using Calrara.App.Droid.Activities;
 using Calrara.App.Droid.Activities.Stories;
 using Calrara.App.Helpers;
 using Calrara.App.Models;
+using Calrara.App.Models.View;
 using Calrara.App.Services;
 using Calrara.Sdk;
+using Calrara.Sdk.Models.V1;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
@@ -138,6 +141,28 @@ namespace Calrara.Tests
             Assert.False(File.Exists(TmpFile(MediaTypes.MEDIA_TYPE_IMAGE)) || File.Exists(TmpFile(MediaTypes.MEDIA_TYPE_IMAGE_THUMBNAIL)));
             Assert.Null(App.App.EditStoryDetailModel);
             Assert.Empty(MyDrafts());
+        }
+
+        [Fact]
+        public async Task UpdatingAStoryImageOrVideoRowStoresItsFieldsAndUploadFlag()
+        {
+            SignIn();
+            var accountId = Guid.Parse(KeyValueStoreFactory.EditGroup("CalraraPrefs").Get("AccountId"));
+            var (images, videos) = (App.App.Container.GetService<ImageService>(), App.App.Container.GetService<VideoService>());
+            var image = await images.CreateImageModelAsync(new ImageClientModel { id = Guid.NewGuid(), account_id = accountId });
+            var video = await videos.CreateVideoAsync(new VideoClientModel { id = Guid.NewGuid(), account_id = accountId });
+            var stories = App.App.Container.GetService<StoryService>();
+            var story = await stories.CreateStoryAsync(new StoryModel { id = Guid.NewGuid(), account_id = accountId, title = "The Gruffalo" });
+
+            await images.UpdateImageAsync(new Image { id = image.id, account_id = accountId, client_path = "IMG_1.jpg" }, true);
+            await videos.UpdateVideoAsync(new Video { id = video.id, account_id = accountId, client_path = "VID_1.mp4" }, true);
+            await stories.UpdateStoryAsync(new Story { id = story.id, account_id = accountId, title = "The Gruffalo's Child" }, true);
+
+            using var scope = App.App.Container.CreateScope();
+            var db = scope.ServiceProvider.GetRequiredService<CalraraContext>();
+            Assert.Equal(("IMG_1.jpg", true), (db.Images.Find(image.id).client_path, db.Images.Find(image.id).ready_to_upload));
+            Assert.Equal(("VID_1.mp4", true), (db.Videos.Find(video.id).client_path, db.Videos.Find(video.id).ready_to_upload));
+            Assert.Equal("The Gruffalo's Child", db.Stories.Find(story.id).title);
         }
 
         [Fact]

@@ -72,6 +72,7 @@ namespace Calrara.App.Services
                 async (mod, contact, clientStatus) => { 
                     // The stored row is updated from the incoming object, keeping CreatedOffline
                     // if the contact was never uploaded.
+                    _db.Entry(contact).CurrentValues.SetValues(mod);
                     contact.client_status = clientStatus; 
                     _db.Contacts.Update(contact); 
                     await _db.SaveChangesAsync();

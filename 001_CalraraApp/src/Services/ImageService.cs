@@ -117,6 +117,9 @@ namespace Calrara.App.Services
                 return image;
             }, async (mod, image, clientStatus) =>
             {
+                _db.Entry(image).CurrentValues.SetValues(mod);
+                image.client_status = clientStatus;
+                image.ready_to_upload = readyToUpload;
                 _db.Images.Update(image);
                 await _db.SaveChangesAsync();
             });

@@ -360,8 +360,9 @@ namespace Calrara.App.Services
                 },
                 async (mod, story, clientStatus) =>
                 {
-                    // Unlike the StoryDetailsModel overload, this one copies no fields from the
-                    // model; it only sets the status and upload flag on the stored row.
+                    // The model's scalar fields are copied as in the StoryDetailsModel overload,
+                    // then the status and upload flag are set on the stored row.
+                    _db.Entry(story).CurrentValues.SetValues(mod);
                     story.client_status = clientStatus;
                     story.ready_to_upload = readyToUpload;
                     _db.Stories.Update(story);

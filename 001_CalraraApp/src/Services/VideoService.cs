@@ -149,6 +149,9 @@ namespace Calrara.App.Services
                 return video;
             }, async delegate (Video mod, Video video, ClientStatus clientStatus)
             {
+                _db.Entry(video).CurrentValues.SetValues(mod);
+                video.client_status = clientStatus;
+                video.ready_to_upload = readyToUpload;
                 _db.Videos.Update(video);
                 await _db.SaveChangesAsync();
                 return;
