@@ -144,6 +144,27 @@ namespace Calrara.Tests
         }
 
         [Fact]
+        public void TheFrameListKeepsAStoredFrameTheServerListsInOtherCaseAndDropsOneItNoLongerLists()
+        {
+            using (var scope = App.App.Container.CreateScope())
+            {
+                var db = scope.ServiceProvider.GetRequiredService<CalraraContext>();
+                db.VideoFrames.Add(new VideoFrame { id = Guid.NewGuid(), name = "hearts", frame_watermark = "frame_hearts" });
+                db.VideoFrames.Add(new VideoFrame { id = Guid.NewGuid(), name = "Moons", frame_watermark = "frame_moons" });
+                db.SaveChanges();
+            }
+
+            OpenNewDraft();
+
+            Assert.Contains("of 4 entries", Shown("frame_watermark_edit_spinner"));
+            using (var scope = App.App.Container.CreateScope())
+            {
+                Assert.Equal(new[] { "frame_flag", "frame_hearts", "frame_stars" },
+                    scope.ServiceProvider.GetRequiredService<CalraraContext>().VideoFrames.Select(f => f.frame_watermark).OrderBy(w => w));
+            }
+        }
+
+        [Fact]
         public async Task UpdatingAStoryImageOrVideoRowStoresItsFieldsAndUploadFlag()
         {
             SignIn();

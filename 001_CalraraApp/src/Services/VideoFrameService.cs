@@ -83,9 +83,9 @@ namespace Calrara.App.Services
             if (_networkHelper.IsInternetConnected && results.Count > 0)
             {
                 // Delete any local listings that are no longer on the server
-                var toBeDeleted = videoFrames.Keys.Where(x => !results.Any(y => y.name.Equals(x))).ToList();
+                var toBeDeleted = videoFrames.Keys.Where(x => !results.Any(y => y.name.Equals(x, StringComparison.CurrentCultureIgnoreCase))).ToList();
                 toBeDeleted.ForEach(x => {
-                    DeleteVideoFrame(x);
+                    DeleteVideoFrame(videoFrames[x].frame_watermark);
                     videoFrames.Remove(x);
                 });
             }
