@@ -138,10 +138,10 @@ namespace Calrara.App
 
         public static async Task CreateOrUpdateAsync(this DbSet<Story> stories, Story story, DbContext context)
         {
-            // Looks up with default filters, so a soft-deleted row is not found and the story is
-            // added again under the same id; ReadDetailsAsync loads shares, so the assignment
-            // below replaces the tracked collection.
-            var existing = await stories.ReadDetailsAsync(story.id);
+            // Soft-deleted rows are looked up too, so a story is never added again under an id
+            // already stored; ReadDetailsAsync loads shares, so the assignment below replaces the
+            // tracked collection.
+            var existing = await stories.ReadDetailsAsync(story.id, includeDeleted: true);
 
             if (existing == null)
             {

@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading.Tasks;
 using Android.Widget;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -96,6 +97,21 @@ namespace Calrara.Tests
             var created = ServerStore.Data.stories[sharedId].created;
             Assert.Equal("Uploaded:\n" + created.ToString("MMMM dd yyyy", CultureInfo.CurrentCulture), Text("storyDetailUploadDateTextView"));
             Assert.Null(Phone.Find("fab"));
+        }
+
+        [Fact]
+        public async Task AStoryRemovedHereEarlierIsReadFromTheServerAndKeptAgain()
+        {
+            SignIn();
+            var db = App.App.Container.GetService<CalraraContext>();
+            db.Stories.Find(SpotlightId).deleted = DateTime.Now;
+            db.SaveChanges();
+
+            var story = await App.App.Container.GetService<StoryService>().ReadSharedStoryAsync(Prefs("BearerToken"), SpotlightId.ToString());
+
+            Assert.Equal(SpotlightTitle, story?.title);
+            using var scope = App.App.Container.CreateScope();
+            Assert.Null(scope.ServiceProvider.GetRequiredService<CalraraContext>().Stories.Find(SpotlightId).deleted);
         }
 
         [Fact]
