@@ -52,6 +52,8 @@ namespace Calrara.Tests
             Assert.Equal("555-0100", account.phone);
             Assert.False(string.IsNullOrEmpty(Prefs.Get("BearerToken")));
             Assert.Equal(account.id.ToString(), Prefs.Get("AccountId"));
+            // The refresh token itself, not its lifetime in seconds.
+            Assert.Matches("^[A-Za-z0-9_-]{43}$", Prefs.Get("RefreshToken"));
         }
 
         [Fact]

@@ -58,7 +58,7 @@ namespace Calrara.App.Services
             // The casts assume the response is an IdMeAccessTokenResponseModel. Any other type
             // throws InvalidCastException before anything is stored.
             await keyValueStore.PutAsync("AccessToken", ((IdMeAccessTokenResponseModel)tokenResponse).access_token);
-            await keyValueStore.PutAsync("RefreshToken", ((IdMeAccessTokenResponseModel)tokenResponse).refresh_expires_in);
+            await keyValueStore.PutAsync("RefreshToken", ((IdMeAccessTokenResponseModel)tokenResponse).refresh_token);
 
             // BearerToken and AccountId are written or deleted together, so a pair from an earlier
             // sign-in never survives a response without a bearer token.
