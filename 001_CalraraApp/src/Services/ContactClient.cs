@@ -23,7 +23,7 @@ namespace Calrara.App.Services
             {
                 // The "o" format gives an ISO 8601 round-trip timestamp, so the server can parse
                 // it without ambiguity.
-                endpoint = $"{endpoint}?since={since.Value:o}";
+                endpoint = $"{endpoint}?since={Uri.EscapeDataString(since.Value.ToString("o"))}";
             }
             return _client.GetJsonAsync<ReadResult<ContactModel[]>>(endpoint, authToken);
         }
@@ -48,12 +48,9 @@ namespace Calrara.App.Services
             return DeleteContactAsync(id.ToString(), authToken);
         }
 
-        /// <summary>
-        /// The auth token is accepted but not sent with this request.
-        /// </summary>
         public Task DeleteContactAsync(string id, string authToken)
         {
-            return _client.DeleteAsync(App.Settings.Api.ContactEndpoint + "/" + id);
+            return _client.DeleteAsync(App.Settings.Api.ContactEndpoint + "/" + id, authToken);
         }
     }
 }

@@ -26,8 +26,8 @@ namespace Calrara.App.Services
             if (since != null)
             {
                 // "o" is the round-trip format, which keeps fractional seconds and the offset or
-                // kind. The value is appended as is, without escaping.
-                url += "?since=" + since.Value.ToString("o");
+                // kind. The value is escaped, so an offset's "+" reaches the server as is.
+                url += "?since=" + Uri.EscapeDataString(since.Value.ToString("o"));
             }
 
             return _client.GetJsonAsync<ReadResult<ImageModel[]>>(url, authToken);
@@ -56,7 +56,7 @@ namespace Calrara.App.Services
 
         public Task DeleteImageAsync(string id, String authToken)
         {
-            return _client.DeleteAsync(App.Settings.Api.ImageEndpoint + "/" + id);
+            return _client.DeleteAsync(App.Settings.Api.ImageEndpoint + "/" + id, authToken);
         }
 
         public Task PostFileAsync(string id, string imagePath, String authToken)

@@ -24,7 +24,7 @@ namespace Calrara.App.Services
             var url = App.Settings.Api.StoryEndpoint;
             if (since != null)
             {
-                url += "?since=" + ((DateTime)since).ToString("o");
+                url += "?since=" + Uri.EscapeDataString(((DateTime)since).ToString("o"));
             }
 
             return await _client.GetJsonAsync<ReadResult<StoryDetailsModel[]>>(url, authToken);

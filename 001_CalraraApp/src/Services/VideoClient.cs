@@ -26,7 +26,7 @@ namespace Calrara.App.Services
             string endpoint = App.Settings.Api.VideoEndpoint;
             if (since != null)
             {
-                endpoint = endpoint + "?since=" + since.Value.ToString("o");
+                endpoint = endpoint + "?since=" + Uri.EscapeDataString(since.Value.ToString("o"));
             }
             return _client.GetJsonAsync<ReadResult<VideoModel[]>>(endpoint, authToken);
         }
@@ -54,13 +54,9 @@ namespace Calrara.App.Services
             return this.DeleteVideoAsync(id.ToString(), authToken);
         }
 
-        /// <summary>
-        /// This call goes through HttpClient.DeleteAsync directly, so authToken is not attached
-        /// here.
-        /// </summary>
         public Task DeleteVideoAsync(string id, string authToken)
         {
-            return _client.DeleteAsync(App.Settings.Api.VideoEndpoint + "/" + id);
+            return _client.DeleteAsync(App.Settings.Api.VideoEndpoint + "/" + id, authToken);
         }
     }
 }
