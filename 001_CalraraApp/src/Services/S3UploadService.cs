@@ -144,16 +144,16 @@ namespace Calrara.App.Services
         /// Maps the file and streams only the requested window, so a part is never read into memory
         /// whole; offset and total length go to the wrapper so progress covers the whole file.
         /// </summary>
-        private Task<HttpResponseMessage> PutPartAsync(Uri uri, string path, long offset, long length, long contentLength)
+        private async Task<HttpResponseMessage> PutPartAsync(Uri uri, string path, long offset, long length, long contentLength)
         {
-            var request = new HttpRequestMessage(HttpMethod.Put, uri);
+            using var request = new HttpRequestMessage(HttpMethod.Put, uri);
             request.Headers.Add("Accept", "application/json");
-            var mmf = MemoryMappedFile.CreateFromFile(path, FileMode.Open);
+            using var mmf = MemoryMappedFile.CreateFromFile(path, FileMode.Open);
             HttpContent httpContent = new StreamContent(new StreamWrapper(mmf.CreateViewStream(offset, length), offset, contentLength, StreamWrapperCallback)
                                               , 32 * 1024);
             httpContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/x-www-form-urlencoded");
             request.Content = httpContent;
-            return _client.SendAsync(request);
+            return await _client.SendAsync(request);
         }
 
         private async Task AbortUploadAsync(Guid storyId, string uploadName, string uploadId, string authToken)
