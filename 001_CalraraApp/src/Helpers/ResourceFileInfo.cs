@@ -24,12 +24,13 @@ namespace Calrara.App.Helpers
         }
 
         /// <summary>
-        /// This tests only the file name against the manifest resource names.
+        /// This tests the full path, as CreateReadStream looks it up, against the manifest
+        /// resource names.
         /// </summary>
         public bool Exists => typeof(ResourceFileInfo).GetTypeInfo().Assembly
-            .GetManifestResourceNames().Contains(Name);
+            .GetManifestResourceNames().Contains(_resourcePath);
 
-        public long Length => CreateReadStream().Length;
+        public long Length { get { using var stream = CreateReadStream(); return stream?.Length ?? -1; } }
         /// <summary>
         /// Always null: the file lives only in the assembly, and a path here would make the
         /// configuration providers open it from disk instead of calling CreateReadStream.

@@ -111,7 +111,7 @@ namespace Calrara.App.Services
 
             if (_networkHelper.IsInternetConnected)
             {
-                content = await _client.GetJsonAsync<Sdk.Models.V1.BookDetailResponse>(App.Settings.Api.BooksEndpoint + $"/info?resourcePath={resourcePath}", authToken);
+                content = await _client.GetJsonAsync<Sdk.Models.V1.BookDetailResponse>(App.Settings.Api.BooksEndpoint + $"/info?resourcePath={Uri.EscapeDataString(resourcePath)}", authToken);
             }
 
             if(content != null)
@@ -191,6 +191,7 @@ namespace Calrara.App.Services
             }
 
             // At this point there is no existing file with that filename, preserve this for the life of the app local storage instance
+            using (downloadStream)
             using (var outStream = new FileStream(localFilePath, FileMode.CreateNew))
             {
                 // Read bytes from stream and add to the file

@@ -161,8 +161,8 @@ namespace Calrara.App.Services
             {
                 foreach (var item in _book.Content.AllFiles.Local)
                 {
-                    // Any file whose key contains "font" in any case counts as a font. Only byte
-                    // files written in this call are added to _fontList.
+                    // Any file whose key contains "font" in any case counts as a font. Byte files
+                    // written in this call, or by an earlier load, are added to _fontList.
                     if (item.Key.ToLowerInvariant().Contains("font"))
                     {
                         var path = GetPathInsideDirectory(directory, item.Key);
@@ -182,6 +182,10 @@ namespace Calrara.App.Services
                                 File.WriteAllBytes(path, byteContentFile.Content);
                                 _fontList.Add(item.Key);
                             }
+                        }
+                        else
+                        {
+                            _fontList.Add(item.Key);
                         }
                     }
                 }

@@ -19,7 +19,7 @@ namespace Calrara.App.Services
         /// </summary>
         public async Task<(System.IO.Stream contentStream, long contentLength)> DownloadFileAsync(string authToken, string resourcePath)
         {
-            var httpRequest = new HttpRequestMessage(HttpMethod.Get, $"{App.Settings.Api.BooksEndpoint}/download?resourcePath={resourcePath}");
+            var httpRequest = new HttpRequestMessage(HttpMethod.Get, $"{App.Settings.Api.BooksEndpoint}/download?resourcePath={Uri.EscapeDataString(resourcePath)}");
             httpRequest.Headers.Add("Accept", "*/*");
             httpRequest.Headers.Authorization = new AuthenticationHeaderValue($"Bearer", authToken);
 
@@ -28,6 +28,7 @@ namespace Calrara.App.Services
             var httpResponse = await _client.SendAsync(httpRequest, HttpCompletionOption.ResponseHeadersRead);
             if (!httpResponse.IsSuccessStatusCode)
             {
+                httpResponse.Dispose();
                 return (null, 0);
             }
             try

@@ -183,9 +183,7 @@ namespace Calrara.App.Services
 
         private async Task<List<S3MultiPartUrl>> GetMoreUrlsAsync(Guid storyId, string uploadName, string uploadId, int beginningPartNumber, int numberOfParts, string authToken)
         {
-            // Query values are joined as they are, without escaping, so a name holding '&' or '='
-            // changes the query.
-            var url = App.Settings.Api.UploadEndpoint + "/urls?Name=" + uploadName + "&StoryId=" + storyId + "&UploadId=" + uploadId
+            var url = App.Settings.Api.UploadEndpoint + "/urls?Name=" + Uri.EscapeDataString(uploadName) + "&StoryId=" + storyId + "&UploadId=" + uploadId
                                            + "&BeginningPartNumber=" + beginningPartNumber + "&NumberOfParts=" + numberOfParts;
 
             var responses = await _client.GetJsonAsync<S3UploadGetUrlsResponse>(url, authToken);
