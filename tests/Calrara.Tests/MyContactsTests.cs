@@ -119,6 +119,23 @@ namespace Calrara.Tests
             Assert.Equal("Gran", await SharesAfterDone(gran));
             Assert.Equal("Gran (removed), Pop", await SharesAfterDone(pop));
             Assert.Equal("Gran, Pop", await SharesAfterDone(gran, pop));
+            pop.isSelected = false;
+            Assert.Equal("Gran, Pop (removed)", await SharesAfterDone(gran, pop));
+        }
+
+        [Fact]
+        public async Task UpdatingAContactStoresItsChangedFields()
+        {
+            SignIn();
+            var accountId = Guid.Parse(KeyValueStoreFactory.EditGroup("CalraraPrefs").Get("AccountId"));
+            var contacts = App.App.Container.GetService<ContactService>();
+            var gran = await contacts.CreateContactAsync(new Contact { id = Guid.NewGuid(), account_id = accountId, nick_name = "Gran" });
+
+            await contacts.UpdateContactAsync(new Contact { id = gran.id, account_id = accountId, nick_name = "Nan", email = "nan@example.com" });
+
+            using var scope = App.App.Container.CreateScope();
+            var contact = scope.ServiceProvider.GetRequiredService<CalraraContext>().Contacts.Single();
+            Assert.Equal(("Nan", "nan@example.com", ClientStatus.CreatedOffline), (contact.nick_name, contact.email, contact.client_status));
         }
 
         [Fact]

@@ -77,9 +77,9 @@ namespace Calrara.App.Services
             // NOTE: we ensure that if network was available that only those books are used.
             if (_networkHelper.IsInternetConnected && results.Count > 0)
             {
-                // This uses case-sensitive Equals while the dictionary ignores case, so a key
-                // whose casing differs from the server's is treated as unlisted and deleted.
-                books.Keys.Where(x => !results.Any(y => y.ResourcePath.Equals(x)))
+                // Ignores case as the dictionary does, so a key whose casing differs from the
+                // server's still counts as listed.
+                books.Keys.Where(x => !results.Any(y => y.ResourcePath.Equals(x, StringComparison.CurrentCultureIgnoreCase)))
                     .ToList()
                     .ForEach(x => {
                         // Removes the database row and the downloaded file, not just the entry in
@@ -111,7 +111,7 @@ namespace Calrara.App.Services
 
             if (_networkHelper.IsInternetConnected)
             {
-                content = await _client.GetJsonAsync<Sdk.Models.V1.BookDetailResponse>(App.Settings.Api.BooksEndpoint + $"/info?resourcePath={resourcePath}", authToken);
+                content = await _client.GetJsonAsync<Sdk.Models.V1.BookDetailResponse>(App.Settings.Api.BooksEndpoint + $"/info?resourcePath={Uri.EscapeDataString(resourcePath)}", authToken);
             }
 
             if(content != null)
@@ -191,6 +191,7 @@ namespace Calrara.App.Services
             }
 
             // At this point there is no existing file with that filename, preserve this for the life of the app local storage instance
+            using (downloadStream)
             using (var outStream = new FileStream(localFilePath, FileMode.CreateNew))
             {
                 // Read bytes from stream and add to the file

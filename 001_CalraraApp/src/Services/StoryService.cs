@@ -317,10 +317,10 @@ namespace Calrara.App.Services
 
             // Any stored share whose contact is not in the passed list is soft-deleted by stamping
             // deleted with local time, not removed; this covers contacts passed but left
-            // unselected, since only the list itself is checked.
+            // unselected, as AddContactsToStoryAsync also reads only the selected ones.
             foreach (var dbStoryShare in oldStory.shares)
             {
-                if (contacts.All(c => c.id != dbStoryShare.contact_id))
+                if (contacts.All(c => !c.isSelected || c.id != dbStoryShare.contact_id))
                 {
                     dbStoryShare.deleted = DateTime.Now;
                 }
@@ -360,8 +360,9 @@ namespace Calrara.App.Services
                 },
                 async (mod, story, clientStatus) =>
                 {
-                    // Unlike the StoryDetailsModel overload, this one copies no fields from the
-                    // model; it only sets the status and upload flag on the stored row.
+                    // The model's scalar fields are copied as in the StoryDetailsModel overload,
+                    // then the status and upload flag are set on the stored row.
+                    _db.Entry(story).CurrentValues.SetValues(mod);
                     story.client_status = clientStatus;
                     story.ready_to_upload = readyToUpload;
                     _db.Stories.Update(story);
