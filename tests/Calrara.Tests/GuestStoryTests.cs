@@ -4,7 +4,6 @@ using Calrara.App.Data;
 using Calrara.App.Droid.Activities.Stories;
 using Calrara.App.Helpers;
 using Calrara.App.Models;
-using Calrara.App.Services;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -19,8 +18,6 @@ namespace Calrara.Tests
         public GuestStoryTests() : base("--IdMe:Group", "facilitator")
         {
         }
-
-        private static Guid MyAccountId => Guid.Parse(KeyValueStoreFactory.EditGroup("CalraraPrefs").Get("AccountId"));
 
         /// <summary>
         /// The local guest accounts with their contacts, and the stories they own.

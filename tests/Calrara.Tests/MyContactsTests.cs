@@ -100,7 +100,7 @@ namespace Calrara.Tests
         public async Task DoneOnAStoredStoryAddsRemovesAndRestoresItsShares()
         {
             SignIn();
-            var accountId = Guid.Parse(KeyValueStoreFactory.EditGroup("CalraraPrefs").Get("AccountId"));
+            var accountId = MyAccountId;
             var contacts = App.App.Container.GetService<ContactService>();
             var gran = await contacts.CreateContactAsync(new Contact { id = Guid.NewGuid(), account_id = accountId, nick_name = "Gran" });
             var pop = await contacts.CreateContactAsync(new Contact { id = Guid.NewGuid(), account_id = accountId, nick_name = "Pop" });
@@ -127,7 +127,7 @@ namespace Calrara.Tests
         public async Task UpdatingAContactStoresItsChangedFields()
         {
             SignIn();
-            var accountId = Guid.Parse(KeyValueStoreFactory.EditGroup("CalraraPrefs").Get("AccountId"));
+            var accountId = MyAccountId;
             var contacts = App.App.Container.GetService<ContactService>();
             var gran = await contacts.CreateContactAsync(new Contact { id = Guid.NewGuid(), account_id = accountId, nick_name = "Gran" });
 

@@ -5,6 +5,7 @@ using AutoMapper;
 using Calrara.App.Droid;
 using Calrara.App.Droid.Activities;
 using Calrara.App.Droid.Activities.Stories;
+using Calrara.App.Services;
 using Calrara.Server;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Data.Sqlite;
@@ -105,6 +106,11 @@ namespace Calrara.Tests
         protected string Shown(string id) => Phone.Describe(Phone.Find(id));
 
         protected Store ServerStore => Server.Services.GetRequiredService<Store>();
+
+        /// <summary>
+        /// The signed-in account's id, as the app stores it.
+        /// </summary>
+        protected static Guid MyAccountId => Guid.Parse(KeyValueStoreFactory.EditGroup("CalraraPrefs").Get("AccountId"));
 
         protected static string TmpFile(int type) => CameraHelperStatic.GetTmpOutputImageFilePath("tmp", type);
 

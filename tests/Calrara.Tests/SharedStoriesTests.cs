@@ -230,7 +230,7 @@ namespace Calrara.Tests
         {
             var api = App.App.Settings.Api;
             var token = Prefs("BearerToken");
-            var account = Guid.Parse(Prefs("AccountId"));
+            var account = MyAccountId;
             var story = new StoryModel
             {
                 id = Guid.NewGuid(), account_id = account, title = title, description = "Read for you",

@@ -31,7 +31,7 @@ namespace Calrara.Tests
         /// </summary>
         private (Story Story, Image Image, Video Video)[] MyDrafts()
         {
-            var accountId = Guid.Parse(KeyValueStoreFactory.EditGroup("CalraraPrefs").Get("AccountId"));
+            var accountId = MyAccountId;
             using var scope = App.App.Container.CreateScope();
             var db = scope.ServiceProvider.GetRequiredService<CalraraContext>();
             return db.Stories.Include(s => s.shares).Where(s => s.account_id == accountId).ToList()
@@ -236,7 +236,7 @@ namespace Calrara.Tests
         public async Task UpdatingAStoryImageOrVideoRowStoresItsFieldsAndUploadFlag()
         {
             SignIn();
-            var accountId = Guid.Parse(KeyValueStoreFactory.EditGroup("CalraraPrefs").Get("AccountId"));
+            var accountId = MyAccountId;
             var (images, videos) = (App.App.Container.GetService<ImageService>(), App.App.Container.GetService<VideoService>());
             var image = await images.CreateImageModelAsync(new ImageClientModel { id = Guid.NewGuid(), account_id = accountId });
             var video = await videos.CreateVideoAsync(new VideoClientModel { id = Guid.NewGuid(), account_id = accountId });
