@@ -196,7 +196,7 @@ namespace Calrara.App.Presenters
 
             // String resource 89 is the generic error shown for book detail failures; the full
             // message goes only to the log.
-            int errorString = App.Container.GetService<IStringResolver>().ResolveStringID(89);
+            int errorString = App.Container.GetService<IStringResolver>().ResolveStringID((int)StringEnum.book_detail_load_error);
             View?.OnError(errorString);
 
             return;

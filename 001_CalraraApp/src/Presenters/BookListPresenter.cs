@@ -69,7 +69,7 @@ namespace Calrara.App.Presenters
 
             // String resource 88 is the error shown for list failures, distinct from the detail
             // screen's 89.
-            int errorString = App.Container.GetService<IStringResolver>().ResolveStringID(88);
+            int errorString = App.Container.GetService<IStringResolver>().ResolveStringID((int)StringEnum.book_list_load_error);
             View?.OnError(errorString);
 
             return;

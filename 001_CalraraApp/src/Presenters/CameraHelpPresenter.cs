@@ -44,7 +44,7 @@ namespace Calrara.App.Presenters
             {
                 _log.Error(TAG, "Camera help attach error: " + ex.Message);
                 // Attach failures show error resource 62 and do not fall through to the camera.
-                View?.OnError(62);
+                View?.OnError((int)StringEnum.error_camera_attach);
             }
         }
 

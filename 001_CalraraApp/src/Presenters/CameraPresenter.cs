@@ -42,7 +42,7 @@ namespace Calrara.App.Presenters
             catch (Exception ex)
             {
                 _log.Error(TAG, "Camera attach error: " + ex.Message);
-                View?.OnError(62);
+                View?.OnError((int)StringEnum.error_camera_attach);
             }
             finally
             {
@@ -118,7 +118,7 @@ namespace Calrara.App.Presenters
                     }
                     else
                     {
-                        View?.OnError(63);
+                        View?.OnError((int)StringEnum.error_camera_start_recording);
                     }
                 }
            

@@ -82,7 +82,7 @@ namespace Calrara.App.Presenters
 
                 _log.Error(TAG, "Could not select contact: " + innerException);
                 View?.OnLoading(_loading = false);
-                View?.OnError(29, innerException);
+                View?.OnError((int)StringEnum.error_contact_attach, innerException);
             }
         }
 
@@ -127,7 +127,7 @@ namespace Calrara.App.Presenters
                 }
 
                 _log.Error(TAG, "Could not select contact: " + innerException);
-                View?.OnError(29, innerException);
+                View?.OnError((int)StringEnum.error_contact_attach, innerException);
             }
         }
 
@@ -180,7 +180,7 @@ namespace Calrara.App.Presenters
                 }
 
                 _log.Error(TAG, "Could not select contact: " + innerException);
-                View?.OnError(29, innerException);
+                View?.OnError((int)StringEnum.error_contact_attach, innerException);
 
                 // Callers get null rather than an empty list when an error occurs here.
                 return null;

@@ -43,7 +43,7 @@ namespace Calrara.App.Presenters
             }
             catch (Exception e)
             {
-                View?.OnError(29, e.Message);
+                View?.OnError((int)StringEnum.error_contact_attach, e.Message);
             }
             finally
             {
@@ -134,7 +134,7 @@ namespace Calrara.App.Presenters
                 }
 
                 _log.Error(TAG, "Save error: " + innerException);
-                View?.OnError(28, innerException);
+                View?.OnError((int)StringEnum.error_cant_create_contact, innerException);
             }
             finally
             {

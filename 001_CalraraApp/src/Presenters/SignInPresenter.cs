@@ -92,7 +92,7 @@ namespace Calrara.App.Presenters
                 }
                 else if (error)
                 {
-                    View?.OnError(8, "Account wasn't found.");
+                    View?.OnError((int)StringEnum.error_sign_in, "Account wasn't found.");
                 }
                 else
                 {
@@ -101,7 +101,7 @@ namespace Calrara.App.Presenters
             }
             catch (Exception ex)
             {
-                View?.OnError(8, ex.Message);
+                View?.OnError((int)StringEnum.error_sign_in, ex.Message);
             }
             finally
             {
@@ -180,14 +180,14 @@ namespace Calrara.App.Presenters
                 }
                 else
                 {
-                    View?.OnError(9, errorMessage);
+                    View?.OnError((int)StringEnum.error_cant_create_account, errorMessage);
                 }
             }
             catch (Exception)
             {
                 // Exceptions reach the view with an empty message, unlike the service's error text
                 // shown above.
-                View?.OnError(9, "");
+                View?.OnError((int)StringEnum.error_cant_create_account, "");
             }
             finally
             {

@@ -124,7 +124,7 @@ namespace Calrara.App.Presenters
             catch (Exception e)
             {
                 _log.Error(TAG, "Error loading story: " + e.Message);
-                View?.OnError(14);
+                View?.OnError((int)StringEnum.story_detail_load_error);
             }
             finally
             {
@@ -172,7 +172,7 @@ namespace Calrara.App.Presenters
                 catch (Exception e)
                 {
                     _log.Error(TAG, e.Message);
-                    View?.OnError(11);
+                    View?.OnError(ErrorCode.UnableToDownloadStory);
                 }
                 finally
                 {
@@ -184,7 +184,7 @@ namespace Calrara.App.Presenters
             }
             else
             {
-                View.OnError(11);
+                View.OnError(ErrorCode.UnableToDownloadStory);
             }
         }
 

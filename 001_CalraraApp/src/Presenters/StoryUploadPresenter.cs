@@ -78,7 +78,7 @@ namespace Calrara.App.Presenters
                 }
                 
                 _log.Error(TAG, "HTTP error loading stories: " + error);
-                View?.OnError(10, error);    
+                View?.OnError(ErrorCode.UnableToLoadStories, error);    
             }
             catch (Exception ex)
             {
@@ -89,7 +89,7 @@ namespace Calrara.App.Presenters
                 }
                 
                 _log.Error(TAG, "Error loading stories: " + error);
-                View?.OnError(10, error);
+                View?.OnError(ErrorCode.UnableToLoadStories, error);
             }
             finally
             {
@@ -241,7 +241,7 @@ namespace Calrara.App.Presenters
                             
                             if(!success)
                             {
-                                View?.OnError(87, string.Empty);
+                                View?.OnError((int)StringEnum.account_upload_error, string.Empty);
                             }
 
                             // The callbacks always return true, whatever the outcome; the result
@@ -273,7 +273,7 @@ namespace Calrara.App.Presenters
                         contactUploadSucceeded = success;
                         if(!success)
                         {
-                            View?.OnError(40, string.Empty);
+                            View?.OnError((int)StringEnum.contact_upload_error, string.Empty);
                         }
                         return true;
 
@@ -299,7 +299,7 @@ namespace Calrara.App.Presenters
                         await RefreshAsync();
                         if (!success)
                         {
-                            View?.OnError(41, string.Empty);
+                            View?.OnError((int)StringEnum.story_upload_error, string.Empty);
                         }
                         return true;
                     },
@@ -339,7 +339,7 @@ namespace Calrara.App.Presenters
                 }
                 
                 _log.Error(TAG, "HTTP error uploading stories: " + error);
-                View?.OnError(41, error);
+                View?.OnError((int)StringEnum.story_upload_error, error);
             }
             finally
             {
@@ -449,7 +449,7 @@ namespace Calrara.App.Presenters
                 }
 
                 _log.Error(TAG, "Error deleting story: " + error);
-                View?.OnError(13, error);
+                View?.OnError(ErrorCode.UnableToDeleteStory, error);
             }
             finally
             {
@@ -536,7 +536,7 @@ namespace Calrara.App.Presenters
             catch (Exception ex)
             {
                 _log.Error(TAG, ex.Message);
-                View?.OnError(12, ex.Message);
+                View?.OnError((int)StringEnum.story_mark_for_upload_error, ex.Message);
             }
         }
 
@@ -568,7 +568,7 @@ namespace Calrara.App.Presenters
             catch (Exception ex)
             {
                 _log.Error(TAG, ex.Message);
-                View?.OnError(12);
+                View?.OnError((int)StringEnum.story_mark_for_upload_error);
             }
         }
 
@@ -606,7 +606,7 @@ namespace Calrara.App.Presenters
             catch (Exception ex)
             {
                 _log.Error(TAG, "Error loading stories: " + ex.Message);
-                View?.OnError(12);
+                View?.OnError((int)StringEnum.story_mark_for_upload_error);
             }
             finally
             {
@@ -637,7 +637,7 @@ namespace Calrara.App.Presenters
             catch (Exception ex)
             {
                 _log.Error(TAG, ex.Message);
-                View?.OnError(12, ex.Message);
+                View?.OnError((int)StringEnum.story_mark_for_upload_error, ex.Message);
             }
         }
     }
