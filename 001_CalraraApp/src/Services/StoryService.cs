@@ -111,7 +111,7 @@ namespace Calrara.App.Services
             await _db.Shares.ClearSharesForStory(model.id);
             await _db.SaveChangesAsync();
             
-            var imageFilePath = _cameraHelper.GetTmpOutputImageFilePath(model.id.ToString(), 1);
+            var imageFilePath = _cameraHelper.GetTmpOutputImageFilePath(model.id.ToString(), MediaTypes.MEDIA_TYPE_IMAGE);
             // Only absolute http or https URLs are downloaded; a missing or relative
             // book_image_url skips the download without failing the save.
             var isUrlValid = Uri.TryCreate(model.book_image_url, UriKind.Absolute, out var uriResult)
@@ -171,7 +171,7 @@ namespace Calrara.App.Services
             var cameraHelper = App.Container.GetService<ICameraHelper>();
             // Slot 2 of the temp path holds the main video and slot 5 the book video; slot 1 is
             // used for the book image in SaveStoryDetails.
-            var filePath = cameraHelper.GetTmpOutputImageFilePath(story.id.ToString(), 2);
+            var filePath = cameraHelper.GetTmpOutputImageFilePath(story.id.ToString(), MediaTypes.MEDIA_TYPE_VIDEO);
             
             var storyData = await _client.DownloadStoryVideo(new Uri(story.video_download_url));
             // An empty download is treated as missing and stops before any file is written or the
@@ -185,7 +185,7 @@ namespace Calrara.App.Services
             // The book video is optional; its download is not checked for an empty result.
             if (!string.IsNullOrEmpty(story.video_book_url))
             {
-                var bookFilePath = cameraHelper.GetTmpOutputImageFilePath(story.id.ToString(), 5);
+                var bookFilePath = cameraHelper.GetTmpOutputImageFilePath(story.id.ToString(), MediaTypes.MEDIA_TYPE_E_BOOK);
                 var storyBookData = await _client.DownloadStoryVideo(new Uri(story.video_book_url));
                 File.WriteAllBytes(bookFilePath, storyBookData);
             }
