@@ -5,7 +5,6 @@ namespace Calrara.App.Services
     using System.Net.Http;
     using System.Threading.Tasks;
     using Microsoft.IdentityModel.Tokens;
-    using Calrara.Sdk.Models.IdMe;
     using Calrara.Sdk.Models.V1;
 
     /// <summary>
@@ -55,10 +54,8 @@ namespace Calrara.App.Services
                 throw new Exception("Failed to retrieve ID.me access token");
             }
 
-            // The casts assume the response is an IdMeAccessTokenResponseModel. Any other type
-            // throws InvalidCastException before anything is stored.
-            await keyValueStore.PutAsync("AccessToken", ((IdMeAccessTokenResponseModel)tokenResponse).access_token);
-            await keyValueStore.PutAsync("RefreshToken", ((IdMeAccessTokenResponseModel)tokenResponse).refresh_token);
+            await keyValueStore.PutAsync("AccessToken", tokenResponse.access_token);
+            await keyValueStore.PutAsync("RefreshToken", tokenResponse.refresh_token);
 
             // BearerToken and AccountId are written or deleted together, so a pair from an earlier
             // sign-in never survives a response without a bearer token.
