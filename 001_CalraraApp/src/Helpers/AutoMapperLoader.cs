@@ -17,7 +17,7 @@ namespace Calrara.App.Helpers
             // Get all profiles for client
             var profiles = GetProfiles<T>();
             // Maps a dummy enum value once before Initialize; the result is unused.
-            var x = AutoMapper.Mappers.EnumToEnumMapper.Map<DummyEnum, DummyEnum>(DummyEnum.none);
+            AutoMapper.Mappers.EnumToEnumMapper.Map<DummyEnum, DummyEnum>(DummyEnum.none);
 
             // Custom profiles for client
             Mapper.Initialize(c =>

@@ -126,8 +126,7 @@ namespace Calrara.App.Presenters
                 var storyService = App.Container.GetService<StoryService>();
 
                 View.OnLoading(_loading = true);
-                StoryUploadModel model = null;
-                model = await storyService.ReadStoryUploadAsync(_storyId);
+                StoryUploadModel model = await storyService.ReadStoryUploadAsync(_storyId);
                 
                 // Fills in the display status text; the read result must not be null or this
                 // throws and shows a load error.

@@ -77,8 +77,7 @@ namespace Calrara.App.Services
             {
                 // On failure the account is null and the second value carries the server's
                 // message.
-                var json = GetMessageFromJsonError(result.error);
-                return (null, json);
+                return (null, GetMessageFromJsonError(result.error));
             }
         }
 
@@ -111,8 +110,7 @@ namespace Calrara.App.Services
                 if (local == null)
                 {
                     _log.Debug(TAG, "Existing account activated on a new device");
-                    var model = await CreateLocalAccountAsync(accountModel);
-                    return model;
+                    return await CreateLocalAccountAsync(accountModel);
                 }
                 else
                 {

@@ -19,20 +19,17 @@ namespace Calrara.App.Services
         }
         public async Task<T> ReadAllAsync<T>(Func<Task<T>> readLocal)
         {
-            var data = await readLocal();
-            return data;
+            return await readLocal();
         }
 
         public async Task<T> ReadAsync<S, T>(S id, Func<S, Task<T>> readLocal)
         {
-            var model = await readLocal(id);
-            return model;
+            return await readLocal(id);
         }
 
         public  async Task<T> CreateAsync<T>(T model, Func<T, ClientStatus, Task> storeLocalAsync)
         {
-            ClientStatus clientStatus = ClientStatus.CreatedOffline;
-            await storeLocalAsync(model, clientStatus);
+            await storeLocalAsync(model, ClientStatus.CreatedOffline);
             return model;
         }
 
@@ -60,8 +57,7 @@ namespace Calrara.App.Services
             }
             else
             {
-                var clientStatus = ClientStatus.DeletedOffline;
-                await softDeleteLocalAsync(model, local, clientStatus);
+                await softDeleteLocalAsync(model, local, ClientStatus.DeletedOffline);
             }
         }
 

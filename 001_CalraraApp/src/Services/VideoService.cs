@@ -42,8 +42,7 @@ namespace Calrara.App.Services
         public async Task<VideoClientModel> ReadVideoAsync(string id)
         {
             // Non-GUID ids are rejected before any database access.
-            var result = Guid.TryParse(id, out Guid parsedId);
-            if (!result)
+            if (!Guid.TryParse(id, out Guid parsedId))
                 throw new Exception("Video ID must be a GUID");
 
             // The delegate yields null when the row is missing, so callers must handle a null
@@ -62,8 +61,7 @@ namespace Calrara.App.Services
         // Get video without converting to client video
         public async Task<Video> ReadVidAsync(string id)
         {
-            var result = Guid.TryParse(id, out Guid parsedId);
-            if (!result)
+            if (!Guid.TryParse(id, out Guid parsedId))
                 throw new Exception("Video ID must be a GUID");
 
             return await ReadAsync(parsedId, async delegate (Guid videoId)
