@@ -130,7 +130,7 @@ namespace Calrara.App.Presenters
                 
                 // Fills in the display status text; the read result must not be null or this
                 // throws and shows a load error.
-                StoryUploadModel storyUploadModel = GetUploadStoryorStory(model);
+                StoryUploadModel storyUploadModel = SetStatusOnStory(model);
                 View?.OnLoading(_loading = false);
                 View?.OnDataLoaded(storyUploadModel);
             }
@@ -164,7 +164,7 @@ namespace Calrara.App.Presenters
             base.DetachView();
         }
 
-        public StoryUploadModel GetUploadStoryorStory(StoryUploadModel story)
+        public StoryUploadModel SetStatusOnStory(StoryUploadModel story)
         {
             // Only New and Error get their own text; Pending and every other status show as
             // uploaded.

@@ -305,7 +305,7 @@ namespace Calrara.App.Services
             var oldStory = await _db.Stories.Where(s => s.id == story.id).SingleOrDefaultAsync();
             // Newly selected contacts become shares on the model first; they are then copied onto
             // the stored story if their share id is not already there.
-            AddContactsToStoryAsync(story, contacts);
+            AddContactsToStory(story, contacts);
 
             foreach (var storyShare in story.shares)
             {
@@ -317,14 +317,14 @@ namespace Calrara.App.Services
 
             // Any stored share whose contact is not in the passed list is soft-deleted by stamping
             // deleted with local time, not removed; this covers contacts passed but left
-            // unselected, as AddContactsToStoryAsync also reads only the selected ones.
+            // unselected, as AddContactsToStory also reads only the selected ones.
             foreach (var dbStoryShare in oldStory.shares)
             {
                 if (contacts.All(c => !c.isSelected || c.id != dbStoryShare.contact_id))
                 {
                     dbStoryShare.deleted = DateTime.Now;
                 }
-                // A contact ticked again gets its removed share back, as AddContactsToStoryAsync
+                // A contact ticked again gets its removed share back, as AddContactsToStory
                 // adds none for a contact that already has one.
                 else
                 {
@@ -417,14 +417,14 @@ namespace Calrara.App.Services
                     await videoService.UpdateVideoAsync(videoModel, true);
                 }
 
-                AddContactsToStoryAsync(story, contacts);
+                AddContactsToStory(story, contacts);
                 // This resolves to the StoryDetailsModel overload, which maps the model, including
                 // the new shares, onto the stored story with readyToUpload set.
                 await UpdateStoryAsync(story, true);
             }
         }
 
-        public void AddContactsToStoryAsync(StoryDetailsModel story, List<Contact> contacts)
+        public void AddContactsToStory(StoryDetailsModel story, List<Contact> contacts)
         {
             // When the story has shares, new ones are added to that same list; an empty list is
             // replaced by a fresh one.
