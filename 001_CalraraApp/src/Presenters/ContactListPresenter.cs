@@ -74,15 +74,15 @@ namespace Calrara.App.Presenters
             }
             catch (Exception e)
             {
-                var innerException = e.Message;
+                var message = e.Message;
                 if (e.InnerException != null)
                 {
-                    innerException += " " + e.InnerException.Message;
+                    message += " " + e.InnerException.Message;
                 }
 
-                _log.Error(TAG, "Could not select contact: " + innerException);
+                _log.Error(TAG, "Could not select contact: " + message);
                 View?.OnLoading(_loading = false);
-                View?.OnError((int)StringEnum.error_contact_attach, innerException);
+                View?.OnError((int)StringEnum.error_contact_attach, message);
             }
         }
 
@@ -120,14 +120,14 @@ namespace Calrara.App.Presenters
             }
             catch (Exception e)
             {
-                var innerException = e.Message;
+                var message = e.Message;
                 if (e.InnerException != null)
                 {
-                    innerException += " " + e.InnerException.Message;
+                    message += " " + e.InnerException.Message;
                 }
 
-                _log.Error(TAG, "Could not select contact: " + innerException);
-                View?.OnError((int)StringEnum.error_contact_attach, innerException);
+                _log.Error(TAG, "Could not select contact: " + message);
+                View?.OnError((int)StringEnum.error_contact_attach, message);
             }
         }
 
@@ -173,14 +173,14 @@ namespace Calrara.App.Presenters
             }
             catch (Exception e)
             {
-                var innerException = e.Message;
+                var message = e.Message;
                 if (e.InnerException != null)
                 {
-                    innerException += " " + e.InnerException.Message;
+                    message += " " + e.InnerException.Message;
                 }
 
-                _log.Error(TAG, "Could not select contact: " + innerException);
-                View?.OnError((int)StringEnum.error_contact_attach, innerException);
+                _log.Error(TAG, "Could not select contact: " + message);
+                View?.OnError((int)StringEnum.error_contact_attach, message);
 
                 // Callers get null rather than an empty list when an error occurs here.
                 return null;

@@ -127,14 +127,14 @@ namespace Calrara.App.Presenters
             }
             catch (Exception e)
             {
-                var innerException = e.Message;
+                var message = e.Message;
                 if (e.InnerException != null)
                 {
-                    innerException += " " + e.InnerException.Message;
+                    message += " " + e.InnerException.Message;
                 }
 
-                _log.Error(TAG, "Save error: " + innerException);
-                View?.OnError((int)StringEnum.error_cant_create_contact, innerException);
+                _log.Error(TAG, "Save error: " + message);
+                View?.OnError((int)StringEnum.error_cant_create_contact, message);
             }
             finally
             {

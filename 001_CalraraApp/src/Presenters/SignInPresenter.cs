@@ -51,8 +51,8 @@ namespace Calrara.App.Presenters
                     // response is passed to the view for the creation form.
                     if (!String.IsNullOrWhiteSpace(tokenResponse.bearer_token))
                     {
-                        var acccountModel = await accountService.EnsureLocalAccountAsync(tokenResponse.idme_uuid, tokenResponse.bearer_token);
-                        if (null != acccountModel)
+                        var accountModel = await accountService.EnsureLocalAccountAsync(tokenResponse.idme_uuid, tokenResponse.bearer_token);
+                        if (null != accountModel)
                         {
                             // If the bearer token is not saved, hasAccount stays false and the
                             // user is sent to an error, not to account creation.

@@ -355,8 +355,8 @@ namespace Calrara.App.Presenters
 
             try
             {
-                var apiService = App.Container.GetService<StoryService>();
-                var story = await apiService.ReadStoryUploadAsync(storyId);
+                var storyService = App.Container.GetService<StoryService>();
+                var story = await storyService.ReadStoryUploadAsync(storyId);
 
                 if (story != null)
                 {

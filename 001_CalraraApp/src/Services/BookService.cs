@@ -210,8 +210,8 @@ namespace Calrara.App.Services
 
                     // Integer percentage, e.g. 3 MB of 12 MB gives 25 and a fraction of 0.25; a
                     // size of zero throws DivideByZeroException.
-                    long frac = (bytesDownloaded * 100) / size;
-                    progressCallback($"Downloading... {frac}%", (decimal)frac / 100);
+                    long percent = (bytesDownloaded * 100) / size;
+                    progressCallback($"Downloading... {percent}%", (decimal)percent / 100);
 
                 }
             }
@@ -247,17 +247,17 @@ namespace Calrara.App.Services
             if (string.IsNullOrEmpty(resourcePath))
                 return false;
 
-            var exiting = _db.BookDetails.
+            var existing = _db.BookDetails.
                                     SingleOrDefault(x => !string.IsNullOrEmpty(x.ResourcePath) &&
                                                          x.ResourcePath.ToLower() == resourcePath.ToLower());
             
-            if (exiting == null)
+            if (existing == null)
                 return false;
             
-            if (!string.IsNullOrEmpty(exiting.client_path) && File.Exists(exiting.client_path))
-                File.Delete(exiting.client_path);
+            if (!string.IsNullOrEmpty(existing.client_path) && File.Exists(existing.client_path))
+                File.Delete(existing.client_path);
 
-            _db.BookDetails.Remove(exiting);
+            _db.BookDetails.Remove(existing);
             _db.SaveChanges();
 
             return true;

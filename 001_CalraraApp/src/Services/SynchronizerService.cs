@@ -67,10 +67,10 @@ namespace Calrara.App.Services
             else
             {
                 stories = new List<Models.Story>();
-                Models.Story m = await _db.Stories.ReadDetailsAsync(Guid.Parse(id), false, false);
-                if (m != null && m.ready_to_upload  && m.client_status != ClientStatus.Synchronized)
+                Models.Story story = await _db.Stories.ReadDetailsAsync(Guid.Parse(id), false, false);
+                if (story != null && story.ready_to_upload  && story.client_status != ClientStatus.Synchronized)
                 {
-                    stories.Add(m);
+                    stories.Add(story);
                 }
             }
 
@@ -187,11 +187,11 @@ namespace Calrara.App.Services
             ContactClient contactClient = new ContactClient(_client);
             foreach (Models.Contact contact in contacts)
             {
-                ContactModel m = Mapper.Map<ContactModel>(contact);
-                ContactModel cm = await contactClient.CreateContactAsync(m, authToken);
+                ContactModel model = Mapper.Map<ContactModel>(contact);
+                ContactModel uploaded = await contactClient.CreateContactAsync(model, authToken);
 
                 contact.client_status = ClientStatus.Synchronized;
-                contact.updated = cm.updated;
+                contact.updated = uploaded.updated;
 
                 _db.Contacts.Update(contact);
                 await _db.SaveChangesAsync();
@@ -207,11 +207,11 @@ namespace Calrara.App.Services
             AccountClient accountClient = new AccountClient(_client);
             foreach (Models.Account account in accounts)
             {
-                AccountModel m = Mapper.Map<AccountModel>(account);
-                AccountModel am = await accountClient.CreateGuestAccountAsync(m, authToken);
+                AccountModel model = Mapper.Map<AccountModel>(account);
+                AccountModel uploaded = await accountClient.CreateGuestAccountAsync(model, authToken);
 
                 account.client_status = ClientStatus.Synchronized;
-                account.updated = am.updated;
+                account.updated = uploaded.updated;
                 // The local email is cleared once the server has the account.
                 account.email = "";
 

@@ -202,17 +202,17 @@ namespace Calrara.App.Services
             if (video.client_path != null)
             {
                 // The stored path is passed through the file helper before it is used on disk.
-                var destinationStream = _fileHelper.GetNewFilePathAfterInstall(video.client_path);
+                var videoFilePath = _fileHelper.GetNewFilePathAfterInstall(video.client_path);
 
                 // Delete the local file if it exists
                 try
                 {
-                    if (System.IO.File.Exists(destinationStream))
-                        System.IO.File.Delete(destinationStream);
+                    if (System.IO.File.Exists(videoFilePath))
+                        System.IO.File.Delete(videoFilePath);
 
                     // The thumbnail path is derived from the video path, e.g. "VID_12.mp4" becomes
                     // "VIDTHB_12.png". These replacements apply anywhere in the full path string.
-                    string thumbFilePath = destinationStream.Replace("VID_", "VIDTHB_");
+                    string thumbFilePath = videoFilePath.Replace("VID_", "VIDTHB_");
                     thumbFilePath = thumbFilePath.Replace(".mp4", ".png");
                     thumbFilePath = thumbFilePath.Replace(".mov", ".png");
                     if (System.IO.File.Exists(thumbFilePath))

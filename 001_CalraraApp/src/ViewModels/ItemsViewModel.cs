@@ -20,7 +20,7 @@ namespace Calrara.App.ViewModels
             Title = "Stories";
             Items = new ObservableCollection<Item>();
             LoadItemsCommand = new Command(async () => await ExecuteLoadItemsCommand());
-            AddItemCommand = new Command<Item>(async (Item) => await AddItem(Item));
+            AddItemCommand = new Command<Item>(async (item) => await AddItem(item));
         }
 
         async Task ExecuteLoadItemsCommand()
