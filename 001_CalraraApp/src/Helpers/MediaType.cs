@@ -12,6 +12,6 @@ namespace Calrara.App.Helpers
         /// The other file a download writes beside the story's video: its e-book
         /// (StoryService.DownloadStoryVideo).
         /// </summary>
-        public const int VideoTmp = MediaTypes.MEDIA_TYPE_E_BOOK;
+        public const int EBook = MediaTypes.MEDIA_TYPE_E_BOOK;
     }
 }

@@ -192,13 +192,13 @@ namespace Calrara.App.Presenters
         {
             var cameraHelper = App.Container.GetService<ICameraHelper>();
             
-            // Both the final video and its temporary copy are deleted; File.Delete does nothing
+            // Both the downloaded video and its e-book are deleted; File.Delete does nothing
             // for a file that does not exist.
-            var prevFile = cameraHelper.GetTmpOutputImageFilePath(_storyId, MediaType.Video);
-            var currentFile = cameraHelper.GetTmpOutputImageFilePath(_storyId, MediaType.VideoTmp);
+            var videoFile = cameraHelper.GetTmpOutputImageFilePath(_storyId, MediaType.Video);
+            var bookFile = cameraHelper.GetTmpOutputImageFilePath(_storyId, MediaType.EBook);
             
-            File.Delete(prevFile);
-            File.Delete(currentFile);
+            File.Delete(videoFile);
+            File.Delete(bookFile);
 
             View.OnDataLoaded(_story);
         }
