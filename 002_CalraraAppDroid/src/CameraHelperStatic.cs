@@ -313,8 +313,8 @@ namespace Calrara.App.Droid
         /// </summary>
         internal static bool SaveTmpImageAndThumbnailForOrientation(byte[] data, float orientation)
         {
-            File pictureFile = GetTmpOutputImageFile(1);//Constants.MEDIA_TYPE_IMAGE
-            File thumbnailFile = GetTmpOutputImageFile(3);
+            File pictureFile = GetTmpOutputImageFile(Constants.MEDIA_TYPE_IMAGE);
+            File thumbnailFile = GetTmpOutputImageFile(Constants.MEDIA_TYPE_THUMBNAIL);
             
             int w = 0;
             int h = 0;
@@ -434,7 +434,7 @@ namespace Calrara.App.Droid
             {
                 return BitmapFactory.DecodeFile(thumbnail.AbsolutePath);
             }
-            File video = GetTmpOutputImageFile(2);
+            File video = GetTmpOutputImageFile(Constants.MEDIA_TYPE_VIDEO);
             if (video.Exists())
             {
                 // CreateVideoThumbnail returns null for a video it cannot read; then no thumbnail
@@ -469,7 +469,7 @@ namespace Calrara.App.Droid
         /// </summary>
         public static Bitmap CreateVideoThumbNail(string id)
         {
-            File video = GetTmpOutputImageFile(id, 2);
+            File video = GetTmpOutputImageFile(id, Constants.MEDIA_TYPE_VIDEO);
             if (video.Exists())
             {
                 File thumbnail = GetTmpOutputImageFile(id, Constants.MEDIA_TYPE_VIDEO_THUMBNAIL);
@@ -527,16 +527,16 @@ namespace Calrara.App.Droid
         /// </summary>
         internal static void MoveTmpImageVideoAndThumbnails(string id)
         {
-            File tmp = GetTmpOutputImageFile(1);
+            File tmp = GetTmpOutputImageFile(Constants.MEDIA_TYPE_IMAGE);
             if (tmp.Exists())
             {
-                File newFile = GetTmpOutputImageFile(id, 1);
+                File newFile = GetTmpOutputImageFile(id, Constants.MEDIA_TYPE_IMAGE);
                 tmp.RenameTo(newFile);
             }
-            File tmpThumb = GetTmpOutputImageFile(3);
+            File tmpThumb = GetTmpOutputImageFile(Constants.MEDIA_TYPE_THUMBNAIL);
             if (tmpThumb.Exists())
             {
-                File newTmpThumbFile = GetTmpOutputImageFile(id, 3);
+                File newTmpThumbFile = GetTmpOutputImageFile(id, Constants.MEDIA_TYPE_THUMBNAIL);
                 tmpThumb.RenameTo(newTmpThumbFile);
             }
 

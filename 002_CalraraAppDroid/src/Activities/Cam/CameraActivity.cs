@@ -21,6 +21,7 @@ using Google.Android.Material.Snackbar;
 using Calrara;
 using Calrara.App.Services;
 using Calrara.App.Presenters;
+using Calrara.App.Droid.Helpers;
 using Android.Content;
 using Android.OS;
 using Android.Webkit;
@@ -548,8 +549,7 @@ namespace Calrara.App.Droid.Activities.Cam
 
             _mediaRecorder.SetProfile(profile);
 
-            // The argument 2 is passed to the helper unchanged.
-            _outputFile = CameraHelperStatic.GetTmpOutputImageFile(2);
+            _outputFile = CameraHelperStatic.GetTmpOutputImageFile(Constants.MEDIA_TYPE_VIDEO);
             if (_outputFile == null) { ReleaseMediaRecorder(); return false; }
 
             _mediaRecorder.SetOutputFile(_outputFile.Path);

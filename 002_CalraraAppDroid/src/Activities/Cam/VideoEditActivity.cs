@@ -5,6 +5,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Google.Android.Material.Snackbar;
+using Calrara.App.Droid.Helpers;
 using Calrara.App.Droid.Widgets;
 using Calrara.App.Presenters;
 using Calrara.App.Services;
@@ -91,10 +92,10 @@ namespace Calrara.App.Droid.Activities.Cam
             base.OnResume();
 
             // The file without a story id is checked first; the per-story file is the fallback.
-            var file = CameraHelperStatic.GetTmpOutputImageFile(2);
+            var file = CameraHelperStatic.GetTmpOutputImageFile(Constants.MEDIA_TYPE_VIDEO);
             if (!file.Exists())
             {
-                file = CameraHelperStatic.GetTmpOutputImageFile(_storyId, 2);
+                file = CameraHelperStatic.GetTmpOutputImageFile(_storyId, Constants.MEDIA_TYPE_VIDEO);
                 if (!file.Exists())
                 {
                     Log.Debug(TAG, "Video file doesn't exist.");

@@ -11,6 +11,7 @@ using Android.Widget;
 using AndroidX.ConstraintLayout.Widget;
 using Google.Android.Material.Snackbar;
 using Microsoft.Extensions.DependencyInjection;
+using Calrara.App.Droid.Helpers;
 using Calrara.App.Presenters;
 using Calrara.App.Services;
 
@@ -116,9 +117,9 @@ namespace Calrara.App.Droid.Activities.Cam
                 _prevPage.Click -= OnPreviousPage;
             }
 
-            // The presence of file type 5 for this story is what decides whether an e-book reader
+            // The presence of the story's e-book file is what decides whether an e-book reader
             // exists to tear down.
-            if (File.Exists(CameraHelperStatic.GetTmpOutputImageFilePath(_storyId, 5)))
+            if (File.Exists(CameraHelperStatic.GetTmpOutputImageFilePath(_storyId, Constants.MEDIA_TYPE_EBOOK)))
             {
                 _videoPlaybackPresenter.DestroyEPubReader();
             }
@@ -171,9 +172,9 @@ namespace Calrara.App.Droid.Activities.Cam
             _videoView.Prepared += OnVideoPlayerPrepared;
 
             _readerLayout = FindViewById<LinearLayout>(Resource.Id.reader_layout);
-            // The reader pane and page buttons are shown only when the story has a type 5 file;
+            // The reader pane and page buttons are shown only when the story has an e-book file;
             // otherwise the video takes the whole screen.
-            if (File.Exists(CameraHelperStatic.GetTmpOutputImageFilePath(_storyId, 5)))
+            if (File.Exists(CameraHelperStatic.GetTmpOutputImageFilePath(_storyId, Constants.MEDIA_TYPE_EBOOK)))
             {
                 _readerView = FindViewById<WebView>(Resource.Id.reader_view);
                 _readerView.Settings.DisplayZoomControls = false;
@@ -208,7 +209,7 @@ namespace Calrara.App.Droid.Activities.Cam
                 Finish();
             }
 
-            var file = CameraHelperStatic.GetTmpOutputImageFile(_storyId, 2);
+            var file = CameraHelperStatic.GetTmpOutputImageFile(_storyId, Constants.MEDIA_TYPE_VIDEO);
             
             if (!file.Exists())
             {

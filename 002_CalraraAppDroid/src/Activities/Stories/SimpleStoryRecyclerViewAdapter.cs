@@ -83,9 +83,9 @@ namespace Calrara.App.Droid.Activities.Stories
                 viewHolder.TopButton.Visibility = ViewStates.Gone;
             }
 
-            // Slot 1 is the thumbnail image; falls back to the default story drawable when the
+            // The story's image; falls back to the default story drawable when the
             // file is absent.
-            var imageFilePath = _cameraHelper.GetTmpOutputImageFilePath(itemId.ToString(), 1);
+            var imageFilePath = _cameraHelper.GetTmpOutputImageFilePath(itemId.ToString(), MediaTypes.MEDIA_TYPE_IMAGE);
             if (File.Exists(imageFilePath))
             {
                 viewHolder.IconImageView.SetImageURI(Uri.Parse(imageFilePath));
@@ -98,7 +98,7 @@ namespace Calrara.App.Droid.Activities.Stories
 
         private bool VideoHasBeenDownloaded(Guid storyId)
         {
-            return File.Exists(_cameraHelper.GetTmpOutputImageFilePath(storyId.ToString(), 2));
+            return File.Exists(_cameraHelper.GetTmpOutputImageFilePath(storyId.ToString(), MediaTypes.MEDIA_TYPE_VIDEO));
         }
 
         public StoryDetailsModel[] Stories

@@ -296,9 +296,8 @@ namespace Calrara.App.Droid.Activities.Stories
             _creatorTextView.Text = $"Uploaded By:\n{story.account.first_name} {story.account.last_name}";
             _uploadDateTextView.Text = $"Uploaded:\n{story.created.ToString("MMMM dd yyyy", CultureInfo.CurrentCulture)}";
 
-            // Argument 1 asks for the thumbnail. When it is absent, a bundled placeholder image is
-            // shown.
-            var bitmap = CameraHelperStatic.GetThumbnailBitmap(_storyId, 1);
+            // The story's image, or a bundled placeholder image when it is absent.
+            var bitmap = CameraHelperStatic.GetThumbnailBitmap(_storyId, MediaTypes.MEDIA_TYPE_IMAGE);
             if (bitmap != null)
             {
                 _iconImageView.SetImageBitmap(bitmap);
@@ -318,7 +317,7 @@ namespace Calrara.App.Droid.Activities.Stories
             }
 
             // Video is on device
-            var fileName = CameraHelperStatic.GetTmpOutputImageFilePath(_storyId, 2);
+            var fileName = CameraHelperStatic.GetTmpOutputImageFilePath(_storyId, MediaTypes.MEDIA_TYPE_VIDEO);
 
             if (File.Exists(fileName))
             {
@@ -327,7 +326,7 @@ namespace Calrara.App.Droid.Activities.Stories
                 _videoDownloadButton.Visibility = ViewStates.Gone; // Download video
                 _fileSizeTextView.Visibility = ViewStates.Visible; // File size
 
-                var trimPath = CameraHelperStatic.GetTmpOutputImageFilePath(_storyId, 5);
+                var trimPath = CameraHelperStatic.GetTmpOutputImageFilePath(_storyId, MediaTypes.MEDIA_TYPE_E_BOOK);
                 if (File.Exists(trimPath))
                     {
                     // With a trimmed copy present, the size shown is the sum of both files. For

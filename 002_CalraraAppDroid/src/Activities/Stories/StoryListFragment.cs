@@ -7,6 +7,7 @@ using Calrara.App.Presenters;
 using Calrara.App.Services;
 using Calrara.Sdk.Models.V1;
 using Calrara.App.Droid.Activities.Cam;
+using Calrara.App.Droid.Helpers;
 using Android.Content;
 using Google.Android.Material.Snackbar;
 using Android.Views;
@@ -187,9 +188,9 @@ namespace Calrara.App.Droid.Activities.Stories
         {
             string storyId = (string)e.View.Tag;
 
-            // Slot 2 of the temp output path marks a downloaded video; the adapter uses the same
+            // The story's video file marks a downloaded video; the adapter uses the same
             // check to choose the play or download icon.
-            if (File.Exists(CameraHelperStatic.GetTmpOutputImageFilePath(storyId, 2)))
+            if (File.Exists(CameraHelperStatic.GetTmpOutputImageFilePath(storyId, Constants.MEDIA_TYPE_VIDEO)))
             {
                 Intent intent = new Intent(
                     Android.App.Application.Context, typeof(VideoPlaybackActivity));

@@ -11,6 +11,7 @@ using Android.Graphics;
 using Google.Android.Material.AppBar;
 using Google.Android.Material.Snackbar;
 using Fragment = AndroidX.Fragment.App.Fragment;
+using Calrara.App.Droid.Helpers;
 using Calrara.App.Models.View;
 using Calrara.App.Presenters;
 using Calrara.App.Services;
@@ -212,9 +213,9 @@ namespace Calrara.App.Droid.Activities.Stories
             _descriptionTextView.Text = story.description;
             _statusTextView.Text = story.upload_status;
 
-            // The numbers passed to the CameraHelperStatic calls pick which stored image is read
-            // for the story.
-            var bitmap = CameraHelperStatic.GetThumbnailBitmap(_storyId, 1);
+            // The media types passed to the CameraHelperStatic calls pick which stored image is
+            // read for the story.
+            var bitmap = CameraHelperStatic.GetThumbnailBitmap(_storyId, Constants.MEDIA_TYPE_IMAGE);
 
             // There's always a camera image, but the video image might not be downloaded yet for web stories.
             if (bitmap != null)
@@ -226,7 +227,7 @@ namespace Calrara.App.Droid.Activities.Stories
                 _iconImageView.SetImageResource(Resource.Drawable.placeholder_camera);
             }
             
-            var videoBitmap = CameraHelperStatic.GetVideoBitmap(_storyId, 2);
+            var videoBitmap = CameraHelperStatic.GetVideoBitmap(_storyId, Constants.MEDIA_TYPE_VIDEO);
 
             if (videoBitmap != null)
             {

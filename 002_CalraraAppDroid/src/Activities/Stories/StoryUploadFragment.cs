@@ -674,7 +674,7 @@ namespace Calrara.App.Droid.Activities.Stories
             // thumbnail when this one has none.
             viewHolder.IconImageView.SetImageResource(Resource.Drawable.ic_description_black_24dp);
 
-            var thumbnail = CameraHelperStatic.GetThumbnailBitmap(storyId.ToString(), 3  /* type 3 upload story */);
+            var thumbnail = CameraHelperStatic.GetThumbnailBitmap(storyId.ToString(), Constants.MEDIA_TYPE_THUMBNAIL);
             if (thumbnail != null) {
                 viewHolder.IconImageView.SetImageBitmap(thumbnail);
             }
