@@ -723,8 +723,7 @@ namespace Calrara.App.Droid.Activities.Cam
             var isSaved = await SavePictureAsync(data);
             if (!isSaved)
             {
-                // 83 is a string resource id passed to the resolver.
-                OnError(83);
+                OnError((int)StringEnum.save_picture_failed);
                 _progressBar.Visibility = ViewStates.Invisible;
                 // The preview and the buttons come back so the photo can be taken again.
                 _camera?.StartPreview();
