@@ -90,7 +90,7 @@ namespace Calrara.App.Droid.Activities.Cam
         /// </summary>
         public void ShowHelp(int page)
         {
-            if (page == 1)
+            if (page == CameraHelpPresenter.FIRST_PAGE)
             {
                 _tripodHelpOverlay.Visibility = ViewStates.Visible;
                 // SetOnClickListener(null) clears the listener before the Click handler is added,

@@ -423,8 +423,7 @@ namespace Calrara.App.Droid.Activities.Stories
 
             if (shouldShowHelp)
             {
-                // The help page is set to the Image value even though this flow records video.
-                App.CameraHelpPage = (int)CameraMedia.Image;
+                App.CameraHelpPage = CameraHelpPresenter.FIRST_PAGE;
                 var intent = new Intent(this, typeof(Droid.Activities.Cam.CameraHelpActivity));
                 if (!String.IsNullOrWhiteSpace(_contentFilePath))
                 {
