@@ -47,7 +47,7 @@ namespace Calrara.App.Droid
             Camera.Size optimalSize = null;
             // Holds the best width found so far, so the first matching size always wins the first
             // comparison.
-            double minDiff = double.MinValue;
+            double bestWidth = double.MinValue;
 
             int targetWidth = w;
 
@@ -60,9 +60,9 @@ namespace Calrara.App.Droid
                 if (Math.Abs(ratio - targetRatio) > ASPECT_TOLERANCE) continue;
                 // Contains compares the size objects by equality, so a size counts only when the
                 // preview list reports the same width and height.
-                if (size.Width > minDiff && previewSizes.Contains(size))
+                if (size.Width > bestWidth && previewSizes.Contains(size))
                 {
-                    minDiff = size.Width;
+                    bestWidth = size.Width;
                     optimalSize = size;
                 }
             }
@@ -863,10 +863,10 @@ namespace Calrara.App.Droid
 
             // For long.MinValue the negation overflows and stays negative, so that value falls
             // through to the bytes case.
-            long abs1 = (byteCount < 0 ? -byteCount : byteCount);
+            long absByteCount = (byteCount < 0 ? -byteCount : byteCount);
             String unit;
             double result;
-            if (abs1 >= E)
+            if (absByteCount >= E)
             {   // Exa
                 unit = "EB";
                 // The shift keeps 10 bits more than the unit needs, so the division by K below
@@ -874,27 +874,27 @@ namespace Calrara.App.Droid
                 // 3.
                 result = (byteCount >> 50);
             }
-            else if (abs1 >= P)
+            else if (absByteCount >= P)
             {   // Peta
                 unit = "PB";
                 result = (byteCount >> 40);
             }
-            else if (abs1 >= T)
+            else if (absByteCount >= T)
             {   // Tera
                 unit = "TB";
                 result = (byteCount >> 30);
             }
-            else if (abs1 >= G)
+            else if (absByteCount >= G)
             {   // Giga
                 unit = "GB";
                 result = (byteCount >> 20);
             }
-            else if (abs1 >= M)
+            else if (absByteCount >= M)
             {   // Mega
                 unit = "MB";
                 result = (byteCount >> 10);
             }
-            else if (abs1 >= K)
+            else if (absByteCount >= K)
             {   // Kilo
                 unit = "KB";
                 result = byteCount;

@@ -136,8 +136,8 @@ namespace Calrara.App.Droid.Activities.Cam
 
         private void ShowVideoEditSureDialog(Action onOk, Action onCancel)
         {
-            var alert_deleteSure = new AlertDialog.Builder(this);
-            var alert = alert_deleteSure.Create();
+            var builder = new AlertDialog.Builder(this);
+            var alert = builder.Create();
 
             alert.SetTitle(GetString(Resource.String.video_edit_title));
             alert.SetMessage(GetString(Resource.String.video_edit_message));

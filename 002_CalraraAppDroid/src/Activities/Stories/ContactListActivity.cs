@@ -161,8 +161,8 @@ namespace Calrara.App.Droid.Activities.Stories
 
         private void ShowErrorDialog(string errorTitle, string errorMessage, System.Action onOk)
         {
-            var alert_deleteSure = new AlertDialog.Builder(this);
-            var alert = alert_deleteSure.Create();
+            var builder = new AlertDialog.Builder(this);
+            var alert = builder.Create();
             alert.SetTitle(errorTitle);
             alert.SetMessage(errorMessage);
             alert.SetCanceledOnTouchOutside(false);

@@ -326,12 +326,12 @@ namespace Calrara.App.Droid.Activities.Stories
                 _videoDownloadButton.Visibility = ViewStates.Gone; // Download video
                 _fileSizeTextView.Visibility = ViewStates.Visible; // File size
 
-                var trimPath = CameraHelperStatic.GetTmpOutputImageFilePath(_storyId, MediaTypes.MEDIA_TYPE_E_BOOK);
-                if (File.Exists(trimPath))
+                var bookPath = CameraHelperStatic.GetTmpOutputImageFilePath(_storyId, MediaTypes.MEDIA_TYPE_E_BOOK);
+                if (File.Exists(bookPath))
                     {
-                    // With a trimmed copy present, the size shown is the sum of both files. For
+                    // With the e-book present, the size shown is the sum of both files. For
                     // example, 3 MB plus 1 MB is shown as 4 MB.
-                    var fileLength = new FileInfo(fileName).Length + new FileInfo(trimPath).Length;
+                    var fileLength = new FileInfo(fileName).Length + new FileInfo(bookPath).Length;
                     _fileSizeTextView.Text = $"File Size: {CameraHelperStatic.GetFormattedFileSize(fileLength)}";
                 }
                 else
@@ -373,8 +373,8 @@ namespace Calrara.App.Droid.Activities.Stories
                 }
             }
 
-            var keyValueStoreFactory = KeyValueStoreFactory.EditGroup("CalraraPrefs");
-            var accountId = keyValueStoreFactory.Get("AccountId");
+            var keyValueStore = KeyValueStoreFactory.EditGroup("CalraraPrefs");
+            var accountId = keyValueStore.Get("AccountId");
 
             // Shared contacts are managed only by the story's creator.
             if (story.account_id.ToString() != accountId)

@@ -49,8 +49,8 @@ namespace Calrara.App.Droid.Activities.Stories
             _pagerAdapter = new ScreenSlidePagerAdapter(SupportFragmentManager, _stories);
             _pager.Adapter = _pagerAdapter;
 
-            var c = new StoryUploadDetailPresenterCache();
-            _storyUploadPresenter = new StoryUploadPresenter(c);
+            var cache = new StoryUploadDetailPresenterCache();
+            _storyUploadPresenter = new StoryUploadPresenter(cache);
 
             // The item id is read only on a fresh launch; after recreation _initialItemId stays
             // null, so a data refresh does not pull the pager back to the first story.
@@ -136,8 +136,8 @@ namespace Calrara.App.Droid.Activities.Stories
 
         public void OnError(int error, string messageDetail)
         {
-            var _stringResolver = App.Container.GetService<IStringResolver>();
-            int resId = _stringResolver.ResolveStringID(error);
+            var stringResolver = App.Container.GetService<IStringResolver>();
+            int resId = stringResolver.ResolveStringID(error);
 
             Google.Android.Material.Snackbar.Snackbar.Make(_pager, resId, Snackbar.LengthLong)
                 .Show();

@@ -62,10 +62,10 @@ namespace Calrara.App.Droid.Activities.Stories
         {
             base.OnViewCreated(view, savedInstanceState);
 
-            var c = new StoryUploadDetailPresenterCache();
+            var cache = new StoryUploadDetailPresenterCache();
             // The presenter is created per view, not per fragment, and disposed in OnDestroyView,
             // so it never outlives the views it updates.
-            _storyUploadDetailPresenter = new StoryUploadDetailPresenter(c, _storyId);
+            _storyUploadDetailPresenter = new StoryUploadDetailPresenter(cache, _storyId);
         }
 
         public override void OnDestroyView()
@@ -168,8 +168,8 @@ namespace Calrara.App.Droid.Activities.Stories
 
         public void OnError(int error)
         {
-            var _stringResolver = App.Container.GetService<IStringResolver>();
-            int resId = _stringResolver.ResolveStringID(error);
+            var stringResolver = App.Container.GetService<IStringResolver>();
+            int resId = stringResolver.ResolveStringID(error);
 
             Google.Android.Material.Snackbar.Snackbar.Make(_storyDetailLayout, resId, Snackbar.LengthLong)
                 .Show();

@@ -396,8 +396,8 @@ namespace Calrara.App.Droid.Activities.Stories
                 try {
                     StoryService storyService = App.Container.GetService<StoryService>();
 
-                    var _keyValue = KeyValueStoreFactory.EditGroup("CalraraPrefs");
-                    var accountId = await _keyValue.GetAsync("AccountId");
+                    var keyValueStore = KeyValueStoreFactory.EditGroup("CalraraPrefs");
+                    var accountId = await keyValueStore.GetAsync("AccountId");
 
                     StoryUploadModel[] updatedStories = await storyService.ReadUploadedStoriesAsync(accountId);
                     var storyUploadModels = _storyUploadPresenter.SetStatusOnStories(updatedStories);
