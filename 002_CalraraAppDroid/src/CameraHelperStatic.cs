@@ -685,7 +685,7 @@ namespace Calrara.App.Droid
         /// endMs into a new MP4 next to the input, and returns that path, or null when the copy
         /// fails. This runs on the calling thread. A zero endMs copies to the end.
         /// </summary>
-        public static String TrimVideoAsync(int startMs, int endMs, string inputPath)
+        public static String TrimVideo(int startMs, int endMs, string inputPath)
         {
             MediaExtractor mediaExtractor = new MediaExtractor();
             mediaExtractor.SetDataSource(inputPath);

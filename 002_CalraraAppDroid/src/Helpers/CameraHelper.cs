@@ -45,6 +45,6 @@ namespace Calrara.App.Droid.Helpers
         /// The trim runs off the calling thread.
         /// </summary>
         public Task<string> TrimVideoAsync(int startMillis, int endMillis, string originalPath) =>
-            Task.Run(() => CameraHelperStatic.TrimVideoAsync(startMillis, endMillis, originalPath));
+            Task.Run(() => CameraHelperStatic.TrimVideo(startMillis, endMillis, originalPath));
     }
 }
