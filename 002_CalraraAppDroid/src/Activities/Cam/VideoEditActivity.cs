@@ -31,7 +31,6 @@ namespace Calrara.App.Droid.Activities.Cam
         private ProgressBar _progressBar;
         private int _startMillis;
         private int _endMillis;
-        private VideoEditActivity _instance;
         private SliderView _sliderView;
 
         public IVideoEditPresenter _videoEditPresenter { get; set; }
@@ -39,7 +38,6 @@ namespace Calrara.App.Droid.Activities.Cam
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            _instance = this;
 
             SupportActionBar?.SetDisplayHomeAsUpEnabled(true);
 
@@ -59,7 +57,7 @@ namespace Calrara.App.Droid.Activities.Cam
                 _videoLength = _videoView.Duration;
                 // The presenter answers with OnDataLoaded, which divides by _videoLength; it must
                 // be set before this call.
-                _instance.RunOnUiThread(() => { _videoEditPresenter.VideoPrepared(_videoLength); });
+                RunOnUiThread(() => { _videoEditPresenter.VideoPrepared(_videoLength); });
             };
 
             if (Intent.HasExtra(ARG_ITEM_ID))
