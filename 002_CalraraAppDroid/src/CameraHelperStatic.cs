@@ -47,7 +47,7 @@ namespace Calrara.App.Droid
             Camera.Size optimalSize = null;
             // Holds the best width found so far, so the first matching size always wins the first
             // comparison.
-            double minDiff = double.MinValue;
+            double bestWidth = double.MinValue;
 
             int targetWidth = w;
 
@@ -60,9 +60,9 @@ namespace Calrara.App.Droid
                 if (Math.Abs(ratio - targetRatio) > ASPECT_TOLERANCE) continue;
                 // Contains compares the size objects by equality, so a size counts only when the
                 // preview list reports the same width and height.
-                if (size.Width > minDiff && previewSizes.Contains(size))
+                if (size.Width > bestWidth && previewSizes.Contains(size))
                 {
-                    minDiff = size.Width;
+                    bestWidth = size.Width;
                     optimalSize = size;
                 }
             }
@@ -313,8 +313,8 @@ namespace Calrara.App.Droid
         /// </summary>
         internal static bool SaveTmpImageAndThumbnailForOrientation(byte[] data, float orientation)
         {
-            File pictureFile = GetTmpOutputImageFile(1);//Constants.MEDIA_TYPE_IMAGE
-            File thumbnailFile = GetTmpOutputImageFile(3);
+            File pictureFile = GetTmpOutputImageFile(Constants.MEDIA_TYPE_IMAGE);
+            File thumbnailFile = GetTmpOutputImageFile(Constants.MEDIA_TYPE_THUMBNAIL);
             
             int w = 0;
             int h = 0;
@@ -434,7 +434,7 @@ namespace Calrara.App.Droid
             {
                 return BitmapFactory.DecodeFile(thumbnail.AbsolutePath);
             }
-            File video = GetTmpOutputImageFile(2);
+            File video = GetTmpOutputImageFile(Constants.MEDIA_TYPE_VIDEO);
             if (video.Exists())
             {
                 // CreateVideoThumbnail returns null for a video it cannot read; then no thumbnail
@@ -469,7 +469,7 @@ namespace Calrara.App.Droid
         /// </summary>
         public static Bitmap CreateVideoThumbNail(string id)
         {
-            File video = GetTmpOutputImageFile(id, 2);
+            File video = GetTmpOutputImageFile(id, Constants.MEDIA_TYPE_VIDEO);
             if (video.Exists())
             {
                 File thumbnail = GetTmpOutputImageFile(id, Constants.MEDIA_TYPE_VIDEO_THUMBNAIL);
@@ -527,16 +527,16 @@ namespace Calrara.App.Droid
         /// </summary>
         internal static void MoveTmpImageVideoAndThumbnails(string id)
         {
-            File tmp = GetTmpOutputImageFile(1);
+            File tmp = GetTmpOutputImageFile(Constants.MEDIA_TYPE_IMAGE);
             if (tmp.Exists())
             {
-                File newFile = GetTmpOutputImageFile(id, 1);
+                File newFile = GetTmpOutputImageFile(id, Constants.MEDIA_TYPE_IMAGE);
                 tmp.RenameTo(newFile);
             }
-            File tmpThumb = GetTmpOutputImageFile(3);
+            File tmpThumb = GetTmpOutputImageFile(Constants.MEDIA_TYPE_THUMBNAIL);
             if (tmpThumb.Exists())
             {
-                File newTmpThumbFile = GetTmpOutputImageFile(id, 3);
+                File newTmpThumbFile = GetTmpOutputImageFile(id, Constants.MEDIA_TYPE_THUMBNAIL);
                 tmpThumb.RenameTo(newTmpThumbFile);
             }
 
@@ -685,7 +685,7 @@ namespace Calrara.App.Droid
         /// endMs into a new MP4 next to the input, and returns that path, or null when the copy
         /// fails. This runs on the calling thread. A zero endMs copies to the end.
         /// </summary>
-        public static String TrimVideoAsync(int startMs, int endMs, string inputPath)
+        public static String TrimVideo(int startMs, int endMs, string inputPath)
         {
             MediaExtractor mediaExtractor = new MediaExtractor();
             mediaExtractor.SetDataSource(inputPath);
@@ -863,10 +863,10 @@ namespace Calrara.App.Droid
 
             // For long.MinValue the negation overflows and stays negative, so that value falls
             // through to the bytes case.
-            long abs1 = (byteCount < 0 ? -byteCount : byteCount);
+            long absByteCount = (byteCount < 0 ? -byteCount : byteCount);
             String unit;
             double result;
-            if (abs1 >= E)
+            if (absByteCount >= E)
             {   // Exa
                 unit = "EB";
                 // The shift keeps 10 bits more than the unit needs, so the division by K below
@@ -874,27 +874,27 @@ namespace Calrara.App.Droid
                 // 3.
                 result = (byteCount >> 50);
             }
-            else if (abs1 >= P)
+            else if (absByteCount >= P)
             {   // Peta
                 unit = "PB";
                 result = (byteCount >> 40);
             }
-            else if (abs1 >= T)
+            else if (absByteCount >= T)
             {   // Tera
                 unit = "TB";
                 result = (byteCount >> 30);
             }
-            else if (abs1 >= G)
+            else if (absByteCount >= G)
             {   // Giga
                 unit = "GB";
                 result = (byteCount >> 20);
             }
-            else if (abs1 >= M)
+            else if (absByteCount >= M)
             {   // Mega
                 unit = "MB";
                 result = (byteCount >> 10);
             }
-            else if (abs1 >= K)
+            else if (absByteCount >= K)
             {   // Kilo
                 unit = "KB";
                 result = byteCount;

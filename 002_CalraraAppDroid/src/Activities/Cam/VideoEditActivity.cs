@@ -5,6 +5,7 @@ using Android.Util;
 using Android.Views;
 using Android.Widget;
 using Google.Android.Material.Snackbar;
+using Calrara.App.Droid.Helpers;
 using Calrara.App.Droid.Widgets;
 using Calrara.App.Presenters;
 using Calrara.App.Services;
@@ -30,7 +31,6 @@ namespace Calrara.App.Droid.Activities.Cam
         private ProgressBar _progressBar;
         private int _startMillis;
         private int _endMillis;
-        private VideoEditActivity _instance;
         private SliderView _sliderView;
 
         public IVideoEditPresenter _videoEditPresenter { get; set; }
@@ -38,7 +38,6 @@ namespace Calrara.App.Droid.Activities.Cam
         protected override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            _instance = this;
 
             SupportActionBar?.SetDisplayHomeAsUpEnabled(true);
 
@@ -58,7 +57,7 @@ namespace Calrara.App.Droid.Activities.Cam
                 _videoLength = _videoView.Duration;
                 // The presenter answers with OnDataLoaded, which divides by _videoLength; it must
                 // be set before this call.
-                _instance.RunOnUiThread(() => { _videoEditPresenter.VideoPrepared(_videoLength); });
+                RunOnUiThread(() => { _videoEditPresenter.VideoPrepared(_videoLength); });
             };
 
             if (Intent.HasExtra(ARG_ITEM_ID))
@@ -91,10 +90,10 @@ namespace Calrara.App.Droid.Activities.Cam
             base.OnResume();
 
             // The file without a story id is checked first; the per-story file is the fallback.
-            var file = CameraHelperStatic.GetTmpOutputImageFile(2);
+            var file = CameraHelperStatic.GetTmpOutputImageFile(Constants.MEDIA_TYPE_VIDEO);
             if (!file.Exists())
             {
-                file = CameraHelperStatic.GetTmpOutputImageFile(_storyId, 2);
+                file = CameraHelperStatic.GetTmpOutputImageFile(_storyId, Constants.MEDIA_TYPE_VIDEO);
                 if (!file.Exists())
                 {
                     Log.Debug(TAG, "Video file doesn't exist.");
@@ -135,8 +134,8 @@ namespace Calrara.App.Droid.Activities.Cam
 
         private void ShowVideoEditSureDialog(Action onOk, Action onCancel)
         {
-            var alert_deleteSure = new AlertDialog.Builder(this);
-            var alert = alert_deleteSure.Create();
+            var builder = new AlertDialog.Builder(this);
+            var alert = builder.Create();
 
             alert.SetTitle(GetString(Resource.String.video_edit_title));
             alert.SetMessage(GetString(Resource.String.video_edit_message));

@@ -396,8 +396,8 @@ namespace Calrara.App.Droid.Activities.Stories
                 try {
                     StoryService storyService = App.Container.GetService<StoryService>();
 
-                    var _keyValue = KeyValueStoreFactory.EditGroup("CalraraPrefs");
-                    var accountId = await _keyValue.GetAsync("AccountId");
+                    var keyValueStore = KeyValueStoreFactory.EditGroup("CalraraPrefs");
+                    var accountId = await keyValueStore.GetAsync("AccountId");
 
                     StoryUploadModel[] updatedStories = await storyService.ReadUploadedStoriesAsync(accountId);
                     var storyUploadModels = _storyUploadPresenter.SetStatusOnStories(updatedStories);
@@ -674,7 +674,7 @@ namespace Calrara.App.Droid.Activities.Stories
             // thumbnail when this one has none.
             viewHolder.IconImageView.SetImageResource(Resource.Drawable.ic_description_black_24dp);
 
-            var thumbnail = CameraHelperStatic.GetThumbnailBitmap(storyId.ToString(), 3  /* type 3 upload story */);
+            var thumbnail = CameraHelperStatic.GetThumbnailBitmap(storyId.ToString(), Constants.MEDIA_TYPE_THUMBNAIL);
             if (thumbnail != null) {
                 viewHolder.IconImageView.SetImageBitmap(thumbnail);
             }
