@@ -46,7 +46,7 @@ namespace Calrara.Sdk.Helpers
             StringBuilder sb = new StringBuilder();
 
             if (n == 0)
-                return c[0].ToString((IFormatProvider)CultureInfo.InvariantCulture);
+                return c[0].ToString(CultureInfo.InvariantCulture);
 
             while (n > 0)
             {
