@@ -160,7 +160,7 @@ namespace Calrara.Sdk.Helpers
 
         public static byte[] FromBaseStringOld(string n, ulong b, string c, int s = 0)
         {
-            System.Numerics.BigInteger bigint = (System.Numerics.BigInteger)0;
+            System.Numerics.BigInteger bigint = 0;
 
             if (string.IsNullOrEmpty(n))
                 throw new ArgumentException("Null or empty");
@@ -208,7 +208,7 @@ namespace Calrara.Sdk.Helpers
         /// </summary>
         public static byte[] FromBaseStringNew(string n, ulong b, string c, int s = 0)
         {
-            System.Numerics.BigInteger bigint = (System.Numerics.BigInteger)0;
+            System.Numerics.BigInteger bigint = 0;
 
             for (int i = 0; i < n.Length; i++)
             {
