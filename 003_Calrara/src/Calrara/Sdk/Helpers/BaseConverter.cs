@@ -50,9 +50,9 @@ namespace Calrara.Sdk.Helpers
 
             while (n > 0)
             {
-                ulong pat = n % b;
+                ulong rem = n % b;
                 n = n / b;
-                sb.Insert(0, c[(int)pat]);
+                sb.Insert(0, c[(int)rem]);
             }
 
             return sb.ToString();
