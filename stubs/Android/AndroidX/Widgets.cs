@@ -349,7 +349,6 @@ namespace AndroidX.ViewPager.Widget
         public virtual int CurrentItem => _current;
 
         internal int Count => _adapter?.Count ?? 0;
-        internal int Current => _current;
         internal string PageTitle(int position) => _adapter?.GetPageTitleFormatted(position)?.ToString();
 
         public virtual void SetCurrentItem(int item, bool smoothScroll)

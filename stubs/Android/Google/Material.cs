@@ -87,7 +87,7 @@ namespace Google.Android.Material.Tabs
         public void SetupWithViewPager(AndroidX.ViewPager.Widget.ViewPager viewPager) => Pager = viewPager;
 
         internal override string Describe() => Pager == null ? "" : string.Join(" ", Enumerable.Range(0, Pager.Count)
-            .Select(i => i == Pager.Current ? $"[{Pager.PageTitle(i)}]" : Pager.PageTitle(i)));
+            .Select(i => i == Pager.CurrentItem ? $"[{Pager.PageTitle(i)}]" : Pager.PageTitle(i)));
     }
 }
 
